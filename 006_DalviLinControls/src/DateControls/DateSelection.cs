@@ -1,0 +1,10 @@
+using System;
+using System.Windows;
+
+namespace DalviLin.Controls.DateControls
+{
+ /// <summary>
+ /// Delegate for handling a <see cref="DateSelectionChangedEvent"/>
+ /// </summary>
+ public delegate void DateSelectionChangedEventHandler(object sender, DateSelectionChangedEventArgs e);
+}

@@ -1,0 +1,36 @@
+using System;
+using System.Collections;
+
+namespace DalviLin.Printing
+{
+	public class PlainTextReport : PrintReportBase
+	{
+		private readonly string cr;
+
+		public PlainTextReport(string text)
+		{
+			this.cr = text;
+		}
+
+		public override void BuildReport(object reportData, string title, Hashtable options)
+		{
+			base.BuildReport (reportData, title, options);
+
+            // turn line feeds into carriage returns so the text can be split on \r
+            String modifiedCr = cr.Replace("\n", "\r");
+
+            // Form feeds also become line breaks, so each page-break character starts a new text
+            // element instead of printing as a control character.
+            modifiedCr = modifiedCr.Replace("\f", "\r");
+            // Splitting on '\r' means a Windows "\r\n" pair yields an empty string between them,
+            // which adds a blank line element.
+            string[] parts = modifiedCr.Split('\r');
+			foreach (string part in parts)
+			{
+				this.Builder.Spacing = 10;
+				TextElement el = new TextElement(part);
+				this.Builder.Elements.Add(el);
+			}
+		}
+	}
+}

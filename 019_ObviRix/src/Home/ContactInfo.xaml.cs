@@ -1,0 +1,61 @@
+using System.Windows;
+using System.Windows.Controls;
+using DalviLin.Runtime;
+using DalviLin.WCF.PortalService;
+using DalviLin.Data;
+using DalviLin.WCF;
+
+namespace ObviRix.Home {
+	/// <summary>
+	/// Interaction logic for ContactInfo.xaml
+	/// </summary>
+	public partial class ContactInfo : UserControl, IAvailableOffline, IVisibilityTransition {
+		public ContactInfo() {
+			InitializeComponent();
+
+			// Don't try connecting if we aren't logged in.
+			if (User.Current != null) {
+				// Check the server to see if it's online and get the contact info.
+				if (AlladorServer.Current.AlladorServerIsAccessible) {
+                    Command cmd = new Command();
+                    cmd.CommandType = CommandType.GetContactInfo;
+                    cmd.SetParamByName("CustomerId", User.Current.CustomerId);
+					DataClientQueue.Add(cmd, delegate (Command serverResponseCommand) {
+						Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, 
+							(System.Threading.ThreadStart)delegate() {
+							if (!string.IsNullOrEmpty(serverResponseCommand.GetParamByName("XamlString"))) {
+								// We got new Contact Info. Show it
+								this.ShowContactInfo(serverResponseCommand.GetParamByName("XamlString"));
+								// Save it so we can show it while offline (next time)
+								Settings.Current.SetSetting("ContactInfo.XamlString." + User.Current.CustomerId,
+									serverResponseCommand.GetParamByName("XamlString"));
+							}
+						}); // end of anonymous delegate called by Dispatcher.BeginInvoke
+					}); // end of anonymous delegate called by DataClientQueue.Add
+				} // end of AlladorServerIsAccessible
+				else { // Check the settings to see if we have an old version saved.
+					string xaml = Settings.Current.GetSetting("ContactInfo.XamlString." + User.Current.CustomerId);
+					if (!string.IsNullOrEmpty(xaml))
+                        this.ShowContactInfo(xaml);
+				}
+			}
+		}
+
+		void ShowContactInfo(string xaml) {
+			try {
+				System.IO.StringReader sr = new System.IO.StringReader(xaml);
+				System.Xml.XmlReader xr = System.Xml.XmlReader.Create(sr);
+				ContentScroller.Content = (System.Windows.Markup.XamlReader.Load(xr));
+			} catch {
+				// Sometimes our xaml isn't valid. That's ok, It's just info.
+			}
+		}
+
+		public void MakeVisible() {
+			((System.Windows.Media.Animation.Storyboard)Resources["MakeVisible"]).Begin(this);
+		}
+		public void MakeInvisible() {
+			((System.Windows.Media.Animation.Storyboard)Resources["MakeInvisible"]).Begin(this);
+		}
+	}
+}
