@@ -162,6 +162,10 @@ namespace DalviLin.Runtime
         void Execute(object startupParameter);
     }
 
+    public interface IAvailableOffline
+    {
+    }
+
     public interface IClosableControl
     {
         bool Close();

@@ -1379,7 +1379,7 @@ namespace XSimDb
 					if (nonRefFieldStart > -1)
 					{
 						writer.BaseStream.Position = nonRefFieldStart;
-						uint sum = XSimDbFull.CRC32.GetCRC(writer.BaseStream);
+						uint sum = CRC32.GetCRC(writer.BaseStream);
 						// Objects whose non-reference fields serialize to the same bytes (same
 						// CRC) keep only one copy. The later object stores the earlier one's id as
 						// SharedBlobPid and drops its own bytes by truncating the stream. A CRC
