@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Runtime.CompilerServices;
-class T
+public class T
 {
 	internal static string[] strings;
 	internal static byte[] data;
@@ -14,7 +14,7 @@ class T
 	/// Out-of-range indexes return an empty string. Each entry is read once, then interned and
 	/// cached, so later calls return the same instance.
 	/// </summary>
-	internal static string U(int i)
+	public static string U(int i)
 	{
 		if (strings == null) Initialize(i == 1);
 		if (i < 0 || i >= strings.Length) return "";
