@@ -282,10 +282,10 @@ namespace DalviLin.Viewers
             else
             {
                 FlowDocument xaml;
-                if (!String.IsNullOrEmpty(exam.Introduction))
+                if (!String.IsNullOrEmpty(exam.CustomIntroduction))
                 {
                     ASCIIEncoding asciiEncoding = new System.Text.ASCIIEncoding();
-                    byte[] byteArray = asciiEncoding.GetBytes(exam.Introduction);
+                    byte[] byteArray = asciiEncoding.GetBytes(exam.CustomIntroduction);
                     using (MemoryStream stream = new MemoryStream(byteArray))
                     {
                         xaml = (FlowDocument) System.Windows.Markup.XamlReader.Load(stream);

@@ -150,7 +150,7 @@ namespace Lorlaria.Data {
     {
       // Create a string that tells how this question works
       bool needAnswerKey = false;
-      sw.WriteLine (string.Format ("ANSWER METHOD: {0}{1}", MultiAnswer ? "MULTIPLE" : "SINGLE", (!(MultiAnswer && (!MultiAnswer || !LimitAnswers)) ? " (ANY NUMBER MAY BE SELECTED)" : "")));
+      sw.WriteLine (string.Format ("ANSWER METHOD: {0}{1}", MultiAnswer ? "MULTIPLE" : "SINGLE", ((MultiAnswer && (!MultiAnswer || !LimitAnswers)) ? " (ANY NUMBER MAY BE SELECTED)" : "")));
 
       // Export text elements
       foreach (ElementBase eb in Elements) {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using System.Reflection;
+using XSimDb;
 
 namespace Lorlaria.Data {
   /// <summary>

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
-using ExamEngine;
+using Lorlaria.Data;
 using XSimDb;
 using Path=System.IO.Path;
 
@@ -108,7 +108,7 @@ namespace Lorlaria.Data
                 {
                     if (Database != null)
                     {
-                        List<Persistent> results = Database.LoadByIndexedField(typeof(QuestionBase), "ID", QuestionId);
+                        List<Persistent> results = Database.LoadByIndexedField(typeof(QuestionBase), "_id", QuestionId);
                         if (results != null && results.Count == 1)
                         {
                             return (QuestionBase) results[0];
@@ -124,7 +124,7 @@ namespace Lorlaria.Data
             {
                 // Returns empty when no file is attached. Otherwise it uses the file name without
                 // its directory.
-                if (File != null) return "[" + Path.GetFileName(File.Filename);
+                if (File != null) return "[" + Path.GetFileName(File.Filename) + "]";
                 return string.Empty;
             }
         }

@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using System.Windows.Controls;
 using System.Xml;
-using ExamEngine;
+using Lorlaria.Data;
 using XSimDb;
 
 namespace Lorlaria.Data

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Lorlaria.Data;
-using SimDatabase;
+using XSimDb;
 namespace Lorlaria.Viewer
 {
 	/// <summary>

@@ -123,7 +123,7 @@ namespace Lorlaria.Viewer
 							TextBlock source = new TextBlock
 							{
 								Text = string.Format(ResourceStrings.GetString(94),
-									((SimDatabase.Persistent)question).Database != null ? Path.GetFileName(Exam.GetPathFromDB(((SimDatabase.Persistent)question).Database)) : "",
+									((XSimDb.Persistent)question).Database != null ? Path.GetFileName(Exam.GetPathFromDB(((XSimDb.Persistent)question).Database)) : "",
 									question.Name).Trim(),
 								Foreground = Brushes.DarkGray,
 								Padding = new Thickness(0, 10, 0, 0)

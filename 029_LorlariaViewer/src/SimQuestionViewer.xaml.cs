@@ -10,7 +10,7 @@ using Allador.Util;
 using DalviLin.Data;
 using DalviLin.Viewers;
 
-using SimDatabase;
+using XSimDb;
 using Lorlaria.Data;
 
 namespace Lorlaria.Viewer

@@ -62,7 +62,7 @@ namespace Lorlaria.Viewer
                 imgFilename = te.ImageFilename;
                 if (!Path.IsPathRooted(imgFilename))
                 {
-                    SimDatabase.SimDb exam = te.Database != null ? te.Database : te.Owner.Database;
+                    XSimDb.SimDb exam = te.Database != null ? te.Database : te.Owner.Database;
                     String examFilename = exam != null ? Lorlaria.Data.Exam.GetPathFromDB(exam) : Lorlaria.Data.Exam.Current.Filename;
                     if (examFilename != null)
                         imgFilename = Path.Combine(Path.GetDirectoryName(examFilename), imgFilename);

@@ -47,11 +47,11 @@ namespace Lorlaria
 		{
 			if (HasIntroduction) {
 				FlowDocument document;
-				if (!string.IsNullOrEmpty(Exam.Current.Introduction)) {
+				if (!string.IsNullOrEmpty(Exam.Current.CustomIntroduction)) {
 					// The introduction is turned into bytes with ASCII encoding before being
 					// parsed as XAML. Any non-ASCII characters become '?'.
 					ASCIIEncoding encoding = new ASCIIEncoding();
-					byte[] bytes = encoding.GetBytes(Exam.Current.Introduction);
+					byte[] bytes = encoding.GetBytes(Exam.Current.CustomIntroduction);
 					using (MemoryStream stream = new MemoryStream(bytes))
 						document = (FlowDocument)System.Windows.Markup.XamlReader.Load(stream);
 				}
