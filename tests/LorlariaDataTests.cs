@@ -77,6 +77,30 @@ namespace DalviLin.Tests
 		}
 
 		[Fact]
+		public void EditQuestionsAndGroups()
+		{
+			using (Exam exam = Exam.Load(InDir("ed.exam"), false))
+			{
+				Exam.Current = exam;
+				QuestionGroup first = exam.QuestionGroupForNewQuestions, second = exam.AddQuestionGroup();
+				QuestionReference a = AddSim(exam, first, "a", QuestionUsage.Always);
+				AddSim(exam, second, "b", QuestionUsage.Always);
+				exam.DuplicateLocalQuestion(a);
+				exam.ReplaceQuestion(a.Question, new SimQuestion { ID = a.QuestionId, Name = "a2" });
+				exam.ReorderQuestionGroups(second, first);
+				exam.DeleteQuestionGroup(first, second);
+				exam.Flush();
+			}
+			using (Exam exam = Exam.Load(InDir("ed.exam"), false))
+			{
+				QuestionGroup group = exam.QuestionGroups.Single();
+				Assert.Equal(0, group.GroupIndex);
+				Assert.Equal(new[] { "b", "a2", "a" }, group.Questions.Select(r => r.Question.Name));
+				Assert.NotEqual(group.Questions[1].QuestionId, group.Questions[2].QuestionId);
+			}
+		}
+
+		[Fact]
 		public void ScoreAnswers()
 		{
 			using (Exam exam = Exam.Load(InDir("s.exam"), false))
