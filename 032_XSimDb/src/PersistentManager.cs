@@ -1542,10 +1542,9 @@ namespace XSimDb
 			{
 				try
 				{
-					// Fields are read and written through the type's generated
-					// XSimDb_Get/XSimDb_Set methods rather than FieldInfo. Any failure returns
-					// null.
-					MethodInfo mi = fi.DeclaringType.GetMethod("XSimDb_Get", BindingFlags.Instance | BindingFlags.Public);
+					// Fields are read and written through the type's GetFieldValue/SetFieldValue
+					// methods rather than FieldInfo. Any failure returns null.
+					MethodInfo mi = fi.DeclaringType.GetMethod("GetFieldValue", BindingFlags.Instance | BindingFlags.Public);
 					return mi.Invoke(instance, new object[] { fi });
 				}
 				catch
@@ -1559,7 +1558,7 @@ namespace XSimDb
 		{
 			if (instance != null && fi != null)
 			{
-				MethodInfo mi = fi.DeclaringType.GetMethod("XSimDb_Set", BindingFlags.Instance | BindingFlags.Public);
+				MethodInfo mi = fi.DeclaringType.GetMethod("SetFieldValue", BindingFlags.Instance | BindingFlags.Public);
 				mi.Invoke(instance, new[] { fi, value });
 			}
 		}
