@@ -2,7 +2,7 @@ using System;
 
 namespace ValroDex.Interop
 {
-    public interface ICommunicate
+    public interface ICommunicate : IDisposable
     {
         /// <summary>
         /// Returns the reply objects; endCommunication lets the sender mark this as the last

@@ -569,7 +569,8 @@ namespace ValroDex.Interop
 				}
 
 				// add this on so that we can pass it via the pipe on get get on the other side
-				environment += ((char)PipeStartInfo.EnvStartChar) + pipeInfo.ToString() + ((char)PipeStartInfo.EnvEndChar);
+				// (named, so the child finds it by BrokerVariable; the extra null ends the block)
+				environment += PipeStartInfo.BrokerVariable + ((char)PipeStartInfo.EnvStartChar) + pipeInfo.ToString() + ((char)PipeStartInfo.EnvEndChar) + "\0";
 
 				// environment block must be unicode on NT/2000/2003+, not on 9x.
 				int unicode = 0x000;
@@ -767,7 +768,7 @@ namespace ValroDex.Interop
 			return Launch(exePath, arguments, false, interfaceRequestCallback);
 		}
 
-		public static IProcess Launch(string exePath, string arguments, object[] supportedInterfaces)
+		public static IProcess Launch(string exePath, string arguments, params object[] supportedInterfaces)
 		{
 			return Launch(exePath, arguments, false, supportedInterfaces);
 		}

@@ -8,6 +8,10 @@ namespace ValroDex.Interop
 	{
 		private Messages(){}
 
+		// Broker commands, lower case because ProcessBroker matches them after ToLower().
+		public const string Close = "close";
+		public const string InterfaceRequested = "interfacerequested";
+
 		public static string CommonName(Type type)
 		{
 			return CommonName(type.ToString());

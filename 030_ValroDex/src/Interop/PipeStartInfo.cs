@@ -7,6 +7,14 @@ namespace ValroDex.Interop
 {
 	public class PipeStartInfo
 	{
+		/// <summary>
+		/// Environment variable that carries ToString()'s text to the launched process; the
+		/// entry is written as name, EnvStartChar, value, EnvEndChar.
+		/// </summary>
+		public const string BrokerVariable = "ValroDexBroker";
+		public const char EnvStartChar = '=';
+		public const char EnvEndChar = '\0';
+
 		internal Guid m_id;
 		internal IntPtr m_localReadHandle;
 		internal IntPtr m_remoteReadHandle;
