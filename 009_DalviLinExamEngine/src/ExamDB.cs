@@ -82,11 +82,15 @@ namespace DalviLin.ExamEngine
 		/// Both constructors pass the same collection and leaf types, so the base always builds
 		/// ExamDBLeaves and ExamDBLeaf objects and the Items cast below holds.
 		/// </summary>
-		public ExamDB(bool writable) : base(StringPool.GetString(13), writable, typeof (ExamDBLeaves), typeof (ExamDBLeaf))
+		public ExamDB(bool writable) : base(T.U(13), writable, typeof (ExamDBLeaves), typeof (ExamDBLeaf))
 			{
 			}
 
 		public ExamDB(string filename, bool writable) : base(filename, writable, typeof(ExamDBLeaves), typeof(ExamDBLeaf))
+			{
+			}
+
+		public ExamDB() : this(false)
 			{
 			}
 
@@ -101,7 +105,7 @@ namespace DalviLin.ExamEngine
 		/// </summary>
 		public static ExamDB Exam
 			{
-			get { return (ExamDB) TreeDataSet.DefaultDataSet.AttachTreeDB(StringPool.GetString(13), typeof (ExamDB)); }
+			get { return (ExamDB) TreeDataSet.DefaultDataSet.AttachTreeDB(T.U(13), typeof (ExamDB)); }
 			}
 
 		public ExamDBLeaf NewLeaf(ExamDBLeaf.RecordTypes recType, ExamDBLeaf parentLeaf)
@@ -109,7 +113,7 @@ namespace DalviLin.ExamEngine
 			// The leaf is initialised before it is returned, so callers never see an uninitialised
 			// leaf.
 			ExamDBLeaf e = new ExamDBLeaf(this, recType, parentLeaf);
-			e.Init();
+			e.LoadCurrentRecord();
 			return e;
 			}
 

@@ -60,7 +60,7 @@ namespace DalviLin.Legacy.TreeData
 		/// Stores info such as Max and Lowest IDs, compression level and
 		/// user-available-comment-memo-field.
 		/// </summary>
-		private Header _header = null;
+		private Header _header = new Header();
 
 		/// <summary>
 		/// A handle to the db file that contains the data
@@ -210,7 +210,7 @@ namespace DalviLin.Legacy.TreeData
             BufferedStream key = new BufferedStream(IndexStream);
 			BinaryReader reader = new BinaryReader(IndexStream);
             
-			// When the index file is empty, no header is read and _header stays null.
+			// When the index file is empty, no header is read and _header keeps its defaults.
 			if (key.Length > 0)
 			{
 				// This file has data in it.  Read the key file.
@@ -517,7 +517,7 @@ namespace DalviLin.Legacy.TreeData
 			{
 				foreach(TreeLeaf item in items.Leaves)
 				{
-					bool u = item.replaceIfModified();
+					bool u = item.Update();
 					bool c = HasChanges(item.Items);
 
 					// This equals result || u || c. Both calls run for every leaf, so every

@@ -26,7 +26,7 @@ namespace DalviLin.Legacy.TreeData
 			// The collection type must have a constructor that takes a single object argument,
 			// which receives the owning leaf.
 			ConstructorInfo cInfo
-				= db._leavesType.GetConstructor(
+				= db.LeavesType.GetConstructor(
 					new Type[] { typeof(object) }
 				);
 			_leaves
@@ -35,7 +35,7 @@ namespace DalviLin.Legacy.TreeData
 			_leafInfo = leafInfo;
 			_data = new MemoryStream();
 			byte[] buf
-				= db.Read(
+				= db.ReadBytes(
 					_leafInfo._fileAddr, 
 					_leafInfo._initialSize
 				);
@@ -52,7 +52,7 @@ namespace DalviLin.Legacy.TreeData
         public TreeLeaf(TreeDB db, int recType, TreeLeaf parentLeaf)
         {
 			ConstructorInfo cInfo
-				= db._leavesType.GetConstructor(
+				= db.LeavesType.GetConstructor(
 					new Type[] { typeof(object) }
 				);
 			_leaves
@@ -65,7 +65,7 @@ namespace DalviLin.Legacy.TreeData
 			_reader = new BinaryReader( _data );
 			_writer = new BinaryWriter( _data );
 			_modified = true;
-			_leafInfo._id = db.AcquireLeafId();
+			_leafInfo._id = db.NextId();
 			if (parentLeaf != null)
 				parentLeaf.AddLeaf(this);
 			else
@@ -106,14 +106,14 @@ namespace DalviLin.Legacy.TreeData
 			if (_parent != null)
 				_parent.DeleteLeaf(this);
 			else
-				_dbInstance.Items._childLeaves.Remove(this);
+				_dbInstance.Items.Leaves.Remove(this);
 		}
 		void DeleteLeaf(TreeLeaf leaf)
 		{
-			if (_leaves._childLeaves.Contains(leaf))
+			if (_leaves.Leaves.Contains(leaf))
 			{
 				leaf._deleted = true;
-				_leaves._childLeaves.Remove(leaf);
+				_leaves.Leaves.Remove(leaf);
 			}
 		}
 
@@ -137,7 +137,7 @@ namespace DalviLin.Legacy.TreeData
 				}
 				//else try the "overwrite" approach and see if it works...
 				byte[] buf = _data.ToArray();
-				_dbInstance.Write(
+				_dbInstance.WriteBytes(
 					buf, 
 					buf.Length,
 					ref this.LeafInfo._fileAddr
