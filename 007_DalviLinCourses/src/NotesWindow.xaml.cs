@@ -54,7 +54,7 @@ namespace DalviLin.Courses
 
 		private void LoadMyNotes()
 		{
-			if(AlladorServer.Current.AlladorServerIsAccessible)
+			if(OrbisServer.Current.OrbisServerIsAccessible)
 			{
 				var loadCommand=new Command();
 				loadCommand.CommandType=CommandType.GETNOTE;
@@ -80,7 +80,7 @@ namespace DalviLin.Courses
 			// With no link href, nothing is loaded and LinkNoteBox stays disabled.
 			if(LinkHref.Length>0)
 			{
-				if(AlladorServer.Current.AlladorServerIsAccessible)
+				if(OrbisServer.Current.OrbisServerIsAccessible)
 				{
 					var loadCommand=new Command();
 					loadCommand.CommandType=CommandType.GETNOTE;

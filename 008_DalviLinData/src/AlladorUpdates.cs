@@ -152,7 +152,7 @@ namespace DalviLin.Data
 
 								if (!File.Exists(localPath) || CRC32.GetCRC(localPath) != Convert.ToUInt32(p.Value))
 								{
-									string orbisurl = AlladorServer.AlladorServerURL;
+									string orbisurl = OrbisServer.OrbisServerURL;
 									if (orbisurl.ToLower().EndsWith(@"allador.app")) orbisurl = orbisurl.Remove(orbisurl.LastIndexOf(@"Allador.GUI/Allador.app"));
 									string runtimefile = orbisurl + "Allador.Runtime/Download/" + p.Name;
 

@@ -90,13 +90,13 @@ namespace DalviLin.Data
                     {
                         // Failing early here still goes through the catch below, so the loaded
                         // commands are marked as failed rather than left pending.
-                        if (!AlladorServer.Current.AlladorServerIsAccessible)
+                        if (!OrbisServer.Current.OrbisServerIsAccessible)
                             throw new Exception("Internet connection is not available");
                         var sendRecv_package_buf = BinaryTransportEncoder.Encode(package);
                         BinaryTransportPackage recv_package_buf;
-                        lock (AlladorServer.Current.PortalService)
+                        lock (OrbisServer.Current.PortalService)
                         {
-                            recv_package_buf = AlladorServer.Current.PortalService.SendReceiveBinary(AlladorServer.Current.ServiceId, sendRecv_package_buf);
+                            recv_package_buf = OrbisServer.Current.PortalService.SendReceiveBinary(OrbisServer.Current.ServiceId, sendRecv_package_buf);
                         }
                         package = BinaryTransportEncoder.Decode(recv_package_buf);
                     }
@@ -133,7 +133,7 @@ namespace DalviLin.Data
                     if (canCloseClient)
                     {
                         GlobalCommon.Logger.Log("An error occured when connecting to portal: " + ex);
-                        AlladorServer.Current.ResetPortalConnection((User.Current != null) ? User.Current.ID : Guid.Empty);
+                        OrbisServer.Current.ResetPortalConnection((User.Current != null) ? User.Current.ID : Guid.Empty);
                     }
 
                     // Forgetting the sent IDs lets unanswered persisted commands be loaded again
@@ -601,7 +601,7 @@ namespace DalviLin.Data
         {
             // hide main window, set process exit flag, close client
             Application.Current.MainWindow.Hide();
-            AlladorServer.Reset();
+            OrbisServer.Reset();
             MessageBox.Show("Your offline content has been downloaded and your roster has been updated successfully. You may open these courses from the Launcher window. ", "Jalrevio", MessageBoxButtons.OK,
                    MessageBoxIcon.Information);
             ClientUI.ProcessExitRequested = true;

@@ -814,7 +814,7 @@ namespace DalviLin.Data
             List<Product> Products = new List<Product>();
 
             // if we have a connection to the server, find out which products the current administrator has 'active'
-            if ((DalviLin.WCF.AlladorServer.Current != null) && (DalviLin.WCF.AlladorServer.Current.AlladorServerIsAccessible))
+            if ((DalviLin.WCF.OrbisServer.Current != null) && (DalviLin.WCF.OrbisServer.Current.OrbisServerIsAccessible))
             {
                 Command com = new Command()
                 {
@@ -899,7 +899,7 @@ namespace DalviLin.Data
                     object[] rowdata = new object[columns.Count];
                     rowdata[0] = u;
 
-                    if ((DalviLin.WCF.AlladorServer.Current != null) && (DalviLin.WCF.AlladorServer.Current.AlladorServerIsAccessible))
+                    if ((DalviLin.WCF.OrbisServer.Current != null) && (DalviLin.WCF.OrbisServer.Current.OrbisServerIsAccessible))
                     {
                         Command com = new Command()
                         {
@@ -1011,7 +1011,7 @@ namespace DalviLin.Data
             List<Product> Products = new List<Product>();
 
             // if we have a connection to the server, find out which products the current administrator has 'active'
-            if ((DalviLin.WCF.AlladorServer.Current != null) && (DalviLin.WCF.AlladorServer.Current.AlladorServerIsAccessible))
+            if ((DalviLin.WCF.OrbisServer.Current != null) && (DalviLin.WCF.OrbisServer.Current.OrbisServerIsAccessible))
             {
                 Command com = new Command()
                 {
@@ -1092,7 +1092,7 @@ namespace DalviLin.Data
                     object[] rowdata = new object[columns.Count];
                     rowdata[0] = u;
 
-                    if ((DalviLin.WCF.AlladorServer.Current != null) && (DalviLin.WCF.AlladorServer.Current.AlladorServerIsAccessible))
+                    if ((DalviLin.WCF.OrbisServer.Current != null) && (DalviLin.WCF.OrbisServer.Current.OrbisServerIsAccessible))
                     {
                         Command com = new Command()
                         {

@@ -1,11 +1,11 @@
 [assembly: System.CLSCompliant(true)]
 [assembly: System.Reflection.AssemblyDescriptionAttribute("")]
 [assembly: System.Reflection.AssemblyTitleAttribute("DalviLin.WCF")]
-[assembly: System.Reflection.DefaultDependencyAttribute(System.Reflection.LoadHint.Always)]
+[assembly: System.Runtime.CompilerServices.DefaultDependencyAttribute(System.Runtime.CompilerServices.LoadHint.Always)]
 [assembly: System.Reflection.AssemblyProductAttribute("DalviLin.WCF.dll")]
 [assembly: System.Runtime.InteropServices.GuidAttribute("8BF7C2EE-EA19-4c38-BFCD-8EB26B6C8A44")]
 [assembly: System.Reflection.AssemblyCompanyAttribute("Solletro Orthopedics")]
-[assembly: System.Diagnostics.Obfuscation(Exclude=true)]
+[assembly: System.Reflection.Obfuscation(Exclude=true)]
 [assembly: System.Security.Permissions.PermissionSetAttribute(System.Security.Permissions.SecurityAction.RequestMinimum, Name="FullTrust")]
 [assembly: System.Security.SecurityTransparentAttribute()]
 [assembly: System.Security.SecurityRules(System.Security.SecurityRuleSet.Level2, SkipVerificationInFullTrust=true)]
@@ -74,6 +74,9 @@ namespace DalviLin.WCF
                     using (ZipOutputStream os = new ZipOutputStream(rms))
                     {
                         os.SetLevel(9);
+                        // The entry name is stored as given, as SharpZipLib did before it cleaned
+                        // names as paths (a name that is no legal path would throw there).
+                        os.NameTransform = null;
                         ZipEntry entry = new ZipEntry(T.U(53));
                         os.PutNextEntry(entry);
                         using (BinaryWriter bw = new BinaryWriter(os))

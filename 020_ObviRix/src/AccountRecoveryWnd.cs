@@ -99,15 +99,15 @@ namespace ObviRix
 
         private void LookupAccounts()
         {
-            AlladorServer.Current.ClearLastServerAccessCheck();
+            OrbisServer.Current.ClearLastServerAccessCheck();
             Logger.Log(ResourceStrings.GetString(36));
-            bool accessible = AlladorServer.Current.AlladorServerIsAccessible;
+            bool accessible = OrbisServer.Current.OrbisServerIsAccessible;
             if (accessible)
             {
                 Logger.Log(ResourceStrings.GetString(37));
                 try
                 {
-                    string[] accounts = AlladorServer.Current.PortalService.LookupUsersByEmail(AlladorServer.Current.ServiceId, EmailAddress);
+                    string[] accounts = OrbisServer.Current.PortalService.LookupUsersByEmail(OrbisServer.Current.ServiceId, EmailAddress);
                     Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() => ShowAccounts(accounts)));
                 }
                 catch (Exception ex)
@@ -193,15 +193,15 @@ namespace ObviRix
 
         private void SendTempPasswordEmail()
         {
-            AlladorServer.Current.ClearLastServerAccessCheck();
+            OrbisServer.Current.ClearLastServerAccessCheck();
             Logger.Log(ResourceStrings.GetString(43));
-            bool accessible = AlladorServer.Current.AlladorServerIsAccessible;
+            bool accessible = OrbisServer.Current.OrbisServerIsAccessible;
             if (accessible)
             {
                 Logger.Log(ResourceStrings.GetString(44));
                 try
                 {
-                    bool sent = AlladorServer.Current.PortalService.SendTempPasswordEmail(AlladorServer.Current.ServiceId, EmailAddress);
+                    bool sent = OrbisServer.Current.PortalService.SendTempPasswordEmail(OrbisServer.Current.ServiceId, EmailAddress);
                     Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() => ShowEmailResult(sent)));
                 }
                 catch (Exception ex)
@@ -278,16 +278,16 @@ namespace ObviRix
 
         private void LoadSecurityQuestions()
         {
-            AlladorServer.Current.ClearLastServerAccessCheck();
+            OrbisServer.Current.ClearLastServerAccessCheck();
             Logger.Log(ResourceStrings.GetString(48));
-            bool accessible = AlladorServer.Current.AlladorServerIsAccessible;
+            bool accessible = OrbisServer.Current.OrbisServerIsAccessible;
             if (accessible)
             {
                 Logger.Log(ResourceStrings.GetString(49));
                 try
                 {
-                    PortalServiceV3Client portalService = AlladorServer.Current.PortalService;
-                    Guid serviceId = AlladorServer.Current.ServiceId;
+                    PortalServiceV3Client portalService = OrbisServer.Current.PortalService;
+                    Guid serviceId = OrbisServer.Current.ServiceId;
                     Command command = new Command();
                     command.CommandType = CommandType.GetSecurityQuestionList;
                     Command response = portalService.PerformCommand(serviceId, command);
@@ -392,9 +392,9 @@ namespace ObviRix
 
         private void RequestAccountQuestions()
         {
-            AlladorServer.Current.ClearLastServerAccessCheck();
+            OrbisServer.Current.ClearLastServerAccessCheck();
             Logger.Log(ResourceStrings.GetString(53));
-            bool accessible = AlladorServer.Current.AlladorServerIsAccessible;
+            bool accessible = OrbisServer.Current.OrbisServerIsAccessible;
             if (accessible)
             {
                 Logger.Log(ResourceStrings.GetString(54));
@@ -405,7 +405,7 @@ namespace ObviRix
                     // The account ID is sent under the parameter name that ApplyAccountQuestions
                     // later reads back for its match check.
                     command.SetParamByName(ResourceStrings.GetString(4), SelectedAccountId.ToString());
-                    Command response = AlladorServer.Current.PortalService.PerformCommand(AlladorServer.Current.ServiceId, command);
+                    Command response = OrbisServer.Current.PortalService.PerformCommand(OrbisServer.Current.ServiceId, command);
                     Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() => ApplyAccountQuestions(response)));
                 }
                 catch (Exception ex)
@@ -524,7 +524,7 @@ namespace ObviRix
 
         private void Authenticate()
         {
-            AuthenticationResultV3 authResult = AlladorServer.Current.PortalService.AuthenticateWithSecurityQuestions(AlladorServer.Current.ServiceId, SelectedAccountId, AnswerHash1, AnswerHash2, AnswerHash3);
+            AuthenticationResultV3 authResult = OrbisServer.Current.PortalService.AuthenticateWithSecurityQuestions(OrbisServer.Current.ServiceId, SelectedAccountId, AnswerHash1, AnswerHash2, AnswerHash3);
             Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() => ApplyAuthResult(authResult)));
         }
 

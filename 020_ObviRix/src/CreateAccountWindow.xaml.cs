@@ -124,12 +124,12 @@ namespace ObviRix
 			string userMessage = "Account creation failed for unknown reason.  You might try renretec.com if the problem persists.";
 			string creationMessage2 = login;
 
-			if (AlladorServer.Current.AlladorServerIsAccessible)
+			if (OrbisServer.Current.OrbisServerIsAccessible)
 			{
 				try
 				{
-					userMessage = AlladorServer.Current.PortalService.CreateAccount(
-						AlladorServer.Current.ServiceId,
+					userMessage = OrbisServer.Current.PortalService.CreateAccount(
+						OrbisServer.Current.ServiceId,
 						new NameValue[] {
                         new NameValue ("Machine ID", MachineID.Current),
                         new NameValue ("Login", actCode),

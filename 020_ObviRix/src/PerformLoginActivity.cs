@@ -150,17 +150,17 @@ namespace ObviRix
             GlobalCommon.Logger.Log("D:  Executing PerformLoginActivity.");
             try
             {
-                DalviLin.WCF.AlladorServer.Current.ClearLastServerAccessCheck();
+                DalviLin.WCF.OrbisServer.Current.ClearLastServerAccessCheck();
                 GlobalCommon.Logger.Log("D:  Activity Verifying Allador Server Accessible.");
-                bool online = DalviLin.WCF.AlladorServer.Current.AlladorServerIsAccessible;
+                bool online = DalviLin.WCF.OrbisServer.Current.OrbisServerIsAccessible;
                 if (online)
                 {
                     GlobalCommon.Logger.Log("D:  Server is accessible.");
                     GlobalCommon.Logger.Log("D:  Activity Trying Online Login.");
                     try
                     {
-                        var result = AlladorServer.Current.PortalService.Authenticate(AlladorServer.Current.ServiceId, _parameter.Login, _parameter.PasswordHash);
-                        AlladorServer.SetServerTimeOffset(result.ServerDateTime);
+                        var result = OrbisServer.Current.PortalService.Authenticate(OrbisServer.Current.ServiceId, _parameter.Login, _parameter.PasswordHash);
+                        OrbisServer.SetServerTimeOffset(result.ServerDateTime);
                         DataClientQueue.AddDisabledCommandType(DalviLin.WCF.PortalService.CommandType.MachineCheck);
                         GlobalCommon.Logger.Log("D:  Online Authentication Result:  Authenticated = ");
                         if (result.User == null)
@@ -234,7 +234,7 @@ namespace ObviRix
                     }
                     else
                     {
-                        DalviLin.WCF.AlladorServer.Current.ResetPortalConnection(user.ID);
+                        DalviLin.WCF.OrbisServer.Current.ResetPortalConnection(user.ID);
                         CompleteLogin(user, false, false, false, 0);
                     }
                 }

@@ -23,7 +23,7 @@ namespace ObviRix
 				   if (string.IsNullOrEmpty(result))
 				   {
 					   bool isRelease = !Debug.IsEnabled && !System.Diagnostics.Debugger.IsAttached;
-					   if (!_windows_login_attempted && string.Compare(Environment.UserDomainName, "SAMPLEDOMAIN", true) == 0 && isRelease && AlladorServer.Current != null && AlladorServer.Current.AlladorServerIsAccessible)
+					   if (!_windows_login_attempted && string.Compare(Environment.UserDomainName, "SAMPLEDOMAIN", true) == 0 && isRelease && OrbisServer.Current != null && OrbisServer.Current.OrbisServerIsAccessible)
 					   {
 						   _windows_login_attempted = true;
 						   Workflow.StartActivity(typeof(PerformLoginActivity),
@@ -52,7 +52,7 @@ namespace ObviRix
 				delegate
 				{
 					var login = (string)RuntimeData.GetData("NextActivityUser");
-					var result = AlladorServer.Current.PortalService.Authenticate(AlladorServer.Current.ServiceId, login, StringUtils.GeneratePasswordHashString("AUTO_LOGIN_PASSWORD"));
+					var result = OrbisServer.Current.PortalService.Authenticate(OrbisServer.Current.ServiceId, login, StringUtils.GeneratePasswordHashString("AUTO_LOGIN_PASSWORD"));
 					if (result.User != null)
 					{
 						var user = PortalObjectConverter.ToUser(result.User, null);

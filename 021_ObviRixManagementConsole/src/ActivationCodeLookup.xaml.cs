@@ -78,11 +78,11 @@ namespace ObviRix.ManagementConsole
 
 		void SendToServer()
 		{
-			if (AlladorServer.Current != null && AlladorServer.Current.AlladorServerIsAccessible && AlladorServer.Current.PortalService != null)
+			if (OrbisServer.Current != null && OrbisServer.Current.OrbisServerIsAccessible && OrbisServer.Current.PortalService != null)
 			{
-				lock (AlladorServer.Current.PortalService)
+				lock (OrbisServer.Current.PortalService)
 				{
-					this.response = AlladorServer.Current.PortalService.ActivationCodeLookup(AlladorServer.Current.ServiceId, this.serial);
+					this.response = OrbisServer.Current.PortalService.ActivationCodeLookup(OrbisServer.Current.ServiceId, this.serial);
 				}
 			}
 		}

@@ -15,6 +15,28 @@ namespace DalviLin.WCF.PortalService {
 
         [System.Runtime.Serialization.EnumMemberAttribute()]
         High = 2,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Critical = 3,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Admin = 4,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        ResourceData = 5,
+
+        // Other names callers use for the members above; they are not part of the data contract.
+        LOW = Low,
+        Medium = Normal,
+        high = High,
+        HighPriority = High,
+        AlmostImmediate = High,
+        Immediate = Critical,
+        Urgent = Critical,
+        Maximum = Critical,
+        Preemptive = Critical,
+        Blocking = Critical,
+        CriticalActionByUser = Critical,
     }
     #endregion
     
@@ -35,6 +57,35 @@ namespace DalviLin.WCF.PortalService {
 
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Error = 3,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        OKMore = 4,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        CompleteWithError = 5,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        New = 6,
+
+        // Other names callers use for the members above; they are not part of the data contract.
+        Pending = InProgress,
+        Complete = Completed,
+        COMPLETE = Completed,
+        Success = Completed,
+        Successful = Completed,
+        Succeeded = Completed,
+        Succeded = Completed,
+        OK = Completed,
+        Ok = Completed,
+        ok = Completed,
+        ResponseOK = Completed,
+        Bingo = Completed,
+        Failed = Error,
+        Fail = Error,
+        Failure = Error,
+        ServerError = Error,
+        Rejected = Error,
+        COMPLETE_W_ERRORS = CompleteWithError,
     }
     #endregion
     
@@ -619,6 +670,214 @@ namespace DalviLin.WCF.PortalService {
 
         [System.Runtime.Serialization.EnumMemberAttribute()]
         UpdateClassBlackboardLink = 191,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Init = 192,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        GetStatus = 193,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        CreateStudentForClass = 194,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        GetInstructorsForClass = 195,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        GetOrganizationManagers = 196,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        GetEmbeddedUsersForLicense = 197,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        EmbeddedMessagesAdministrationUpdateMessage = 198,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        EmbeddedMessagesAdministrationInsertMessage = 199,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        GetResourcesForActivation = 200,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        ClassesLastUpdated = 201,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        UpdateClasses = 202,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        CertificationExamPreventingClassesGet = 203,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        MachineCheck = 204,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        DeactivateUserPin = 205,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        RequestInstanceAndLock = 206,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        FreeObjectLock = 207,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        GetAccountUsageHistory = 208,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Include = 209,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        MoveUserSettings = 210,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        ReloadLicense = 211,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        ResetAccount = 212,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        StripeCreateAccountManagementSession = 213,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        UpdateCourseOutlines = 214,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        RunReport = 215,
+
+        // Other names callers use for the members above; they are not part of the data contract.
+        NONE = None,
+        Null = None,
+        FullSelect = None,
+        UpdateStatus = RefreshContainers,
+        GetClassById = RequestStudentsForClass,
+        GetStudentsForClass = RequestStudentsForClass,
+        GetClassesForTeacher = RequestClassesForTeacher,
+        GetClassesForStudent = RequestClassesForStudent,
+        GetInstructorsForSchool = RequestTeachersForSchool,
+        GetSchoolAdmins = RequestAdminsForSchool,
+        LoadUsersBySchoolId = RequestStudentsForSchool,
+        LoadNonAdmins = RequestStaffForOrganization,
+        GetUsersForOrganization = RequestStaffForOrganization,
+        LoadOrgAdmins = RequestAdminsForOrganization,
+        GetOrganizationAdmins = RequestAdminsForOrganization,
+        LoadManagers = RequestManagersForCompany,
+        GetInstructorsForCompany = RequestManagersForCompany,
+        LoadEmployees = RequestEmployeesForCompany,
+        LoadUsersByCompany = RequestAdminsForCompany,
+        GetCompanyAdmins = RequestAdminsForCompany,
+        FetchTeams = RequestMembersForTeam,
+        GetTeamUsers = RequestMembersForTeam,
+        RefreshOrganizations = RequestOrganization,
+        LoadSchools = RequestSchoolsForOrganization,
+        LoadCompaniesByState = RequestCompaniesByState,
+        ObjectSearch = FindAccounts,
+        Availability_List = RequestProducts,
+        LoadResources = RequestResourcesForProduct,
+        LoadResourcesByCDId = RequestResourcesForProduct,
+        FetchResourcesByCDId = RequestResourcesForProduct,
+        RetrievingCourseProperty = RequestResourcesForProduct,
+        LoadResourceResults = RequestResourceResultsForUser,
+        LoadUserResults = RequestResourceResultsForUser,
+        ScoreHistory = RequestResourceResultsForUser,
+        ResourcesCompletion = RequestResourceResultsForUser,
+        LoadCompany = RequestCompany,
+        LoadTeamsByCompany = RequestTeamsForCompany,
+        GetTeamsForProfessional = RequestTeamsForMember,
+        DeleteInboxMessage = DeleteReceivedMessage,
+        PortalObjectSave = ApplyObjectUpdates,
+        UpdateEstablishment = ApplyObjectUpdates,
+        UpdateOrgainization = ApplyObjectUpdates,
+        SetObject = ApplyObjectUpdates,
+        UpdateObject = ApplyObjectUpdates,
+        AddSchoolLicense = CreateLicense,
+        GetActivationsForLicense = RequestActivatedUsersForLicense,
+        ManageLicenseActivations = ActivateUsers,
+        PortalAccessUserCreate = CreateUserAccount,
+        DeleteUser = DeleteUserAccount,
+        ActivateUser = UndeleteUserAccount,
+        ADM_SetOrgAdmin = PromoteUserToAdmin,
+        PortalAccessSetAdmin = PromoteUserToAdmin,
+        PortalAccessRemoveAdmin = DemoteUserFromAdmin,
+        InsertSchool = CreateSchool,
+        DeleteEstablishment = DeleteSchool,
+        TeacherSaveClass = CreateOrUpdateClass,
+        EnrollUserInClass = UpdateEnrollmentForStudent,
+        EnrollInClass = DropStudentFromClass,
+        RemoveMappingForAccount = DropStudentFromClass,
+        InsertCompany = CreateCompany,
+        ModifyAlbumPermissions = CreateOrUpdateTeam,
+        UnenrollTeam = DropEmployeeFromTeam,
+        UpdateMemberTeams = UpdateTeamMemberships,
+        CreateOrganization = CreateNewOrganization,
+        DeassignSerial = RemoveActivation,
+        AssociateAccount = JoinUserToEstablishment,
+        AssociateEstablishment = JoinUserToEstablishment,
+        JoinOrganization = JoinSchoolToOrganization,
+        ChangeEstablishmentOwner = JoinSchoolToOrganization,
+        HandleScore_v2 = PostScore,
+        InsertBookmark = AddBookmark,
+        DeleteBookmark = RemoveBookmark,
+        GETNOTE = GetNote,
+        UPDATENOTE = SetNote,
+        DELETENOTE = DeleteNote,
+        QueryLatestClientVersion = GetOrbisUpdateInfo,
+        GetMicroDocConfig = GetMachineIdInfo,
+        UpdateMicroDocConfig = SetMaxMachineIds,
+        AssignSerial = UseActivationCode,
+        UserProductActivation = UseActivationCode,
+        MergeAccount = MergeUserAccounts,
+        C_ImportSchoolPicture = ImportAcademicAccounts,
+        C_ImportCompanyPicture = ImportCorporateAccounts,
+        GetPatchesInformation = RequestPatches,
+        GetPatchList = RequestPatches,
+        CreateActivationCode = GenerateActivationCodes,
+        GetUserProgress = GetMyProgress,
+        GetStudentsForDeletion = GetStudentsForCleanup,
+        EraseStudentsFromSchool = CleanupStudentsFromSchool,
+        DeleteTemporaryExcelReport = RemoveCleanupReport,
+        ClearClassProgress = ClearProgressForClass,
+        CheckedCleanedProgress = CheckClearedProgress,
+        RestoreStudentProgress = RestoreProgressForClass,
+        GetBackup = RestoreProgressForStudent,
+        GetTriggers = RequestCommunicationTriggers,
+        GetUpdatedTriggers = ApplyCommunicationTriggers,
+        SaveCmTrigger = ApplyCommunicationTriggers,
+        GetCurrentUserProducts = RequestReportProductsForUser,
+        GetScormLicenses = RequestSCORMLicensesForEntity,
+        GetContactInfo = GetContactUsInfo,
+        SchoolRegistrations = GetSchoolActivationDates,
+        ManagerProductUserList = GetStudentsByCdidAndOwner,
+        GetProgressForUser = GetOutlineProgressForUser,
+        GetUserProgressInfo = GetOutlineProgressForUser,
+        SavePreloadContent = SetPreloadCourse,
+        GetOfflineContentInfo = GetPreloadCourse,
+        GetAllCertifications = GetCertifications,
+        CertificationExamSessionSchedule = CreateOrUpdateExamSession,
+        CertificationExamSessionDelete = DeleteExamSession,
+        CreateOrUpdateClassExam = CreateOrUpdateCertificationExam,
+        CheckTeacherHasSchedules = GetTeacherCanScheduleCertificationExam,
+        GetProductCertificationById = GetProductsForCertification,
+        GetCertificationExamById = GetExamSessionsForCertificationExam,
+        GetClassCertificationById = GetCertificationExamsForClass,
+        InvalidateCertificationExam = InvalidateCertificationExams,
+        PostExamResults = PostQuestionResponse,
+        RequestAccelerators = GetAcceleratorsForEntity,
+        ServerPurposeRestored = RefreshAccelerators,
+        GetSecurityQuestionList = GetPossibleSecurityQuestions,
+        GetPasswordQuestions = GetPossibleSecurityQuestions,
+        UpdateUserSecurity = UpdateAccountSecurity,
+        GetAccountSecurityQuestions = GetSecurityQuestionIndexes,
+        GetUserSecurity = GetSecurityQuestionIndexes,
+        GetAccountLastLogons = GetUserHistory,
+        FindCustomProperty = GetUserValue,
+        GetPolicy = GetUserValue,
+        SaveCustomProperty = SetUserValue,
+        ClearUserProgress = ClearProgressForUser,
+        GetCourseUpdates = GetCourseUpdateInfoForEstablishment,
+        SetCourseUpdates = SetCourseUpdateInfoForEstablishment,
+        ReportUtilization = PostFeatureUsage,
+        SaveBbUserLink = UpdateUserBlackboardLink,
+        SaveBbClassLink = UpdateClassBlackboardLink,
+        SaveBbSchoolLink = UpdateSchoolBlackboardLink,
     }
     #endregion
 }

@@ -199,5 +199,33 @@ namespace DalviLin.WCF.PortalService {
         
         [global::System.Runtime.Serialization.EnumMemberAttribute()]
         ExamForm = 32,
+        
+        [global::System.Runtime.Serialization.EnumMemberAttribute()]
+        LicenseContent = 33,
+        
+        [global::System.Runtime.Serialization.EnumMemberAttribute()]
+        LicenseUser = 34,
+        
+        [global::System.Runtime.Serialization.EnumMemberAttribute()]
+        LicenseProduct = 35,
+        
+        [global::System.Runtime.Serialization.EnumMemberAttribute()]
+        Package = 36,
+        
+        [global::System.Runtime.Serialization.EnumMemberAttribute()]
+        PackageContent = 37,
+        
+        [global::System.Runtime.Serialization.EnumMemberAttribute()]
+        RosterItem = 38,
+        
+        [global::System.Runtime.Serialization.EnumMemberAttribute()]
+        TimeSpentOnResource = 39,
+        
+        [global::System.Runtime.Serialization.EnumMemberAttribute()]
+        DemoAccount = 40,
+
+        // Other names callers use for the members above; they are not part of the data contract.
+        Popup = PopupHtmlText,
+        ScormLicense = SCORMLicense,
     }
 }

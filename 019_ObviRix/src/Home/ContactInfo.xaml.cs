@@ -16,7 +16,7 @@ namespace ObviRix.Home {
 			// Don't try connecting if we aren't logged in.
 			if (User.Current != null) {
 				// Check the server to see if it's online and get the contact info.
-				if (AlladorServer.Current.AlladorServerIsAccessible) {
+				if (OrbisServer.Current.OrbisServerIsAccessible) {
                     Command cmd = new Command();
                     cmd.CommandType = CommandType.GetContactInfo;
                     cmd.SetParamByName("CustomerId", User.Current.CustomerId);
@@ -32,7 +32,7 @@ namespace ObviRix.Home {
 							}
 						}); // end of anonymous delegate called by Dispatcher.BeginInvoke
 					}); // end of anonymous delegate called by DataClientQueue.Add
-				} // end of AlladorServerIsAccessible
+				} // end of OrbisServerIsAccessible
 				else { // Check the settings to see if we have an old version saved.
 					string xaml = Settings.Current.GetSetting("ContactInfo.XamlString." + User.Current.CustomerId);
 					if (!string.IsNullOrEmpty(xaml))

@@ -19,7 +19,7 @@ namespace ObviRix.Home {
 			ClientUI.MainWindow.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
 				(ThreadStart)delegate() {
 					// Show the current progress if portal is available.
-					if (AlladorServer.Current.AlladorServerIsAccessible) {
+					if (OrbisServer.Current.OrbisServerIsAccessible) {
 						MyProgressWnd mpw = new MyProgressWnd(User.Current);
 						mpw.ShowDialog();
 					}
