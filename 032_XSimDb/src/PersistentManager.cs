@@ -1542,8 +1542,8 @@ namespace XSimDb
 			{
 				try
 				{
-					// Fields are read and written through the declaring type's GetFieldValue and
-					// SetFieldValue methods rather than FieldInfo. Any failure returns null.
+					// Fields are read and written through the type's GetFieldValue/SetFieldValue
+					// methods rather than FieldInfo. Any failure returns null.
 					MethodInfo mi = fi.DeclaringType.GetMethod("GetFieldValue", BindingFlags.Instance | BindingFlags.Public);
 					return mi.Invoke(instance, new object[] { fi });
 				}
