@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
-using Lorlaria.Data;
+using DalviLin.ExamEngine;
 using XSimDb;
 using Path=System.IO.Path;
 

@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using System.Windows.Controls;
 using System.Xml;
-using Lorlaria.Data;
+using DalviLin.ExamEngine;
 using XSimDb;
 
 namespace Lorlaria.Data
