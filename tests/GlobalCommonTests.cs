@@ -8,6 +8,12 @@ using Xunit;
 
 namespace DalviLin.Tests
 {
+	// The logger is process-wide: its test runs alone, after the others.
+	[CollectionDefinition("Logger", DisableParallelization = true)]
+	public class LoggerCollection
+	{
+	}
+
 	public class GlobalCommonTests
 	{
 		[Fact]
@@ -80,6 +86,11 @@ namespace DalviLin.Tests
 			File.Delete(f);
 		}
 
+	}
+
+	[Collection("Logger")]
+	public class LoggerTests
+	{
 		class ListLog : ILogProvider
 		{
 			public List<string> Lines = new List<string>();
