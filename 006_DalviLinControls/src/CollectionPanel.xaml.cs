@@ -42,7 +42,7 @@ namespace DalviLin.Controls
 			this.ItemPanelType=panelType;
 			// This interface check decides which panel constructor is used and whether panels are
 			// suspended during scroll bar drags.
-			this.IsDataPanel=(panelType.GetInterface(StringResolver.GetString(2))!=null);
+			this.IsDataPanel=(panelType.GetInterface(T.U(2))!=null);
 			this.ItemSource.RequestItemsStarted+=this.UpdateProgress_Started;
 			this.ItemSource.UpdateProgressChanged+=this.UpdateProgress_Changed;
 			this.ItemSource.RequestItemsCompleted+=this.RequestItem_Stopped;
@@ -206,13 +206,13 @@ namespace DalviLin.Controls
 
 		private void UpdateProgress_Started()
 		{
-			this.StatusText.Text=StringResolver.GetString(7);
+			this.StatusText.Text=T.U(7);
 		}
 
 		private void UpdateProgress_Changed(object sender,ProgressArgs eventArgs)
 		{
 			// Progress is a fraction, shown as a whole percent: 0.456 shows 45.
-			this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal,new System.Threading.ThreadStart(()=>this.StatusText.Text=string.Format(StringResolver.GetString(1),(int)(eventArgs.UpdateProgress*100f))));
+			this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal,new System.Threading.ThreadStart(()=>this.StatusText.Text=string.Format(T.U(1),(int)(eventArgs.UpdateProgress*100f))));
 		}
 
 		private void RequestItem_Stopped(object sender,EventArgs eventArgs)
@@ -397,9 +397,9 @@ namespace DalviLin.Controls
 						{
 							// The last argument is an empty suffix when the count is 1.
 							if(matchCount!=totalItemCount)
-								this.StatusText.Text=string.Format(StringResolver.GetString(5),matchCount,totalItemCount,(totalItemCount==1?"":StringResolver.GetString(4)));
+								this.StatusText.Text=string.Format(T.U(5),matchCount,totalItemCount,(totalItemCount==1?"":T.U(4)));
 							else
-								this.StatusText.Text=string.Format(StringResolver.GetString(3),matchCount,(matchCount==1?"":StringResolver.GetString(4)));
+								this.StatusText.Text=string.Format(T.U(3),matchCount,(matchCount==1?"":T.U(4)));
 						}
 						//else use the status set in UpdateProgress_Changed(..)
 					}

@@ -55,11 +55,11 @@ namespace DalviLin.Controls.DateControls
                     DateTime date = this.DateValue;
 					this.DateValue = value;
 					this.OnPropertyChanged("Date");
-                    // "Month" is raised when the CheckIsSameMonth result flips, and that result is
-                    // also what IsToday returns.
+                    // "IsToday" is raised when the CheckIsSameMonth result flips, since that result
+                    // is what IsToday returns.
                     if (!(this.CheckIsSameMonth(date) == this.CheckIsSameMonth(this.DateValue)))
                     {
-						this.OnPropertyChanged("Month");
+						this.OnPropertyChanged("IsToday");
                     }
                     // IsWeekend has no setter, so its change notice is raised here, only when the
                     // Saturday/Sunday status actually differs.

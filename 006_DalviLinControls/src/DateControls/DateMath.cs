@@ -61,5 +61,25 @@ namespace DalviLin.Controls.DateControls
             // every date fail.
             return GetDayDifference(dt, start) >= 0 && GetDayDifference(dt, end) <= 0;
         }
+
+        /// <summary>
+        /// Keeps a date within a range: a date before start gives start, one after end gives end.
+        /// </summary>
+        /// <param name="dt">DateTime to keep in range.</param>
+        /// <param name="start">Start DateTime.</param>
+        /// <param name="end">End DateTime.</param>
+        /// <returns>The date itself when it lies in the range, else the nearer end.</returns>
+        internal static System.DateTime Clamp(
+            System.DateTime dt,
+            System.DateTime start,
+            System.DateTime end)
+        {
+            if (IsDateInRange(dt, start, end))
+            {
+                return dt;
+            }
+
+            return GetDayDifference(dt, start) < 0 ? start : end;
+        }
     }
 }

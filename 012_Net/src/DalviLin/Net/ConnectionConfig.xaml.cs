@@ -20,8 +20,8 @@ namespace DalviLin.Net
         {
             InitializeComponent();
 
-			Type getImageDataFileT = Type.GetType("DalviLin.Runtime.ImageLoader");
-			MethodInfo GetImageMethod = getImageDataFileT.GetMethod("GetImage", BindingFlags.Public | BindingFlags.Static);
+			Type getImageDataFileT = Type.GetType("DalviLin.Controls.WindowUtils, DalviLin.Controls");
+			MethodInfo GetImageMethod = getImageDataFileT.GetMethod("FixBorderlessWindow", BindingFlags.Public | BindingFlags.Static);
 
 			GetImageMethod.Invoke(null, new object[] { this, 28, false, null, null, LogoImage });
 
