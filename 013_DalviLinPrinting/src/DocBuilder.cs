@@ -274,12 +274,14 @@ namespace DalviLin.Printing
 
 				}
 
-				// The first finished pass counts MaximumCopies and later ones count 1 each. While
-				// the count is below Copies, the document restarts from page 1 in the same job.
+				// The first finished pass counts MaximumCopies, at least 1, and later ones count 1
+				// each; a printer that reports none (Mono without printers) would otherwise restart
+				// forever. While the count is below Copies, the document restarts from page 1 in the
+				// same job.
 				if (ev.HasMorePages == false)
 				{
 					if (this._copiesPrinted == 0)
-						this._copiesPrinted += ev.PageSettings.PrinterSettings.MaximumCopies;
+						this._copiesPrinted += Math.Max(1, ev.PageSettings.PrinterSettings.MaximumCopies);
 					else
 						this._copiesPrinted++;
 					if (this._copiesPrinted < ev.PageSettings.PrinterSettings.Copies)

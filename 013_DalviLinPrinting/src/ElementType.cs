@@ -18,6 +18,11 @@ namespace DalviLin.Printing
         /// <summary>
         /// Column break, to break columns.
         /// </summary>
-        ColumnBreak
+        ColumnBreak,
+
+        /// <summary>
+        /// Box of elements, a.k.a. nested <see cref="BoxContainer"/>.
+        /// </summary>
+        BoxContainer
     }
 }

@@ -39,20 +39,25 @@ namespace DalviLin.Printing
         Duplex = Duplex.Simplex,
         PrintFileName = _pdfName
       };
-      int resX;
-      int resY;
+      int resX = 96;
+      int resY = 96;
       // The desktop DPI becomes the page resolution, so one layout unit equals one screen pixel.
-      IntPtr desktopWindowDC = GetDesktopWindow();
-      IntPtr dc = GetDC(desktopWindowDC);
-      try
+      // Off Windows (Mono) there is no desktop DC to ask, and the 96 DPI that GDI+ measures with
+      // stays.
+      if (Environment.OSVersion.Platform == PlatformID.Win32NT)
       {
-        resX = GetDeviceCaps(dc, LOGPIXELSX);
-        resY = GetDeviceCaps(dc, LOGPIXELSY);
-      }
-      finally
-      {
-        // Released in finally so the desktop DC is returned even if a query throws.
-        ReleaseDC(desktopWindowDC, dc);
+        IntPtr desktopWindowDC = GetDesktopWindow();
+        IntPtr dc = GetDC(desktopWindowDC);
+        try
+        {
+          resX = GetDeviceCaps(dc, LOGPIXELSX);
+          resY = GetDeviceCaps(dc, LOGPIXELSY);
+        }
+        finally
+        {
+          // Released in finally so the desktop DC is returned even if a query throws.
+          ReleaseDC(desktopWindowDC, dc);
+        }
       }
 
       _defaultPageSettings = new PageSettingsAdapter(_printerSettings);
@@ -69,9 +74,9 @@ namespace DalviLin.Printing
       _defaultPageSettings.PaperSize = new PaperSize("9x11", 850, 1100);
 
       // Clears a private field of PrinterSettings through reflection; this depends on framework
-      // internals and throws if the field is absent.
+      // internals and is skipped where the field is absent (Mono has none of that name).
       FieldInfo fieldInfo = typeof(PrinterSettings).GetField("installedPrinters", BindingFlags.NonPublic | BindingFlags.Instance);
-      fieldInfo.SetValue(_printerSettings, null);
+      fieldInfo?.SetValue(_printerSettings, null);
     }
     public override PageSettingsAdapter DefaultPageSettings
     {
@@ -93,9 +98,10 @@ namespace DalviLin.Printing
     {
       PrintEventArgs printEventArgs = new PrintEventArgs();
       // PrintEventArgs has no public setter for the action, so reflection marks the job as
-      // print-to-file for the BeginPrint handler.
+      // print-to-file for the BeginPrint handler, where the framework has that field (Mono's has
+      // another name).
       FieldInfo fieldInfo = typeof(PrintEventArgs).GetField("printAction", BindingFlags.NonPublic | BindingFlags.Instance);
-      fieldInfo.SetValue(printEventArgs, PrintAction.PrintToFile);
+      fieldInfo?.SetValue(printEventArgs, PrintAction.PrintToFile);
       this.Document_BeginPrint(this, printEventArgs);
       if (!printEventArgs.Cancel)
       {

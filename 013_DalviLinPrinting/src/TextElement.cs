@@ -5,13 +5,6 @@ using System.Windows.Forms;
 
 namespace DalviLin.Printing
 {
-	public enum Alignment
-	{
-		Left,
-		Center,
-		Right
-	}
-
 	/// <summary>
 	/// Single text block that always prints in one go, optionally vertical and clamped between
 	/// MinWidth and MaxWidth.
