@@ -9,13 +9,9 @@ using System.Text.RegularExpressions;
 
 using FTPLib;
 
-using ValroDex.Client.WPFUtil;
-using ValroDex.DataCache;
-using ValroDex.Util;
+using GlobalCommon.IO;
 
 using ICSharpCode.SharpZipLib.Zip;
-
-using Orbis.Content;
 
 namespace Allador.Util
 {
@@ -977,7 +973,7 @@ namespace Allador.Util
 		static void FtpRemoveVersioningPath(IList paths)
 		{
 			for (int i = 0; i < paths.Count; i++)
-				paths[i] = ExtractFolderRegex.Match((string)paths[i]).Groups[1].Value;
+				paths[i] = ExtractFolderRegex.Match((string)paths[i]).Groups[2].Value;
 		}
 		
 		/// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using GlobalCommon;
+using GlobalCommon.IO;
 
 namespace Allador.Util
 {
@@ -10,6 +11,7 @@ namespace Allador.Util
 		public readonly uint CRC;
 		public readonly DateTime TimeStamp;
 		public readonly long FileSize;
+		public const string MetadataExtension = AlladorFileExtension.Metadata;
 
 		private FileMetadata(uint crc, DateTime timeStamp, long fileSize)
 		{

@@ -120,7 +120,7 @@ namespace Allador.Util
 		/// <summary>
 		/// Map network drive
 		/// </summary>
-		public static void MapDrive(string driveLetter, string shareName, string username, string password)
+		public static void MapDrive(string driveLetter, string shareName, string username = null, string password = null)
 		{
 			NETRESOURCE nr = new NETRESOURCE();
 

@@ -95,7 +95,7 @@ namespace Allador.Util
         {
             // Create the new task
             lock ( db )
-                db.ExecuteNonQuery( string.Format( "INSERT INTO \"Task\" (\"TaskId\",\"Command\",\"Parameters\",\"Time\") VALUES('{0}','{1}','{2}',{3})", taskId, command == null ? null : command.Replace( "'", "''" ), parameters.Replace( "'", "''" ), TimeStamp.Encode( DateTime.Now ) ) );
+                db.ExecuteNonQuery( string.Format( "INSERT INTO \"Task\" (\"TaskId\",\"Command\",\"Parameters\",\"Time\") VALUES('{0}','{1}','{2}','{3}')", taskId, command == null ? null : command.Replace( "'", "''" ), parameters.Replace( "'", "''" ), TimeStamp.Encode( DateTime.Now ) ) );
 
             // Signal the event in case there's a monitor on the other end that is waiting
             newTaskEvent.Set();

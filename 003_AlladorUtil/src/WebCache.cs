@@ -212,12 +212,12 @@ namespace Allador.Util
                 try
                 {
                     db.ExecuteNonQuery( string.Format(
-                        "REPLACE INTO \"File\" ( FilePath, FileGroup, LastAccessed, Size ) VALUES ( '{0}', '{1}', {2}, {3} )",
+                        "REPLACE INTO \"File\" ( FilePath, FileGroup, LastAccessed, Size ) VALUES ( '{0}', '{1}', '{2}', {3} )",
                         filePath.Replace( "'", "''" ), fileGroup, TimeStamp.Encode( DateTime.Now ), fileSize
                     ) );
                     // Guid.Empty means ungrouped and gets no FileGroup row.
                     if ( fileGroup != Guid.Empty )
-                        db.ExecuteNonQuery( string.Format( "REPLACE INTO \"FileGroup\" (\"FileGroup\",\"LastAccessed\") VALUES ( '{0}', {1} )", fileGroup, TimeStamp.Encode( DateTime.Now ) ) );
+                        db.ExecuteNonQuery( string.Format( "REPLACE INTO \"FileGroup\" (\"FileGroup\",\"LastAccessed\") VALUES ( '{0}', '{1}' )", fileGroup, TimeStamp.Encode( DateTime.Now ) ) );
                 }
                 finally
                 {

@@ -8,6 +8,7 @@ using System.Threading;
 using ICSharpCode.SharpZipLib.Zip; 
 using System.Collections; 
 using System.IO.Packaging;
+using GlobalCommon.IO;
 
 namespace Allador.Util 
 { 

@@ -192,6 +192,7 @@ namespace DalviLin.Runtime
     {
         string GetSetting(string settingName);
         void SetSetting(string settingName, string settingValue);
+        string DatabaseFolderName { get; }
     }
 
     public interface IVisibilityTransition
