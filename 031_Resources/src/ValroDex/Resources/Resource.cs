@@ -199,7 +199,7 @@ namespace ValroDex.Resources
 		public virtual void Prepare(Context context)
 		{
 			for (int i = 0; i < this.LinkedFiles.Count; i++)
-				this.LinkedFiles.PrepareFile(context, i, false);
+				this.LinkedFiles.ResetFile(context, i, false);
 		}
 
 		/// <summary>
@@ -247,7 +247,7 @@ namespace ValroDex.Resources
 		public virtual void Reset( Context context )
 		{
 			for (int i = 0; i < this.LinkedFiles.Count; i++)
-				this.LinkedFiles.ResetFile( context, 0 );
+				this.LinkedFiles.ResetFile( context, i );
 		}
 
 		/// <summary>

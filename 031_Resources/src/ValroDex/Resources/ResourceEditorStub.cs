@@ -2,6 +2,7 @@ namespace ValroDex.Resources
 {
 	#region Imports
 
+	using Common;
 	using ValroDex.Interop;
 
 	#endregion

@@ -361,10 +361,19 @@ namespace ValroDex.Resources
 		PerformTask,
 		DoNotPerformTask,
 		UnnecessaryTask,
+		Positive = PerformTask,
+		Negative = DoNotPerformTask,
+		NotApplicable = UnnecessaryTask,
+		// A task that carries points, and one that does not
+		Completable = PerformTask,
+		NonCompletable = 4,
 	}
 	public enum Credit
 	{
 		Pass,
 		Fail,
+		Correct = Pass,
+		MetCredit = Pass,
+		NoCredit = Fail,
 	}
 }
