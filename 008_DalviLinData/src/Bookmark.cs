@@ -126,7 +126,7 @@ namespace DalviLin.Data
 			return (Bookmark[])bookmarks.ToArray(typeof(Bookmark));
 		}
 
-		static string FixResourceIndex(string resourceIndex)
+		internal static string FixResourceIndex(string resourceIndex)
 		{
 			string fixedResIndex = string.Empty;
 			if (resourceIndex.Length > 0)

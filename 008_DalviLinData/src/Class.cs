@@ -59,10 +59,10 @@ namespace DalviLin.Data
 
 		private static void HandleGetClassById(Command command)
 		{
-			// The command's "id" parameter must parse as a Guid. If the class is neither cached
+			// The command's "ID" parameter must parse as a Guid. If the class is neither cached
 			// nor stored locally, the result is ignored. Students are applied without a
 			// transaction.
-			var cls = Class.LoadById(new Guid(command.GetParamByName("id")));
+			var cls = Class.LoadById(new Guid(command.GetParamByName("ID")));
 			if (cls != null) cls.ApplyStudents(command, false);
 		}
 				

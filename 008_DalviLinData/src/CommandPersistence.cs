@@ -6,6 +6,7 @@ using System.Data.Common;
 using System.Data.SQLite;
 
 using DalviLin.WCF.PortalService;
+using CommandType = DalviLin.WCF.PortalService.CommandType;
 
 namespace DalviLin.Data
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Data;
 using DalviLin.WCF.PortalService;
+using CommandType = DalviLin.WCF.PortalService.CommandType;
 using DalviLin.Runtime;
 using System.Windows.Forms;
 

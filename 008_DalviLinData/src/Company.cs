@@ -343,7 +343,7 @@ namespace DalviLin.Data
         /// </summary>
         private static void ProcessResults_LoadUsersByCompany(Command command)
         {
-            Guid companyId = new Guid(command.GetParamByName("CompanyGuid"));
+            Guid companyId = new Guid(command.GetParamByName("ID"));
             Company agency = Company.LoadById(companyId);
             if (agency != null)
                 agency.ApplyAdmins(command, false);

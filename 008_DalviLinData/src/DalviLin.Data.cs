@@ -89,12 +89,23 @@ namespace DalviLin.Data
 	{
 		Personal = 0,
 		Group = 1,
+		// Other callers' names for the same two kinds
+		Public = Personal,
+		ActivityReport = Personal,
+		Private = Group,
+		AccountReport = Group,
+		SMARTPACK = 2,
+		SingleCourse = 3,
 	}
 	public delegate void ResourceGuidChangeHandler(Guid oldGuid, Guid newGuid);
 	public enum ThreadingStyle : int
 	{
 		Asyncronous = 0,
 		Syncronous = 1,
+		Asynchronous = Asyncronous,
+		Synchronous = Syncronous,
+		// Synchronous for the caller, loaded on a thread of its own
+		EachCollectionInNewThread = 2,
 	}
 	public delegate void UserCallback(DalviLin.Data.User user);
 	/// <summary>
@@ -108,5 +119,36 @@ namespace DalviLin.Data
 		Faculty = 3,
 		Teacher = 4,
 		ValroDexAdmin = 5,
+		// Other callers' names for the same roles
+		Instructor = Teacher,
+		INSTRUCTOR = Teacher,
+		OrgAdmin = Faculty,
+		Academic = Faculty,
+		Administrator = ValroDexAdmin,
+		Admin = ValroDexAdmin,
+		AdministratorUser = ValroDexAdmin,
+		SysAdmin = ValroDexAdmin,
+		SystemAdmin = ValroDexAdmin,
+		SystemUser = ValroDexAdmin,
+		SuperAdmin = ValroDexAdmin,
+		PortalAdministrator = ValroDexAdmin,
+		OASIS_Administrator = ValroDexAdmin,
+		ProductAdmin = ValroDexAdmin,
+		AlladorSupport = ValroDexAdmin,
+		ClientSupport = ValroDexAdmin,
+		None = 6,
+		Guest = 7,
+		SuperUser = 8,
+		Normal = 9,
+		Personal = Normal,
+		Corporate = 10,
+		Staff = 11,
+		DistributionAdministrator = 12,
+		ProPlay = 13,
+		Publisher = 14,
+		Class = 15,
+		ProfessionalOrgAdmin = 16,
+		ProfessionalUserWithCredits = 17,
+		System = 18,
 	}
 }

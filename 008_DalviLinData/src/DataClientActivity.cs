@@ -405,6 +405,7 @@ namespace DalviLin.Data
                                     case PortalObjectType.LicenseContent:
                                     case PortalObjectType.LicenseUser:
                                     case PortalObjectType.LicenseProduct:
+                                    case PortalObjectType.ContentSource:
                                         break;
 
                                     // Message

@@ -22,8 +22,8 @@ namespace DalviLin.Data
         {
             InitializeComponent();
 
-            Type styleType = Type.GetType("DalviLin.Runtime.WindowStyle");
-            System.Reflection.MethodInfo apply = styleType.GetMethod("Apply",
+            Type styleType = Type.GetType("DalviLin.Controls.WindowUtils, DalviLin.Controls");
+            System.Reflection.MethodInfo apply = styleType.GetMethod("FixBorderlessWindow",
                                 System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public);
             apply.Invoke(null, new object[] { this, 26, false, null, null, this.iconImage });
 

@@ -5,7 +5,6 @@ using System.Text;
 using Allador.Util;
 using GlobalCommon;
 using DalviLin.WCF.PortalService;
-using GlobalCommon.Presentation;
 using System.Collections.ObjectModel;
 using System.Threading;
 
@@ -336,7 +335,7 @@ namespace DalviLin.Data
         /// </summary>
         private static void Organization_ApplyPortalAdmins(Command command)
         {
-            Organization org = Organization.LoadById(new Guid(command.GetParamByName("OrgID")));
+            Organization org = Organization.LoadById(new Guid(command.GetParamByName("ID")));
             if (org != null)
                 org.ApplyAdmins(command, false);
         }

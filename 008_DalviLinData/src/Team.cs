@@ -42,7 +42,7 @@ namespace DalviLin.Data
 		static Team()
 		{
 			// Every FetchTeams command is routed to FinaliseMembersCommand, which finds the team
-			// from the command's OwnerID parameter.
+			// from the command's ID parameter.
 			DataClientQueue.RegisterCommandHandler(CommandType.FetchTeams, typeof(Team), FinaliseMembersCommand);
 		}
 
@@ -158,7 +158,7 @@ namespace DalviLin.Data
 		// Private methods
 		private static void FinaliseMembersCommand(Command command)
 		{
-			Team team = Team.LoadById(new Guid(command.GetParamByName("OwnerID")));
+			Team team = Team.LoadById(new Guid(command.GetParamByName("ID")));
 
 			if (team != null)
 			{
