@@ -201,7 +201,7 @@ namespace DalviLin.Data
 			// INSERT OR REPLACE overwrites the existing row for this certification_id, so saving
 			// twice updates rather than duplicates. Quotes are doubled for the SQL literal, e.g.
 			// O'Brien becomes O''Brien. report_scores is stored as 0 or 1.
-			LocalDB.Current.ExecuteNonQuery(String.Format("INSERT OR REPLACE INTO certification (certification_id, equivalent_exam_form_guid, exam_title, exam_description, report_scores, modified) VALUES ('{0}', '{1}', '{2}', '{3}', {4}, {5})",
+			LocalDB.Current.ExecuteNonQuery(String.Format("INSERT OR REPLACE INTO certification (certification_id, equivalent_exam_form_guid, exam_title, exam_description, report_scores, modified) VALUES ('{0}', '{1}', '{2}', '{3}', {4}, '{5}')",
 				this.ID,
 				this.EquivalentExamFormGuid,
 				this.ExamTitle.Replace("'", "''"),
@@ -277,7 +277,7 @@ namespace DalviLin.Data
 			var list = new List<Certification>();
 
 			lock (LocalDB.Current)
-			using (var reader = LocalDB.Current.ExecuteReader("SELECT product_certification.* FROM product_certification WHERE product_certification.product_id=" + cdid))
+			using (var reader = LocalDB.Current.ExecuteReader("SELECT certification.* FROM certification INNER JOIN product_certification ON certification.certification_id=product_certification.certification_id WHERE product_certification.product_id=" + cdid))
 				while (reader.Read())
 					list.Add(LoadCertificationsFromReader(reader));
 

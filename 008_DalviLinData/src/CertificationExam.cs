@@ -284,7 +284,7 @@ namespace DalviLin.Data
 		public void Save()
 		{
 			// INSERT OR REPLACE keyed on certification_exam_id. Proctored is stored as 0 or 1.
-			LocalDB.Current.ExecuteNonQuery(String.Format("INSERT OR REPLACE INTO certification_exams (certification_exam_id, certification_id, class_id, allowed_retakes, proctored, modified) VALUES ('{0}', '{1}', '{2}', {3}, {4}, {5})",
+			LocalDB.Current.ExecuteNonQuery(String.Format("INSERT OR REPLACE INTO certification_exams (certification_exam_id, certification_id, class_id, allowed_retakes, proctored, modified) VALUES ('{0}', '{1}', '{2}', {3}, {4}, '{5}')",
 				this.ID,
 				this.CertificationGuid,
 				this.ClassGuid,

@@ -267,7 +267,7 @@ namespace DalviLin.Data
 			// Name, Description, CatalogID and AssignmentsText must be non-null because Replace is
 			// called on each. Name has no initial value, so it must be set before saving. Quotes
 			// are doubled for the SQL literals.
-			LocalDB.Current.ExecuteNonQuery(String.Format("INSERT OR REPLACE INTO class (id, teacher_guid, school_guid, name, description, deleted, catalog_id, assignments_text, modified, bb_course_id) VALUES ('{0}', '{1}', '{2}', '{3}', '{4}', {5}, '{6}', '{7}', {8}, '{9}')",
+			LocalDB.Current.ExecuteNonQuery(String.Format("INSERT OR REPLACE INTO class (id, teacher_guid, school_guid, name, description, deleted, catalog_id, assignments_text, modified, bb_course_id) VALUES ('{0}', '{1}', '{2}', '{3}', '{4}', {5}, '{6}', '{7}', '{8}', '{9}')",
 				this.ID,
 				this.TeacherGuid,
 				this.SchoolGuid,

@@ -48,7 +48,7 @@ namespace DalviLin.Data
         {
             Company company = (Company)PortalObjectCache.RetrieveObject(typeof(Company), companyId.ToString());
             if (company == null)
-                company = LoadFromDatabase("c.Company_Guid", companyId.ToString());
+                company = LoadFromDatabase("Company_Guid", companyId.ToString());
             return company;
         }
 

@@ -478,18 +478,18 @@ namespace DalviLin.Data
                     {
                         progressObjs.Add(new OutlineProgress()
                         {
-                            OutlineGuid = reader.GetGuid(0),
-                            SimsCompleted = reader.GetInt32(1),
-                            ExamsCompleted = reader.GetInt32(2),
-                            VideosCompleted = reader.GetInt32(3),
-                            DemosCompleted = reader.GetInt32(4),
-                            SecondsInResource = reader.GetInt32(5),
-                            LessonsCompleted = reader.GetInt32(6),
-                            SecondsInSimResources = reader.GetInt32(7),
-                            SecondsInExamResources = reader.GetInt32(8),
-                            SecondsInVideoResources = reader.GetInt32(9),
-                            SecondsInDemoResources = reader.GetInt32(10),
-                            SecondsInLessonResources = reader.GetInt32(11)
+                            OutlineGuid = reader.GetGuid(1),
+                            SimsCompleted = reader.GetInt32(2),
+                            ExamsCompleted = reader.GetInt32(3),
+                            VideosCompleted = reader.GetInt32(4),
+                            DemosCompleted = reader.GetInt32(5),
+                            SecondsInResource = reader.GetInt32(6),
+                            LessonsCompleted = reader.GetInt32(7),
+                            SecondsInSimResources = reader.GetInt32(8),
+                            SecondsInExamResources = reader.GetInt32(9),
+                            SecondsInVideoResources = reader.GetInt32(10),
+                            SecondsInDemoResources = reader.GetInt32(11),
+                            SecondsInLessonResources = reader.GetInt32(12)
                         });
                     }
                 }
@@ -501,8 +501,7 @@ namespace DalviLin.Data
         public void SaveForUser(User user)
         {
             // The values are positional, with the user ID first and then the fields in declaration
-            // order. LoadByUser reads from index 0 as OutlineGuid, so the table's column order
-            // must match both methods.
+            // order. LoadByUser reads the fields from index 1 on, after the user ID.
             LocalDB.Current.ExecuteNonQuery(string.Format(@"Insert Into OutlineProgress Values('{0}','{1}',{2},{3},{4},{5},{6},{7},{8},{9},{10},{11},{12})",
                 user.ID,
                 this.OutlineGuid,

@@ -927,10 +927,10 @@ namespace DalviLin.Data
 						                                                                		// missing bound adds nothing.
 						                                                                		string dateFilter = string.Empty;
 						                                                                		if (range.StartDate.HasValue)
-						                                                                			dateFilter += String.Format(" AND RegistrationDate >= {0}",
+						                                                                			dateFilter += String.Format(" AND RegistrationDate >= '{0}'",
 						                                                                			                            TimeStamp.Encode(range.StartDate.Value));
 						                                                                		if (range.EndDate.HasValue)
-						                                                                			dateFilter += String.Format(" AND RegistrationDate <= {0}",
+						                                                                			dateFilter += String.Format(" AND RegistrationDate <= '{0}'",
 						                                                                			                            TimeStamp.Encode(range.EndDate.Value));
 
 						                                                                		User[] o =
