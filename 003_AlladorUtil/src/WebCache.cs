@@ -185,7 +185,7 @@ namespace Allador.Util
             // effect.
             filePath = filePath.ToLower();
             if ( filePath.StartsWith( rootFolder ) )                 // Fix Case
-                filePath = filePath.Remove( 0, rootFolder.Length );  // No Root
+                filePath = filePath.Remove( 0, rootFolder.Length ).TrimStart( '\\', '/' );  // No Root
 
             lock ( typeof( WebCache ) )
             {

@@ -120,7 +120,8 @@ namespace DalviLin.Net
 					Instance = new DefaultWebProxy();
 					WebRequest.DefaultWebProxy = UseProxy ? Instance : null;
 
-					ServicePointManager.EnableDnsRoundRobin = false;
+					// Mono has no round-robin switch and throws; false is the default anyway.
+					try { ServicePointManager.EnableDnsRoundRobin = false; } catch (NotImplementedException) { }
 
 					ServicePointManager.ServerCertificateValidationCallback = ValidateServerCertificate;
 				}
