@@ -245,8 +245,7 @@ namespace DalviLin.Tests
 			LocalDB.Current.SetSetting(global::T.U(7), true.ToString());
 			LocalDB.Current.Close();
 
-			Assert.Same(LocalDB.Current, DalviLin.Runtime.Settings.Current);
-			Assert.Equal("/tmp/x", DalviLin.Runtime.Settings.Current.GetSetting("UploadHTMLFolder"));
+			Assert.Equal("/tmp/x", ((DalviLin.Runtime.ISettings)LocalDB.Current).GetSetting("UploadHTMLFolder"));
 			Assert.Null(LocalDB.Current.GetSetting("never set"));
 			LocalDB.Current.UpdateStrictCRCCheckingStatus();
 			Assert.True(Allador.Util.WebRetriever.PreventCRCCheck);

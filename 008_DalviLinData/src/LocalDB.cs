@@ -11,7 +11,7 @@ namespace DalviLin.Data
 	/// <summary>
 	/// The client's local cache of portal data: one SQLite file, opened on first use and given its
 	/// tables then. The data classes lock the instance while they read. The client settings live in
-	/// it too, so it is also Settings.Current.
+	/// it too, so it becomes Settings.Current unless other settings were given.
 	/// </summary>
 	public class LocalDB : ISettings
 	{
@@ -97,7 +97,8 @@ CREATE TABLE IF NOT EXISTS Bookmarks (ID TEXT PRIMARY KEY, UserGuid TEXT, Outlin
 						string folder = Folder ?? Path.Combine(Paths.ValroDexDataPath, "database");
 						Directory.CreateDirectory(folder);
 						current = new LocalDB(Path.Combine(folder, "LocalDB.db3"));
-						Settings.Current = current;
+						if (Settings.Current == null || Settings.Current is LocalDB)
+							Settings.Current = current;
 					}
 					return current;
 				}
