@@ -28,8 +28,8 @@ namespace DalviLin.Data
 
 			// The UI type is located by name at runtime. If it cannot be resolved, GetType returns
 			// null and the next line throws.
-			var monitorUIType = Type.GetType("<command monitor UI type>");
-			var showMethod = monitorUIType.GetMethod("<show method>", BindingFlags.Static | BindingFlags.Public);
+			var monitorUIType = Type.GetType("DalviLin.Controls.StatusPanel, DalviLin.Controls");
+			var showMethod = monitorUIType.GetMethod("GenerateStatusPanels", BindingFlags.Static | BindingFlags.Public);
 			showMethod.Invoke(null, new object[] { this });
 		}
 
@@ -92,8 +92,8 @@ namespace DalviLin.Data
 			// this final update afterwards.
 			if (updatedCommand.Status != CommandStatus.Pending)
 			{
-				var monitorUIType = Type.GetType("<command monitor UI type>");
-				var closeMethod = monitorUIType.GetMethod("<close method>", BindingFlags.Static | BindingFlags.Public);
+				var monitorUIType = Type.GetType("DalviLin.Controls.StatusPanel, DalviLin.Controls");
+				var closeMethod = monitorUIType.GetMethod("CloseStatusPanels", BindingFlags.Static | BindingFlags.Public);
 				closeMethod.Invoke(null, new object[] { this });
 			}
 

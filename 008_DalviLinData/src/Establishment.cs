@@ -66,11 +66,9 @@ namespace DalviLin.Data
 		/// </summary>
 		internal static void PerformBlocking(Command command)
 		{
-			using (ManualResetEvent done = new ManualResetEvent(false))
-			{
-				DataClientQueue.Add(command, delegate { done.Set(); });
-				done.WaitOne();
-			}
+			ManualResetEvent done = new ManualResetEvent(false);
+			DataClientQueue.Add(command, delegate { done.Set(); });
+			done.WaitOne();
 		}
 	}
 

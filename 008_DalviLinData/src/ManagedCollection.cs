@@ -151,15 +151,13 @@ namespace DalviLin.Data
 		{
 			if (OrbisServer.Current.OrbisServerIsAccessible)
 			{
-				using (ManualResetEvent answered = new ManualResetEvent(false))
+				ManualResetEvent answered = new ManualResetEvent(false);
+				PerformCommand(commandType, id, id2, null, delegate(Command command)
 				{
-					PerformCommand(commandType, id, id2, null, delegate(Command command)
-					{
-						if (IsFinal(command))
-							answered.Set();
-					});
-					answered.WaitOne();
-				}
+					if (IsFinal(command))
+						answered.Set();
+				});
+				answered.WaitOne();
 			}
 			Complete();
 		}
