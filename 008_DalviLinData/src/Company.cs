@@ -48,7 +48,7 @@ namespace DalviLin.Data
         {
             Company company = (Company)PortalObjectCache.RetrieveObject(typeof(Company), companyId.ToString());
             if (company == null)
-                company = LoadFromDatabase("c.Company_Guid", companyId.ToString());
+                company = LoadFromDatabase("Company_Guid", companyId.ToString());
             return company;
         }
 
@@ -343,7 +343,7 @@ namespace DalviLin.Data
         /// </summary>
         private static void ProcessResults_LoadUsersByCompany(Command command)
         {
-            Guid companyId = new Guid(command.GetParamByName("CompanyGuid"));
+            Guid companyId = new Guid(command.GetParamByName("ID"));
             Company agency = Company.LoadById(companyId);
             if (agency != null)
                 agency.ApplyAdmins(command, false);
