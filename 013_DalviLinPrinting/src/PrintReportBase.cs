@@ -9,6 +9,8 @@ namespace DalviLin.Printing
 		public const string PDFFilenameOption		= "OPTION_PDFFILENAME";			// Value: {PDF filename} | null
 		public const string TableHeaderShadingOption= "OPTION_TABLEHEADERSHADING";	// Value:  true | false
 		public const string WideLeftMarginOption	= "OPTION_WIDELEFTMARGIN";		// Value:  true | false
+		public const string PAGE_ORIENT_PORTRAIT	= "Portrait";
+		public const string PAGE_ORIENT_LANDSCAPE	= "Landscape";
 
 		private DocBuilder _builder;
 		private bool _tableHeaderShaded = true;
@@ -54,6 +56,32 @@ namespace DalviLin.Printing
 			// The date uses the current culture's default DateTime format, which includes a
 			// midnight time part.
 			this.Builder.PageHeader = String.Format("{0}     printed:  {1}", title, System.DateTime.Today);
+		}
+
+		/// <summary>
+		/// Asks in a ReportWindow how to output the report, builds it with the options chosen there,
+		/// then previews it (printing from the preview), prints it on the chosen printer or writes
+		/// the chosen PDF file. False when the user cancels.
+		/// </summary>
+		public bool Print(object reportData, string title, string reportType)
+		{
+			ReportWindow window = new ReportWindow();
+			window.SetReportTypeString(reportType);
+			if (window.ShowDialog() != true)
+				return false;
+			Hashtable options = new Hashtable();
+			options[OrientationOption] = window.PageLayout;
+			options[TableHeaderShadingOption] = window.ShadedHeaders;
+			options[WideLeftMarginOption] = window.WideLeftMargin;
+			if (window.PDF)
+				options[PDFFilenameOption] = window.PDFFilename;
+			this.BuildReport(reportData, title, options);
+			if (!window.PDF)
+				this.Builder.Document.PrinterSettings.PrinterName = window.SelectedPrinter;
+			if (window.Preview && new PrintPreviewWindow(this.Builder).ShowDialog() != true)
+				return false;
+			this.Builder.Document.Print();
+			return true;
 		}
 	}
 }

@@ -16,9 +16,9 @@ namespace ObviRix.Reports
         {
             IReport r = (IReport)reportData;
             // Orientation is portrait; should we use landscape ?
-            if (options != null && (!options.ContainsKey(PAGE_ORIENTATION) || (string) options[PAGE_ORIENTATION] == PAGE_ORIENT_PORTRAIT) && 
+            if (options != null && (!options.ContainsKey(OrientationOption) || (string) options[OrientationOption] == PAGE_ORIENT_PORTRAIT) && 
                 r.BestPrintOrientationIsLandcape) 
-                options[PAGE_ORIENTATION] = PAGE_ORIENT_LANDSCAPE;
+                options[OrientationOption] = PAGE_ORIENT_LANDSCAPE;
 
             // The orientation has to be settled before the base builds the document, because
             // pageWidth below reads its page settings.

@@ -1068,6 +1068,17 @@ namespace ObviRix.Reports
 			LoadReports();
 		}
 
+		/// <summary>
+		/// The link shows only where printers are installed: it prints the report, asking for
+		/// preview, printer or PDF first.
+		/// </summary>
+		private void RefreshLink_Click(object sender, EventArgs e)
+		{
+			if (reportThread != null && reportThread.Report.ReportData != null &&
+				reportThread.Report.ReportData.Length > 0)
+				new GridPrintReport().Print(reportThread.Report, reportThread.Report.Title, "report");
+		}
+
 		private void ExportLink_Click(object sender, EventArgs e)
 		{
 			if (reportThread == null || reportThread.Report.ReportData == null ||
