@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using DalviLin.ExamEngine;
+using DalviLin.Legacy.TreeData;
 using Lorlaria.Data;
 using Xunit;
 
@@ -224,6 +226,34 @@ namespace DalviLin.Tests
 			Assert.Equal("Bob", user);
 			Exam.UnlockAll();
 			Assert.False(File.Exists(InDir("l.exam.lock")));
+		}
+
+		[Fact]
+		public void ImportLegacyExamWithItsObjective()
+		{
+			string legacyFile = InDir("legacy.qzx");
+			using (ExamDB db = new ExamDB(legacyFile, true))
+			{
+				ExamDBLeaf header = db.NewLeaf(ExamDBLeaf.RecordTypes.Header, db.NewLeaf(ExamDBLeaf.RecordTypes.Objectives));
+				header.Header.Description = "Networking";
+				ExamDBLeaf objective = db.NewLeaf(ExamDBLeaf.RecordTypes.Objective, header);
+				objective.Objective.Description = "Routing";
+				ExamDBLeaf question = db.NewLeaf(ExamDBLeaf.RecordTypes.Question, db.NewLeaf(ExamDBLeaf.RecordTypes.Questions));
+				question.Question.Description = "Router";
+				question.Question.QuestionType = ExamDB.QuestionTypeValues.Simulation;
+				question.Question.ObjectiveID = new Reference { LeafId = objective.ID };
+				db.NewLeaf(ExamDBLeaf.RecordTypes.cSimulation, question).cSimulation.Simulation = "router.sim";
+			}
+			using (Exam imported = Exam.ImportLegacyExam(legacyFile))
+			using (Exam exam = Exam.Load(InDir("target.exam"), false))
+			{
+				Exam.Current = exam;
+				exam.ImportExternalQuestions(legacyFile, exam.QuestionGroupForNewQuestions, imported.QuestionGroups[0].Questions.ToArray());
+				SimQuestion copy = (SimQuestion)exam.QuestionGroupForNewQuestions.Questions[0].Question;
+				Assert.Equal(new[] { "Router", "router.sim" }, new[] { copy.Name, copy.SimFile });
+				Objective routing = exam.Objectives.LoadObjective(copy.ObjectiveId);
+				Assert.Equal(new[] { "Networking", "Routing" }, new[] { ((Objective)routing.Owner).Description, routing.Description });
+			}
 		}
 	}
 }

@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
+using DalviLin.ExamEngine;
 using XSimDb;
 
 namespace Lorlaria.Data
@@ -78,6 +79,125 @@ namespace Lorlaria.Data
             Exam exam = new Exam(Path.ChangeExtension(filename, ".exam"), null, false);
             TextQuestionsImporter.Import(exam, filename);
             return exam;
+        }
+
+        /// <summary>
+        /// Reads a legacy exam through DalviLin.ExamEngine into a new exam, which Flush writes beside
+        /// it with the extension ".exam": a group for each exam file it lists, or for its own
+        /// questions when it lists none. Case studies, whose questions the reader does not read, and
+        /// question types with no class here are left out.
+        /// </summary>
+        public static Exam ImportLegacyExam(string filename)
+        {
+            ExamReader reader = new ExamReader(filename);
+            reader.Open();
+            Exam exam = new Exam(Path.ChangeExtension(filename, ".exam"), null, false);
+            try
+            {
+                foreach (ExamBase source in reader.ExamFiles.Count > 0 ? reader.ExamFiles.ToArray<ExamBase>() : new ExamBase[] { reader })
+                {
+                    QuestionGroup group = exam.AddQuestionGroup(new QuestionGroup { Name = Path.GetFileNameWithoutExtension(source.FileName) });
+                    foreach (Question legacy in source.ExamItems.OfType<Question>())
+                    {
+                        QuestionBase question = ImportLegacyQuestion(legacy);
+                        if (question == null)
+                            continue;
+                        question.Name = legacy.Description;
+                        question.Explanation = TextQuestionsImporter.TextToFlow(legacy.Explanation);
+                        question.References = TextQuestionsImporter.TextToFlow(legacy.Reference);
+                        question._importObjectiveHeader = legacy.ObjectiveHeader;
+                        question._importObjective = legacy.Objective;
+                        exam.SaveQuestion(question);
+                        // The legacy statuses Available, Include and Exclude are the usages AsNeeded,
+                        // Always and Never, in that order.
+                        QuestionReference reference = new QuestionReference { QuestionId = question.ID, Weight = legacy.QuestionRecord.Weight, Usage = (QuestionUsage)legacy.Status, Owner = group };
+                        exam.SaveQuestionReference(reference);
+                        group.Questions.Add(reference);
+                    }
+                    exam.SaveQuestionGroup(group);
+                }
+            }
+            finally
+            {
+                reader.Close();
+            }
+            return exam;
+        }
+
+        /// <summary>
+        /// The question of that type built from its controls, in their order, or null for a type
+        /// with no class here.
+        /// </summary>
+        static QuestionBase ImportLegacyQuestion(Question legacy)
+        {
+            List<ExamDBLeaf> leaves = LegacyLeaves(legacy.Items).ToList();
+            switch (legacy.QuestionType)
+            {
+                case ExamDB.QuestionTypeValues.MultipleChoice: return ImportLegacyElements(new MultiChoiceQuestion(), leaves);
+                case ExamDB.QuestionTypeValues.FIB: return ImportLegacyElements(new FillInBlankQuestion(), leaves);
+                case ExamDB.QuestionTypeValues.DragandDrop: return ImportLegacyElements(new DragDropQuestion(), leaves);
+                case ExamDB.QuestionTypeValues.Simulation:
+                    // A simulation's labels are its instructions.
+                    ExamDBLeaf simulation = leaves.FirstOrDefault(l => l.RecordType == ExamDBLeaf.RecordTypes.cSimulation);
+                    return new SimQuestion
+                    {
+                        SimFile = simulation != null ? simulation.cSimulation.Simulation : null,
+                        Instructions = TextQuestionsImporter.TextToFlow(string.Join("\r", leaves.Where(l => l.RecordType == ExamDBLeaf.RecordTypes.cLabel).Select(l => l.cLabel.Text)))
+                    };
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Labels, choices, blanks, drag zones and drop zones become the question's elements.
+        /// </summary>
+        static QuestionBase ImportLegacyElements(QuestionBase question, List<ExamDBLeaf> leaves)
+        {
+            // A drop zone names the drag zone that belongs in it by leaf id.
+            Dictionary<int, DragElement> dragElements = leaves.Where(l => l.RecordType == ExamDBLeaf.RecordTypes.cDragZone)
+                .ToDictionary(l => l.ID, l => new DragElement { Text = TextQuestionsImporter.TextToFlow(l.cDragZone.Text), Owner = question });
+            foreach (ExamDBLeaf leaf in leaves)
+                switch (leaf.RecordType)
+                {
+                    case ExamDBLeaf.RecordTypes.cLabel:
+                        question.Elements.Add(new TextElement { Text = TextQuestionsImporter.TextToFlow(leaf.cLabel.Text), Owner = question });
+                        break;
+                    case ExamDBLeaf.RecordTypes.cMCItem:
+                        question.Elements.Add(new TextChoiceElement { Text = TextQuestionsImporter.TextToFlow(leaf.cMCItem.Text), Selected = leaf.cMCItem.Checked, Owner = question });
+                        break;
+                    case ExamDBLeaf.RecordTypes.cEdit:
+                        question.Elements.Add(new FillBlankElement { Answer = leaf.cEdit.Text, Owner = question });
+                        break;
+                    case ExamDBLeaf.RecordTypes.cDragZone:
+                        question.Elements.Add(dragElements[leaf.ID]);
+                        break;
+                    case ExamDBLeaf.RecordTypes.cDropZone:
+                        DragElement dragElement;
+                        dragElements.TryGetValue(leaf.cDropZone.DragZone.LeafId, out dragElement);
+                        question.Elements.Add(new DropElement { CorrectElement = dragElement, Owner = question });
+                        break;
+                    case ExamDBLeaf.RecordTypes.cMC:
+                        if (question is MultiChoiceQuestion)
+                        {
+                            ((MultiChoiceQuestion)question).MultiAnswer = leaf.cMC.MultipleChoiceType == ExamDB.MultipleChoiceTypeValues.Multiple;
+                            ((MultiChoiceQuestion)question).RandomizeAnswers = leaf.cMC.Randomize;
+                        }
+                        break;
+                }
+            return question;
+        }
+
+        /// <summary>
+        /// The leaves in order, each followed by its own.
+        /// </summary>
+        static IEnumerable<ExamDBLeaf> LegacyLeaves(ExamDBLeaves leaves)
+        {
+            foreach (ExamDBLeaf leaf in leaves)
+            {
+                yield return leaf;
+                foreach (ExamDBLeaf child in LegacyLeaves(leaf.Items))
+                    yield return child;
+            }
         }
 
         public static Exam Current
@@ -599,6 +719,9 @@ namespace Lorlaria.Data
         QuestionReference AddQuestionCopy(QuestionReference source, QuestionGroup group)
         {
             QuestionBase question = CopyQuestion(source.Question);
+            // A question read from a legacy exam brings its objective by name.
+            if (!string.IsNullOrEmpty(question._importObjective))
+                question.ObjectiveId = ImportObjective(question._importObjectiveHeader, question._importObjective).ID;
             SaveQuestion(question);
             QuestionReference reference = new QuestionReference { QuestionId = question.ID, Usage = source.Usage, Weight = source.Weight, Owner = group };
             SaveQuestionReference(reference);
@@ -633,6 +756,25 @@ namespace Lorlaria.Data
                     }
             copy.ID = Guid.NewGuid();
             return copy;
+        }
+
+        /// <summary>
+        /// The objective of that description under the top-level one named header, each added to
+        /// this exam's objectives when it is missing.
+        /// </summary>
+        Objective ImportObjective(string header, string description)
+        {
+            Objective top = Objectives.Items.FirstOrDefault(o => o.Description == header) ?? new Objective { Description = header };
+            Objective objective = top.Items.FirstOrDefault(o => o.Description == description);
+            if (objective == null)
+            {
+                objective = new Objective { Description = description, Owner = top };
+                top.Items.Add(objective);
+                Objectives.SaveObjective(objective);
+                Objectives.SaveObjective(top);
+                Objectives.Reload();
+            }
+            return objective;
         }
 
         static Persistent CopyFields(Persistent source, Dictionary<Persistent, Persistent> copies)

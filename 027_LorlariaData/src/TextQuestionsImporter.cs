@@ -292,7 +292,7 @@ namespace Lorlaria.Data
             exam.SaveQuestionGroup(exam.QuestionGroupForNewQuestions);
         }
 
-        private static string TextToFlow(string text)
+        internal static string TextToFlow(string text)
         {
             // Empty or null text becomes "<P />". That is well-formed markup, and
             // TextElement.IsEmpty reports it as empty.

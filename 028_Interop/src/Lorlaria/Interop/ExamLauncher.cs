@@ -142,32 +142,38 @@ namespace Lorlaria.Interop
 				{
 				}
 
-				// Launch errors were swallowed above, so received objects are still read. The
-				// callback runs once per ExamScore, or once with null when none arrived.
-				bool invokedCallback = false;
+				// Launch errors were swallowed above, so received objects are still read.
+				ReturnScores(interProc.ReceiveObjects(), callback);
+			}
+		}
 
-				object[] receivedObjects = interProc.ReceiveObjects(); ;
-				if (receivedObjects != null)
+		/// <summary>
+		/// The callback runs once per ExamScore, or once with null when none arrived.
+		/// </summary>
+		internal static void ReturnScores(object[] receivedObjects, ExamCompleteCallback callback)
+		{
+			bool invokedCallback = false;
+
+			if (receivedObjects != null)
+			{
+				foreach (object o in receivedObjects)
 				{
-					foreach (object o in receivedObjects)
+					// Received objects of any other type are ignored.
+					if (o is ExamScore)
 					{
-						// Received objects of any other type are ignored.
-						if (o is ExamScore)
+						if (callback != null)
 						{
-							if (callback != null)
-							{
-								callback((ExamScore)o);
-								invokedCallback = true;
-							}
+							callback((ExamScore)o);
+							invokedCallback = true;
 						}
 					}
 				}
+			}
 
-				if (!invokedCallback)
-				{
-					if (callback != null)
-						callback(null);
-				}
+			if (!invokedCallback)
+			{
+				if (callback != null)
+					callback(null);
 			}
 		}
 	}
