@@ -137,6 +137,8 @@ namespace Allador.Util
         LocalDrive = Local,
         LocalDisc = Local,
         Harddrive = Local,
+        // The task helper installs courses into a local folder and uninstalls them from it
+        Disk = Local,
         // A shared folder that keeps its own record of installed courses
         Library = 3,
         LocalEdvantage = Library,
@@ -151,7 +153,6 @@ namespace Allador.Util
         // A folder the user picked, installed into directly
         Path = 10,
         DirectoryPathOnly = Path,
-        Disk = 11,
         WindowsTest = 12,
         System = 13,
     }

@@ -114,6 +114,8 @@ namespace DalviLin.Courses
 
         void llJumpToBookmark_Click(object sender, EventArgs e)
         {
+            XmlNode node = ((ResourceButton)((DalviLin.Controls.LinkLabel)sender).Tag).ResourceNode;
+            if (node != null) CourseBrowserCtl.Browse(node);
             this.DialogResult = true;
         }
 

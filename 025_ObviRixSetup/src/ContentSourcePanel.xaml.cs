@@ -41,18 +41,18 @@ namespace ObviRix.Setup
             switch (contentSource.SourceType)
             {
                 case ContentSourceType.CD:
-                    this.SourceIcon.Source = new BitmapImage(new Uri("Allador.Files.Conduit.ico.ico"));
+                    this.SourceIcon.Source = new BitmapImage(new Uri("pack://application:,,,/ObviRix.Setup;component/src/Conduit.ico"));
                     this.SourceTitle.Text = "CD";
                     this.SourcePath.Text = "";
                     break;
                 case ContentSourceType.Harddrive:
-                    this.SourceIcon.Source = new BitmapImage(new Uri("Allador.Files.Conduit.ico.ico"));
+                    this.SourceIcon.Source = new BitmapImage(new Uri("pack://application:,,,/ObviRix.Setup;component/src/Conduit.ico"));
                     this.SourceTitle.Text = "Hard Drive";
                     // An empty Path is shown as "Temporary".
                     this.SourcePath.Text = contentSource.Path.Length > 0 ? "Path: " + contentSource.Path : "Temporary";
                     break;
                 case ContentSourceType.Network:
-                    this.SourceIcon.Source = new BitmapImage(new Uri("Allador.Files.Conduit.ico.ico"));
+                    this.SourceIcon.Source = new BitmapImage(new Uri("pack://application:,,,/ObviRix.Setup;component/src/Conduit.ico"));
                     this.SourceTitle.Text = "Web";
                     this.SourcePath.Text = string.Format("Network: {0}/{1}", contentSource.Network, contentSource.Path);
                     break;
@@ -66,7 +66,7 @@ namespace ObviRix.Setup
             // The callback may run on any thread, so UI changes are queued to this control's
             // dispatcher.
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, 
-            (Action) delegate () 
+            (System.Action) delegate () 
             {
                 // Null means the source could not be read. An empty list still shows the install
                 // link, with no courses and no patch link.

@@ -8,6 +8,7 @@ using System.ComponentModel;
 using System.Threading;
 using DalviLin.Data;
 using DalviLin.WCF;
+using PortalService = DalviLin.WCF.PortalService;
 using FTPLib;
 using Allador.Util;
 using System.Collections;
@@ -35,11 +36,11 @@ namespace ObviRix.Setup
 			this.InitializeComponent();
 			WindowUtils.FixBorderlessWindow(this, 26, false, null, null, LogoImage);
 
-			// The overview panel is reached by reflection, so renaming CreateDefault or
-			// ContainsFile, or changing their static signatures, fails only at run time.
-			Type t = Type.GetType("ObviRix.Viewers.CourseOverviewPanel");
-			System.Reflection.MethodInfo mi_CreateDefault = t.GetMethod("CreateDefault", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
-			ProductFilter = t.GetMethod("ContainsFile", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
+			// The product list is reached by reflection, so renaming CreateCtl or
+			// IsProductSelected, or changing their static signatures, fails only at run time.
+			Type t = Type.GetType("ObviRix.ManagementConsole.ProductCollectionCtl, ObviRix.ManagementConsole");
+			System.Reflection.MethodInfo mi_CreateDefault = t.GetMethod("CreateCtl", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
+			ProductFilter = t.GetMethod("IsProductSelected", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
 			PanelHost.Child = (UIElement)mi_CreateDefault.Invoke(null, new object[] { null });
 		}
 

@@ -5,7 +5,6 @@ using System.Windows.Media.Animation;
 using DalviLin.Controls;
 using DalviLin.Data;
 using Allador.Util;
-using ObviRix.Viewers;
 
 namespace ObviRix.Setup
 {

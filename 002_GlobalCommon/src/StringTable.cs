@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 
-internal class StringTable
+public class StringTable
 {
     internal static string[] strings;
     internal static byte[] data;
@@ -15,7 +15,7 @@ internal class StringTable
     /// Decodes one entry on first request and caches it. The first call loads the whole table. An
     /// index outside the table returns an empty string instead of throwing.
     /// </summary>
-    internal static string GetString(int index)
+    public static string GetString(int index)
     {
         if (strings == null)
             LoadStrings(index == 1);
