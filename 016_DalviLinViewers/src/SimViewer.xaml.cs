@@ -24,6 +24,7 @@ using System.Xml;
 using MessageBox = System.Windows.Forms.MessageBox;
 using MessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
 using MessageBoxIcon = System.Windows.Forms.MessageBoxIcon;
+using Resource = ValroDex.Resources.Resource;
 
 namespace DalviLin.Viewers
 {
@@ -144,6 +145,9 @@ namespace DalviLin.Viewers
 				// With no outline file, the content root is taken as three directory levels above
 				// the object path.
 				var contentSource = new ContentSource { SourceType = ContentSourceType.System, Path = Path.GetDirectoryName(Path.GetDirectoryName(Path.GetDirectoryName(objectPath))) };
+				// Read at once rather than through a request, so it is resolved here.
+				bool resolved;
+				contentSource.Resolve("", false, out resolved);
 				contentArgs = new ContentHandlerArgs(null, null, contentSource, null, RetrievalStatus.Retrieved, null);
 				ContentLoaded();
 			}

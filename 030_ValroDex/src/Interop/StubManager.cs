@@ -25,6 +25,8 @@ namespace ValroDex.Interop
 			_stubs["valrodex.ofprometric.iprometric"] = "ValroDex.OFProMetric.IProMetricStub";
 			_stubs["valrodex.ofprometric.iscratch"] = "ValroDex.OFProMetric.IScratchStub";
 			_stubs["valrodex.ofworkbench.ifileaccess"] = "ValroDex.OFWorkbench.IFileAccessStub";
+			// Looked up by common name; the stub lives in ValroDex.Resources, so its name carries the assembly.
+			_stubs["iresourceviewer"] = "ValroDex.Resources.ResourceViewerStub, ValroDex.Resources";
 		}
 
 		public static Type FindStubType(string interfaceName)

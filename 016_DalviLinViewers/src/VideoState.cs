@@ -1,0 +1,9 @@
+namespace DalviLin.Viewers
+{
+    public enum VideoState
+    {
+        Stopped,
+        Paused,
+        Playing
+    }
+}
