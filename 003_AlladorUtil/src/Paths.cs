@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace Allador.Util
@@ -27,11 +28,28 @@ namespace Allador.Util
         }
 
         /// <summary>
-        /// The path relative to root, or path itself when it is not under root.
+        /// A rooted path relative to root, or itself when it is not under root. A relative path is
+        /// taken as relative to root and resolved against it: a href of the outline folder,
+        /// ("Outlines", @"..\Sims\a.rdx"), gives @"Sims\a.rdx", and a rooted root a rooted path.
         /// </summary>
         public static string ExtractRelativePath( string root, string path )
         {
-            return ValroDex.IO.Paths.ExtractRelative( root, path );
+            if ( Path.IsPathRooted( path ) )
+                return ValroDex.IO.Paths.ExtractRelative( root, path );
+
+            string combined = ExpandPath( root, path );
+            if ( Path.IsPathRooted( combined ) )
+                return combined;
+
+            List<string> parts = new List<string>();
+            foreach ( string part in combined.Split( Path.DirectorySeparatorChar ) )
+            {
+                if ( part == ".." && parts.Count > 0 && parts[ parts.Count - 1 ] != ".." )
+                    parts.RemoveAt( parts.Count - 1 );
+                else if ( part != "." && part.Length > 0 )
+                    parts.Add( part );
+            }
+            return string.Join( Path.DirectorySeparatorChar.ToString(), parts.ToArray() );
         }
 
         /// <summary>

@@ -17,8 +17,8 @@ namespace DalviLin.Viewers
 
 		/// <summary>
 		/// Reads the page and adds every stylesheet, image and anchor target it references to
-		/// paths. Each path is relative to the page's folder, and duplicates are added as they are
-		/// found.
+		/// paths. Each link is taken relative to the page's folder, and duplicates are added as they
+		/// are found.
 		/// </summary>
 		public static void BuildFilePathsForHTML(string contentRoot, string htmlPath, ICollection<string> paths)
 		{

@@ -165,9 +165,9 @@ where r.ResourceName = '{0}' and rr.UserGuid = '{1}' order by ResultDateTime des
         }
 
         /// <summary>
-        /// A resource key is the href relative to Outlines, plus "?element" when present. For
-        /// example, "a/b.xml" with element "3" gives "a/b.xml?3". GetScoreInfo and SetData build
-        /// the same key inline.
+        /// A resource key is the href, which is relative to Outlines, as a content path, plus
+        /// "?element" when present. For example, "..\Sims\b.rdx" with element "3" gives
+        /// "Sims\b.rdx?3". GetScoreInfo and SetData build the same key inline.
         /// </summary>
         private static string GetNodeResource(XmlNode node)
         {
