@@ -9,20 +9,22 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Forms;
-using BbInterop;
+using static DraleVo.BbInterop;
 using DalviLin.Controls;
 using DalviLin.Data;
-using DalviLin.Properties;
 using DalviLin.WCF.PortalService;
 using MessageBox = System.Windows.Forms.MessageBox;
 
 namespace DraleVo
 {
+    // Beside the window rather than in it, so BbInterop's export loads where WPF does not.
+    public delegate void EportStatusCallback(int progress, string statusText);
+
     public partial class BbGradebookWizard
     {
         private string QUICKGUIDE = "http://www.vendor.example/quickstart/Blackboard";
 
-        private BbInterop.BbInterop _bb;
+        private BbInterop _bb;
         private string _userId;
         private BbInterop.Course[] _bbCourses;
         private Class _exportClass;
@@ -56,7 +58,7 @@ namespace DraleVo
 
             llQuickStart.Text = llQuickStart2.Text = QUICKGUIDE;
 
-            // cbCourse binds ProductActivations on the current user.
+            // cbCourse binds Activations on the current user.
             cbCourse.DataContext = User.Current;
 
             SetActivePage(gPreparing);
@@ -98,7 +100,7 @@ namespace DraleVo
             if (!String.IsNullOrEmpty(User.Current.AsAcademicUser.School.BbHost) &&
                 !String.IsNullOrEmpty(User.Current.AsAcademicUser.School.BbSharedSecret))
             {
-                _bb = new BbInterop.BbInterop(User.Current.AsAcademicUser.School.BbUseSSL, User.Current.AsAcademicUser.School.BbHost);
+                _bb = new BbInterop(User.Current.AsAcademicUser.School.BbUseSSL, User.Current.AsAcademicUser.School.BbHost);
                 _bb.LoginAsTool(User.Current.AsAcademicUser.School.BbSharedSecret);
 
                 // LoginAsTool throws when it fails, so this page change is queued only after a
@@ -196,7 +198,7 @@ namespace DraleVo
 
         public void DoRegister()
         {
-            _bb = new BbInterop.BbInterop(User.Current.AsAcademicUser.School.BbUseSSL, User.Current.AsAcademicUser.School.BbHost);
+            _bb = new BbInterop(User.Current.AsAcademicUser.School.BbUseSSL, User.Current.AsAcademicUser.School.BbHost);
             _bb.RegisterTool(User.Current.AsAcademicUser.School.BbToolRegPassword, User.Current.AsAcademicUser.School.BbSharedSecret);
         }
 
@@ -336,7 +338,7 @@ namespace DraleVo
 
         private void LoginAsTool()
         {
-            _bb = new BbInterop.BbInterop(User.Current.AsAcademicUser.School.BbUseSSL, User.Current.AsAcademicUser.School.BbHost);
+            _bb = new BbInterop(User.Current.AsAcademicUser.School.BbUseSSL, User.Current.AsAcademicUser.School.BbHost);
             _bb.LoginAsTool(User.Current.AsAcademicUser.School.BbSharedSecret);
 
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (ThreadStart)(() =>
@@ -926,8 +928,6 @@ namespace DraleVo
                                                                  new List<User>(_scoreStudents.Values), _cancelEvent,
                                                                  ExportStatusUpdate);
         }
-
-        public delegate void EportStatusCallback(int progress, string statusText);
 
         /// <summary>
         /// Called from the export thread, so the progress bar and text are updated through the

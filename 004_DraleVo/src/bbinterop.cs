@@ -459,7 +459,7 @@ namespace DraleVo
         /// Returns false at once if any column step fails. Otherwise, returns true only if every
         /// student succeeded. cancelEvent is not checked here.
         /// </summary>
-        public bool CreateGradebookColumnsAndScores(int cdid, string bbCourseId, List<BbGradebookColumn> sourceCols, List<User> scoreStudents, ManualResetEvent cancelEvent, BbGradebookWizard.EportStatusCallback callback)
+        public bool CreateGradebookColumnsAndScores(int cdid, string bbCourseId, List<BbGradebookColumn> sourceCols, List<User> scoreStudents, ManualResetEvent cancelEvent, EportStatusCallback callback)
         {
 
             Dictionary<string, ColumnVO> dest = new Dictionary<string, ColumnVO>();

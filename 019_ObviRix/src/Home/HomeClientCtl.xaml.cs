@@ -182,7 +182,7 @@ namespace ObviRix.Home
                 {
                     // The reply is applied only if it was requested for the user who is still
                     // current, so a late reply for a previous user cannot show the gradebook link.
-                    if (command.GetParamByName("userGuid") == User.Current.ID.ToString() && Convert.ToBoolean(command.Objects[0].GetProperty("aValue")))
+                    if (command.GetParamByName("userGuid") == User.Current.ID.ToString() && Convert.ToBoolean(command.Objects[0].GetProperty("AValue")))
                         BlackboardGrid.Visibility = Visibility.Visible;
                     else
                         BlackboardGrid.Visibility = Visibility.Collapsed;

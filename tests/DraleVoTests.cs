@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using BbWsClient;
+using DalviLin.Data;
+using DalviLin.WCF.PortalService;
+using DraleVo;
+using Xunit;
+
+namespace DalviLin.Tests
+{
+	/// <summary>
+	/// The Blackboard export through BbInterop, against the Blackboard Learn stand-in.
+	/// </summary>
+	[Collection("LocalDB")]
+	public class DraleVoTests : DataTestBase, IDisposable
+	{
+		readonly BbLearnServer.Server server;
+		readonly string host;
+
+		public DraleVoTests()
+		{
+			int port;
+			server = BbWsClientTests.StartServer(out port);
+			host = "127.0.0.1:" + port;
+		}
+
+		public void Dispose() => server.Stop();
+
+		BbInterop LoginAsTool()
+		{
+			new BbInterop(false, host).RegisterTool("regpass", "secret");
+			BbInterop bb = new BbInterop(false, host);
+			bb.LoginAsTool("secret");
+			return bb;
+		}
+
+		[Fact]
+		public void RegistersTheToolAgainButNotWithAWrongPassword()
+		{
+			BbInterop bb = new BbInterop(false, host);
+			bb.RegisterTool("regpass", "secret");
+			// Blackboard refuses a second registration with a "reregister" message, which counts as registered.
+			bb.RegisterTool("regpass", "secret");
+			Assert.Equal("Invalid tool registration password", Assert.Throws<BbInterop.BbRegisterException>(() => bb.RegisterTool("wrong", "secret")).Message);
+		}
+
+		[Fact]
+		public void FailedLoginAndUnreachableServerAreReportedApart()
+		{
+			new BbInterop(false, host).RegisterTool("regpass", "secret");
+			Assert.Throws<BbInterop.BbLoginException>(() => new BbInterop(false, host).LoginAsTool("wrong"));
+			Assert.Throws<BbInterop.BbConnectException>(() => new BbInterop(false, "127.0.0.1:" + BbWsClientTests.FreePort()).LoginAsTool("secret"));
+		}
+
+		[Fact]
+		public void FindsTheTeachersCoursesAndTheCoursesStudents()
+		{
+			BbInterop bb = LoginAsTool();
+			Assert.Equal("teacher", bb.FindUserNameByBBUserId(bb.FindBBUserId("teacher")));
+			Assert.Null(bb.FindBBUserId("nobody"));
+			Assert.Equal(new[] { "_7_1 Networking" }, bb.FindCoursesForTeacher("teacher").Select(c => c.Id + " " + c.Name));
+			Assert.Equal(new[] { "Able, Ann (ann) _2_1", "Baker, Bob (bob) _3_1" }, bb.FindStudentsNameByCourseId("_7_1").Select(s => s + " " + s.BBUserId));
+		}
+
+		[Fact]
+		public void ExportsScoresAsGradebookColumnsAndUpdatesThemOnTheNextExport()
+		{
+			BbInterop bb = LoginAsTool();
+			var product = new Product(new Random().Next(1000, 1000000)) { Title = "Course", OutlineGuid = Guid.NewGuid() };
+			product.Save();
+			var lab = new Resource(Guid.NewGuid()) { Name = "lab1", ResourceType = 'S' };
+			lab.Save();
+			lab.SaveOutlineLink(product.ID, lab.ID, Guid.NewGuid(), "", "");
+			User ann = NewUser(UserType.Student, Guid.Empty), bob = NewUser(UserType.Student, Guid.Empty);
+			ann.BbUserId = "_2_1";
+			bob.BbUserId = "_3_1";
+			new ResourceResult(ann.ID, lab.ID, DateTime.Now.AddHours(-1)) { Score = 0.85f }.Save();
+			new ResourceResult(bob.ID, lab.ID, DateTime.Now.AddHours(-1)) { Score = 0.5f }.Save();
+			var cols = new List<BbInterop.BbGradebookColumn> { new BbInterop.BbGradebookColumn { ColumnName = "lab1(LabSim: Course)", Title = "lab1", Points = 20, ResourceId = lab.ID } };
+			var progress = new List<int>();
+			Func<bool> export = () => bb.CreateGradebookColumnsAndScores(product.ID, "_7_1", cols, new List<User> { ann, bob }, new ManualResetEvent(false), (p, text) => progress.Add(p));
+
+			Assert.True(export());
+			new ResourceResult(bob.ID, lab.ID, DateTime.Now) { Score = 0.75f }.Save();
+			Assert.True(export());
+
+			ColumnVO column = server.Data.Columns.Single();
+			Assert.Equal(new object[] { "lab1(LabSim: Course)", 20.0, true }, new object[] { column.columnName, column.possible, column.externalGrade });
+			Assert.Equal(new[] { "_11_1 17.00", "_12_1 15.00" }, server.Data.Scores.Select(s => s.memberId + " " + s.manualGrade).OrderBy(s => s));
+			Assert.Equal(100, progress.Last());
+		}
+	}
+}
