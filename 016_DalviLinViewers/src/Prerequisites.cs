@@ -1,4 +1,6 @@
 using System;
+using System.Windows.Forms;
+using System.Xml;
 using Microsoft.Win32;
 
 namespace DalviLin.Viewers
@@ -16,6 +18,25 @@ namespace DalviLin.Viewers
         public static bool Silverlight4IsInstalled
         {
             get { return SilverlightMajorVersion >= 4; }
+        }
+
+        /// <summary>
+        /// Tells the user which plug-ins the outline's Requirement nodes name ("silverlight3",
+        /// "silverlight4") this machine lacks; other requirements are not checked here.
+        /// </summary>
+        public static void Verify(XmlDocument outline)
+        {
+            if (outline == null)
+                return;
+            string missing = "";
+            foreach (XmlNode req in outline.SelectNodes("//Requirement"))
+            {
+                string name = req.Attributes["name"] != null ? req.Attributes["name"].Value.ToLower() : "";
+                if ((name == "silverlight3" && !Silverlight3IsInstalled) || (name == "silverlight4" && !Silverlight4IsInstalled))
+                    missing += "\r\nSilverlight " + name.Substring("silverlight".Length);
+            }
+            if (missing.Length > 0)
+                MessageBox.Show("This course needs the following to be installed on this computer:" + missing, "LabSim", MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 
         /// <summary>

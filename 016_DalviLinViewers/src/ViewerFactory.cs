@@ -77,10 +77,12 @@ namespace DalviLin.Viewers
 
         /// <summary>
         /// Queues the files the nodes' viewers will ask for, as each viewer's GetPreloads names
-        /// them, behind the content being viewed; the handler gets their progress.
+        /// them, behind the content being viewed; the handler gets their progress. Returns how many
+        /// files were asked for.
         /// </summary>
-        public static void Preload(List<XmlNode> nodes, ContentHandler handler)
+        public static int Preload(List<XmlNode> nodes, ContentHandler handler)
         {
+            int requested = 0;
             foreach (XmlNode node in nodes)
             {
                 Type viewerType = GetViewerType(node);
@@ -90,7 +92,9 @@ namespace DalviLin.Viewers
                 Preload[] preloads = (Preload[])viewerType.InvokeMember("GetPreloads", BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Static, null, null, new object[] { node });
                 foreach (Preload preload in preloads)
                     ContentRetriever.RequestContent(node, preload.Path, preload.ZipPath, preload.Title, null, handler, ContentRequestPriority.Low, true, true, false);
+                requested += preloads.Length;
             }
+            return requested;
         }
 
         /// <summary>

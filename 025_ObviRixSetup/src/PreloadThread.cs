@@ -4,7 +4,7 @@ using System.Threading;
 using System.Xml;
 using Allador.Util;
 using DalviLin.Data;
-//TMP using DalviLin.Viewers;
+using DalviLin.Viewers;
 using DalviLin.WCF;
 
 namespace ObviRix.Setup
@@ -96,7 +96,7 @@ namespace ObviRix.Setup
                 foreach (XmlNode node in outline.SelectNodes("//*[@href]"))
                     pages.Add(node);
                 Progress = 0;
-                int requested = 0; //TMP
+                int requested = ViewerFactory.Preload(pages, FileRetrieved);
                 lock (this)
                 {
                     Requested = requested;
