@@ -93,9 +93,16 @@ namespace DalviLin.Data
         {
             if (ReportType.Personal == reportType)
             {
-                reports.Add(new Report("Scores Report", "Shows your input values for the selected school year.", PersonalReports.BuildScoresReport, "District", "PersonalUsageYear", "District", "District"));
-                reports.Add(new Report("Product Usage Report", "Shows your product usage for the selected school year.", PersonalReports.BuildProductUsageReport, "District", "District"));
-                reports.Add(new Report("Product Activations Report", "Shows your product activations for the selected school year.", PersonalReports.BuildProductActivationsReport, "District"));
+                reports.Add(new Report("Scores Report", "Shows your input values for the selected school year.", PersonalReports.BuildScoresReport, "Product", "ResourceType", "DateRange", "Bool:Show possible points"));
+                reports.Add(new Report("Product Usage Report", "Shows your product usage for the selected school year.", PersonalReports.BuildProductUsageReport, "Product", "DateRange"));
+                reports.Add(new Report("Product Activations Report", "Shows your product activations for the selected school year.", PersonalReports.BuildProductActivationsReport, "Bool:Show expired"));
+            }
+            // A school's administrator also reports on the school as a whole.
+            else if (ReportType.Group == reportType && IsSchoolAdmin)
+            {
+                reports.Add(new Report("New Registrations", "Counts new registrations at your school per day, month or year.", PersonalReports.BuildSchoolProductActivationsReport, "DateRange", "DateType"));
+                reports.Add(new Report("Accounts by Product", "Lists the accounts at your school for one product.", PersonalReports.BuildAccountsByProductReport, "ExpandedProduct", "DateRange", "Bool:Current accounts only"));
+                reports.Add(new Report("Unique Registrations", "Lists the student accounts registered at your school.", PersonalReports.BuildUniqueRegistrationsReport, "DateRange"));
             }
         }
     }

@@ -95,7 +95,8 @@ namespace DalviLin.Data
 		Private = Group,
 		AccountReport = Group,
 		SMARTPACK = 2,
-		SingleCourse = 3,
+		// A course's own reports link: the user's personal reports, opened on that course
+		SingleCourse = Personal,
 	}
 	public delegate void ResourceGuidChangeHandler(Guid oldGuid, Guid newGuid);
 	public enum ThreadingStyle : int

@@ -243,6 +243,14 @@ namespace DalviLin.Data
 			return product != null ? product.GetRedirectedCDID() : CDId;
 		}
 
+		/// <summary>
+		/// The title's resources in outline order (the report browser's resource filter lists them).
+		/// </summary>
+		public Resource[] Resources
+		{
+			get { return Resource.LoadResourcesByCDId(GetRedirectedCDID(), new char[0]); }
+		}
+
 		public override string ToString()
 		{
 			return DisplayTitle;

@@ -77,21 +77,28 @@ namespace DalviLin.Data
 		{
 			base.BuildReportsCollection(reports, reportType);
 			if (reportType == ReportType.Group)
-			{
-				// This report has a fixed parameter set that includes SessionFlags, and it prints
-				// best in landscape.
-				Report report = new Report("Scoresheet", "Displays room-by-room results from course exams", GroupReports.BuildScoreSheetReport, "GroupID", "CourseName", "Name", "Start", "End", "SessionFlags");
-				report.BestPrintOrientationIsLandcape = true;
-				reports.Add(report);
-				reports.Add(new Report("Resource Usage", "Displays a listing of practice and review count for each student and topic in a course. One page is produced for each section in the selected course. If no section is selected in the reporting options, all sections will be printed.", GroupReports.BuildResourceReport, "GroupID", "CourseName", "Section", "Start", "End"));
-				reports.Add(new Report("Personal Exam Scores", "Displays all exam scores of the students within a section of the course", PersonalReports.BuildScoresReport, "GroupID", "CourseName", "Section", "Start", "End", "SessionFlags"));
-				reports.Add(new Report("Typical Exam", "Displays the exams for the course grouped by those typical of this course", GroupReports.BuildTypicalExamReport, "GroupID", "CourseName", "Start", "End"));
-				reports.Add(new Report("Group roster", "Shows a listing of students in your course.", GroupReports.BuildGroupRosterReport, "GroupID"));
-				reports.Add(new Report("Product activations", "Shows obfuscated product activation numbers for students.", GroupReports.BuildProductActivationsReport, "GroupID", "Section"));
-				reports.Add(new Report("Product usage", "Shows an analysis on the use of the product.", GroupReports.BuildProductUsageReport, "GroupID", "Section", "End"));
-				reports.Add(new Report("Progress by percent", "Shows the student's current and previous progress levels.", GroupReports.BuildProgressByPercentReport, "GroupID", "Section"));
-				reports.Add(new Report("Progress by time", "Shows the student's current and previous progress levels.", GroupReports.BuildProgressByTimeReport, "GroupID", "Section"));
-			}
+				AddGroupReports(reports, "Class", "Student");
+		}
+
+		/// <summary>
+		/// The reports over a group: a teacher's classes, or a manager's teams (group "Team", member
+		/// "Member"). Each filter names the report browser's filter control (ClassFilter ...) in the
+		/// order the builder reads the values; "Bool:" gives the check box its title.
+		/// </summary>
+		internal static void AddGroupReports(System.Collections.Generic.ICollection<Report> reports, string group, string member)
+		{
+			// This report prints best in landscape.
+			Report report = new Report("Scoresheet", "Displays room-by-room results from course exams", GroupReports.BuildScoreSheetReport, group, "Product", "ResourceType", "DateRange", "Bool:Show possible points", "Bool:Hide resources without scores");
+			report.BestPrintOrientationIsLandcape = true;
+			reports.Add(report);
+			reports.Add(new Report("Resource Usage", "Displays a listing of practice and review count for each student and topic in a course. One page is produced for each section in the selected course. If no section is selected in the reporting options, all sections will be printed.", GroupReports.BuildResourceReport, group, "Product", "Resource", "DateRange", "Bool:Show possible points"));
+			reports.Add(new Report("Personal Exam Scores", "Displays all exam scores of the students within a section of the course", PersonalReports.BuildScoresReport, group, member, "Product", "ResourceType", "DateRange", "Bool:Show possible points"));
+			reports.Add(new Report("Typical Exam", "Displays the exams for the course grouped by those typical of this course", GroupReports.BuildTypicalExamReport, group, "Product", "DateRange", "Bool:Show possible points"));
+			reports.Add(new Report("Group roster", "Shows a listing of students in your course.", GroupReports.BuildGroupRosterReport, group));
+			reports.Add(new Report("Product activations", "Shows obfuscated product activation numbers for students.", GroupReports.BuildProductActivationsReport, group, "Bool:Show expired"));
+			reports.Add(new Report("Product usage", "Shows an analysis on the use of the product.", GroupReports.BuildProductUsageReport, group, "Product", "DateRange"));
+			reports.Add(new Report("Progress by percent", "Shows the student's current and previous progress levels.", GroupReports.BuildProgressByPercentReport, group, "ResourceType"));
+			reports.Add(new Report("Progress by time", "Shows the student's current and previous progress levels.", GroupReports.BuildProgressByTimeReport, group, "ResourceType"));
 		}
 		#endregion
 

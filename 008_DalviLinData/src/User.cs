@@ -47,6 +47,15 @@ namespace DalviLin.Data
 			set { current = value; }
 		}
 
+		/// <summary>
+		/// The recipient an administrator's message goes to (SendMessage's Add for an Admin): the
+		/// administrator's own account.
+		/// </summary>
+		public static User GetCurrentUserNotfitication()
+		{
+			return Current;
+		}
+
 		public Guid ID { get { return id; } }
 		public string Login { get; set; }
 		public string Password { get; set; }
@@ -257,6 +266,8 @@ namespace DalviLin.Data
 			List<Report> reports = new List<Report>();
 			if (AsAcademicUser != null)
 				AsAcademicUser.BuildReportsCollection(reports, reportType);
+			else if (AsManager != null && reportType == ReportType.Group)
+				Teacher.AddGroupReports(reports, "Team", "Member");
 			return reports;
 		}
 

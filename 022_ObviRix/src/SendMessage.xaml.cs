@@ -12,8 +12,6 @@ using DalviLin.WCF.PortalService;
 
 namespace ObviRix
 {
-    public delegate void RecipientSelectedHandler(object sender, RecipientSelectedArgs args);
-
     /// <summary>
     /// Interaction logic for SendMessage.xaml
     /// </summary>
@@ -66,9 +64,8 @@ namespace ObviRix
         {
             if (User.Current.UserType == UserType.Admin)
             {
-                // Resolves the type by name at runtime; a null result here would make the lookup
-                // that follows throw.
-                Type gUserType = Type.GetType("Orbis.User");
+                // Resolves the type by name at runtime.
+                Type gUserType = Type.GetType("DalviLin.Data.User, DalviLin.Data");
                 MethodInfo miGetCurrentUser =
                     gUserType.GetMethod("GetCurrentUserNotfitication", BindingFlags.Public | BindingFlags.Static);
                 User gUser = miGetCurrentUser.Invoke(null, null) as User;

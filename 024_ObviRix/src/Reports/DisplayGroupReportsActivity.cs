@@ -1,4 +1,3 @@
-using DalviLin.Parameters;
 using DalviLin.Data;
 using DalviLin.Runtime;
 using System.Windows;

@@ -1,6 +1,5 @@
 using DalviLin.Runtime;
 using DalviLin.Data;
-using DalviLin.Parameters;
 using System.Windows;
 
 

@@ -39,7 +39,7 @@ namespace ObviRix.Reports
                 if (val != null)
                 {
                     string valStr, prompt = filterHeader;
-                    if (filterHeader == "StudyCategory")
+                    if (filterHeader == "ResourceType")
                     {
                         prompt = "Study Category";
                         valStr = "";

@@ -567,7 +567,7 @@ namespace ObviRix.Reports
 						parts = filter.Split(':');
 						strType = parts[0];
 						strParam = parts.Length > 1 ? parts[1] : null;
-						filterType = Type.GetType("ObviRix.Reports." + strType + "Filter", false, true);
+						filterType = Type.GetType("ObviRix." + strType + "Filter", false, true);
 
 						if (filterType != null)
 						{
@@ -900,7 +900,7 @@ namespace ObviRix.Reports
 
 
 		public static void Display(object account, ReportType reportType,
-			ProductActivation initialProduct)
+			ProductActivation initialProduct = null)
 		{
 			ContentRetriever.Initialize
 				(DalviLin.Data.User.Current, () =>

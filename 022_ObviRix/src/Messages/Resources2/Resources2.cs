@@ -26,7 +26,7 @@ namespace ObviRix.Messages.Resources2
 				if (object.ReferenceEquals(ResourceMgr, null))
 				{
 					// The base resource name comes from a lookup table rather than a literal.
-					ResourceMgr = new ResourceManager(global::StringLookup.GetString(22), typeof(Strings).Assembly);
+					ResourceMgr = new ResourceManager(global::T.U(22), typeof(Strings).Assembly);
 				}
 				return ResourceMgr;
 			}
