@@ -11,6 +11,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 using Allador.Util;
+using GlobalCommon;
 using DalviLin.Controls;
 using DalviLin.Data;
 using DalviLin.WCF;

@@ -16,7 +16,7 @@ namespace ObviRix
 
 			// While an update is already downloading, the download link is hidden and the button
 			// reads Close, since offering the installer again would not help.
-			if (OrbisUpdates.DownloadingUpdate)
+			if (AlladorUpdates.DownloadingUpdate)
 			{
 				MessageText.Text = "LabSim is download an update that is required for proper viewing of this course.\r\n\r\nPlease wait for the update to download and install before launching this course.";
 				CloseButton.Content = "Close";

@@ -555,7 +555,7 @@ namespace ObviRix
                     DialogResult = true;
                     // The last argument carries the server's count of remaining grace logins
                     // through to the login step.
-                    Login.PerformLoginActivity.CompleteAccountRecoveryLogin(LoginControl, user, true, true, false, authResult.GraceLoginsRemaining);
+                    PerformLoginActivity.CompleteAccountRecoveryLogin(LoginControl, user, true, true, false, authResult.GraceLoginsRemaining);
                 }
             }
         }

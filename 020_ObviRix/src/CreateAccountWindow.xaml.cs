@@ -73,7 +73,7 @@ namespace ObviRix
 			}
 			else if (this.EmailTextBox.Text.Length == 0)
 			{
-				this.ErrorTextBlock.Text = "Please enter your last name.";
+				this.ErrorTextBlock.Text = "Please enter your e-mail address.";
 				this.ErrorTextBlock.Visibility = Visibility.Visible;
 				this.EmailTextBox.Focus();
 			}
@@ -83,7 +83,7 @@ namespace ObviRix
 				this.ErrorTextBlock.Visibility = Visibility.Visible;
 				this.SerialNumberTextBox.Focus();
 			}
-			else if (!SerialNumbers.DecodeSerial(this.SerialNumberTextBox.Text.Trim(), ref key, ref checksum))
+			else if (!SerialNumbers.DecodeSerial(this.SerialNumberTextBox.Text.Trim(), out key, out checksum))
 			{
 				this.ErrorTextBlock.Text = "You did not enter a valid, unused Serial Number.";
 				this.ErrorTextBlock.Visibility = Visibility.Visible;
@@ -132,12 +132,12 @@ namespace ObviRix
 						OrbisServer.Current.ServiceId,
 						new NameValue[] {
                         new NameValue ("Machine ID", MachineID.Current),
-                        new NameValue ("Login", actCode),
+                        new NameValue ("Login", login),
                         new NameValue ("Password", password),
                         new NameValue ("First Name", fName),
                         new NameValue ("Last Name", lName),
                         new NameValue ("Email", email),
-                        new NameValue ("Serial", promoCode)
+                        new NameValue ("Serial", actCode)
                       }, ref creationMessage2);
 				}
 				catch

@@ -130,7 +130,7 @@ namespace ObviRix
                     ClientUI.MainWindow.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal,
                         new Action(() =>
                         {
-                            UpdateUserSecurity updateDlg = new UpdateUserSecurity(needNewPassword, needQuestions, (graceLoginsRemaining <= 0), (graceLoginsRemaining > 0));
+                            UpdateUserSecurity updateDlg = new UpdateUserSecurity(needNewPassword, needEmail, needQuestions, (graceLoginsRemaining <= 0), (graceLoginsRemaining > 0));
                             updateDlg.ShowDialog();
                         })
                     );

@@ -20,7 +20,7 @@ namespace ObviRix
 		/// force hides Cancel, and Window_Closing then refuses to close unless DialogResult is
 		/// true; showCancelTip only applies when force is false.
 		/// </summary>
-		public UpdateUserSecurity(bool showPassword, bool showQuestions, bool force, bool showCancelTip)
+		public UpdateUserSecurity(bool showPassword, bool showEmail, bool showQuestions, bool force, bool showCancelTip)
 		{
 			InitializeComponent();
 
@@ -30,8 +30,9 @@ namespace ObviRix
 			PasswordPanel.Visibility = (showPassword) ? Visibility.Visible : Visibility.Collapsed;
 			// A stored address that fails validation is not shown, so the user starts from an
 			// empty box.
-			if (User.Current.Email.IsValidEmail())
+			if (DataStrings.IsValidEmail(User.Current.Email))
 				this.EmailBox.Text = User.Current.Email;
+			EmailPanel.Visibility = (showEmail) ? Visibility.Visible : Visibility.Collapsed;
 			SecurityQuestionsPanel.Visibility = (showQuestions) ? Visibility.Visible : Visibility.Collapsed;
 			this.CancelButton.Visibility = (force) ? Visibility.Collapsed : Visibility.Visible;
 			CancelTipText.Visibility = (force) ? Visibility.Collapsed : (showCancelTip) ? Visibility.Visible : Visibility.Collapsed;
@@ -168,7 +169,7 @@ namespace ObviRix
 					EmailBox.Focus();
 					return;
 				}
-				else if (!EmailBox.Text.Trim().IsValidEmail())
+				else if (!DataStrings.IsValidEmail(EmailBox.Text.Trim()))
 				{
 					MessageBox.Show(ResourceStrings.GetString(10), ResourceStrings.GetString(6), MessageBoxButton.OK);
 					EmailBox.Focus();

@@ -15,6 +15,7 @@ using System.Xml;
 using Allador.Util;
 using GlobalCommon;
 using DalviLin.WCF;
+using PortalService = DalviLin.WCF.PortalService;
 using DalviLin.Data;
 using DalviLin.Viewers;
 using DalviLin.Net;
