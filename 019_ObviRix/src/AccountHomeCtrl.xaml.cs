@@ -135,8 +135,10 @@ namespace ObviRix
 
                 // The company admin check comes last, so it overrides any user type. The result
                 // must equal a menu element's role attribute; if no menu matches, the list is
-                // empty.
-                string role = DalviLin.Data.User.Current.UserType.ToString();
+                // empty. UserType has other names for some values and ToString may give any of
+                // them, so the role is the name the value is declared under first.
+                string role = Array.Find(typeof(DalviLin.Data.UserType).GetFields(BindingFlags.Public | BindingFlags.Static),
+                    f => f.GetValue(null).Equals(DalviLin.Data.User.Current.UserType)).Name;
                 if (role == "ValroDexAdmin")
                     role = "Administrator";
                 if (DalviLin.Data.User.Current.IsProfessionalUser)
