@@ -12,7 +12,7 @@ namespace DalviLin.Data
 	/// A student's scheduled sitting of a certification exam and, once taken, its result. Times are
 	/// UTC.
 	/// </summary>
-	public class ExamSession : NotifyClass, ICacheID
+	public class ExamSession : NotifyClass, ICacheID, IComparable
 	{
 		internal readonly Guid id;
 
@@ -38,6 +38,16 @@ namespace DalviLin.Data
 		public string CacheID
 		{
 			get { return ID.ToString(); }
+		}
+
+		/// <summary>
+		/// By scheduled start, then ID (the teacher's list of scheduled sessions).
+		/// </summary>
+		public int CompareTo(object obj)
+		{
+			ExamSession other = (ExamSession)obj;
+			int result = ScheduledStartDateUtc.CompareTo(other.ScheduledStartDateUtc);
+			return result != 0 ? result : ID.CompareTo(other.ID);
 		}
 
 		public Student Student
@@ -209,11 +219,11 @@ namespace DalviLin.Data
 		}
 
 		/// <summary>
-		/// No retake is left.
+		/// An attempt reached its passing score, or no retake is left.
 		/// </summary>
 		public bool IsCompleted
 		{
-			get { return Attempts > 0 && Attempts > exam.AllowedRetakes; }
+			get { return Attempts > 0 && Attempts > exam.AllowedRetakes || sessions.Exists(s => s.DateCompletedUtc.HasValue && s.FinalScore >= s.PassingScore); }
 		}
 
 		public bool InScheduledTime
@@ -236,7 +246,7 @@ namespace DalviLin.Data
 			get
 			{
 				if (IsCompleted)
-					return LastSession.FinalScore.HasValue ? string.Format("Completed, score {0:0%}", LastSession.FinalScore.Value) : "Completed";
+					return LastSession.FinalScore.HasValue ? string.Format("{0}, score {1:0%}", LastSession.FinalScore >= LastSession.PassingScore ? "Passed" : "Failed", LastSession.FinalScore.Value) : "Completed";
 				if (IsAvailable)
 					return "Available";
 				return LastSession != null ? string.Format("Scheduled {0:g}", LastSession.ScheduledStartDateUtc.ToLocalTime()) : "Not scheduled";

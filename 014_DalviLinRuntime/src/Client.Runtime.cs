@@ -205,6 +205,9 @@ namespace DalviLin.Runtime
     {
         // Fields
         public static bool DisableCloseContent;
+        // Keys of the storyboards a content control holds for its MakeVisible and MakeInvisible.
+        public static readonly string FadeInTransitionResourceKey = "FadeInTransition";
+        public static readonly string FadeOutTransitionResourceKey = "FadeOutTransition";
         internal static PropertyInfo CachedInstanceProperty;
         internal static ThreadStart RefreshContentAction;
         internal static ThreadStart CloseContentAction;

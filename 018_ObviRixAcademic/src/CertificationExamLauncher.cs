@@ -119,7 +119,7 @@ namespace ObviRix.Academic
 		void DownloadSimPackage (Product product)
 		{
 			// overwrite the content source (for the outline file viewer session) in the RuntimeData
-			RuntimeData.SetData (SessionData.Outline, product.OutlineFile);
+			RuntimeData.SetData ("CURRENT_OUTLINEFILE", product.OutlineFile);
 			// create an http content source (for the conduit)
 			// and set it to force a check with the server for new versions
 			ContentRetriever.InitializeForDownload ();
@@ -128,13 +128,13 @@ namespace ObviRix.Academic
 			// acquire the relative path of the parent exam
 			var relPathParent = this.ExamFilePath;
 			// Walks up from the exam path until a folder named "Exam" is found, compared
-			// case-insensitively; if no such folder exists the loop does not end, as the directory
-			// name eventually becomes null or the root.
-			while (string.Compare (Path.GetFileName (relPathParent), "Exam", true) != 0) {
+			// case-insensitively, or the path runs out; with no such folder the package goes at
+			// the top of the path.
+			while (!string.IsNullOrEmpty (relPathParent) && string.Compare (Path.GetFileName (relPathParent), "Exam", true) != 0) {
 				relPathParent = Path.GetDirectoryName (relPathParent); // go up one folder
 			}
 			// set the destination path
-			relPathParent = Path.Combine (Path.GetDirectoryName (relPathParent),
+			relPathParent = Path.Combine (string.IsNullOrEmpty (relPathParent) ? "" : Path.GetDirectoryName (relPathParent),
 				"ODT." + Path.ChangeExtension (product.OutlineFile, "Exam"));
 			ContentRequestQueue.LockUI ();
 			ContentRequestQueue.HTTPAccelerator = Accelerator.Current;
@@ -182,7 +182,7 @@ namespace ObviRix.Academic
 		void DetermineExamSource()
 		{
 			// Example: an exam path of "a/Exam/x.xml" gives "<cache>/Exam.Exam".
-			var destPathParent = Path.Combine (RuntimeTools.CacheLocation,
+			var destPathParent = Path.Combine (WebCache.Root,
 				Path.GetFileName (Path.GetDirectoryName (ExamFilePath))) + ".Exam";
 			ContentRetriever.RequestContent (this.ContentSource, this.ExamFilePath, destPathParent,
 				this.Results.LastSession.CertificationExam.Certification.ExamTitle,

@@ -69,11 +69,11 @@ namespace ObviRix.Academic
 			foreach (Guid id in selectedStudentIds) if (preventingClasses.TryGetValue(id, out String cls) && (String.Compare(cls, examClass.Name, true) != 0)) t.Add(id, cls);
 			if (t.Count > 0)
 			{
-				String s = StringResources.GetString(57);
+				String s = T.U(57);
 				// With exactly one conflicting student the message names that student and class;
 				// with several, the generic message is kept.
-				if (t.Count == 1) foreach (var kv in t) s = String.Format(StringResources.GetString(58), User.LoadById(kv.Key).DisplayName, kv.Value);
-				if (System.Windows.Forms.MessageBox.Show(s, StringResources.GetString(59), System.Windows.Forms.MessageBoxButtons.OKCancel, System.Windows.Forms.MessageBoxIcon.Warning, System.Windows.Forms.MessageBoxDefaultButton.Button2) == System.Windows.Forms.DialogResult.Cancel) return;
+				if (t.Count == 1) foreach (var kv in t) s = String.Format(T.U(58), User.LoadById(kv.Key).DisplayName, kv.Value);
+				if (System.Windows.Forms.MessageBox.Show(s, T.U(59), System.Windows.Forms.MessageBoxButtons.OKCancel, System.Windows.Forms.MessageBoxIcon.Warning, System.Windows.Forms.MessageBoxDefaultButton.Button2) == System.Windows.Forms.DialogResult.Cancel) return;
 			}
 
 			var date = DateTime.Now;
@@ -175,7 +175,7 @@ namespace ObviRix.Academic
 				// Every control is disabled so the lists cannot change while the worker reads them
 				// and the callbacks drain them.
 				scheduleButton.IsEnabled = unscheduleButton.IsEnabled = rescheduleButton.IsEnabled = saveButton.IsEnabled = cancelButton.IsEnabled = studentPanelHost.IsEnabled = sessionPanelHost.IsEnabled = false;
-				statusText.Text = StringResources.GetString(56);
+				statusText.Text = T.U(56);
 				statusText.Visibility = Visibility.Visible;
 				System.ComponentModel.BackgroundWorker bg = new System.ComponentModel.BackgroundWorker();
 				bg.DoWork += bg_DoWork;
@@ -240,7 +240,7 @@ namespace ObviRix.Academic
 		{
 			Command command = new Command();
 			command.CommandType = CommandType.CertificationExamPreventingClassesGet;
-			command.SetParamByName(StringResources.GetString(55), certificationExam.ID.ToString());
+			command.SetParamByName(T.U(55), certificationExam.ID.ToString());
 			DataClientQueue.Add(command, OnPreventingClassesReceived);
 		}
 		void OnPreventingClassesReceived(Command command)
@@ -249,8 +249,8 @@ namespace ObviRix.Academic
 			// no conflict warnings appear.
 			if (command.Status == CommandStatus.Succeded)
 			{
-				String list = command.GetParamByName(StringResources.GetString(61));
-				foreach (String entry in list.Split(new String[] { StringResources.GetString(62) }, StringSplitOptions.RemoveEmptyEntries))
+				String list = command.GetParamByName(T.U(61));
+				foreach (String entry in list.Split(new String[] { T.U(62) }, StringSplitOptions.RemoveEmptyEntries))
 				{
 					// Each entry is an ID and a class name separated by the first '|'; the name
 					// may itself contain '|'.
@@ -425,7 +425,7 @@ namespace ObviRix.Academic
 								c.Critical = true;
 								c.Priority = CommandPriority.Low;
 								c.CommandType = CommandType.CertificationExamSessionDelete;
-								c.SetParamByName(StringResources.GetString(54), sess.ID.ToString());
+								c.SetParamByName(T.U(54), sess.ID.ToString());
 								DataClientQueue.Add(c);
 								sess.Deleted = true;
 								sess.Save();
@@ -439,10 +439,10 @@ namespace ObviRix.Academic
 				command.Critical = true;
 				command.Priority = CommandPriority.Low;
 				command.CommandType = CommandType.CertificationExamSessionSchedule;
-				command.SetParamByName(StringResources.GetString(55), certificationExam.ID.ToString());
-				command.SetParamByName(StringResources.GetString(63), item.StudentGuid.ToString());
-				command.SetParamByName(StringResources.GetString(64), GlobalCommon.TimeStamp.Encode(item.ScheduledStartDateUtc));
-				command.SetParamByName(StringResources.GetString(65), GlobalCommon.TimeStamp.Encode(item.ScheduledEndDateUtc));
+				command.SetParamByName(T.U(55), certificationExam.ID.ToString());
+				command.SetParamByName(T.U(63), item.StudentGuid.ToString());
+				command.SetParamByName(T.U(64), GlobalCommon.TimeStamp.Encode(item.ScheduledStartDateUtc));
+				command.SetParamByName(T.U(65), GlobalCommon.TimeStamp.Encode(item.ScheduledEndDateUtc));
 				DataClientQueue.Add(command, OnSessionScheduled);
 				// Invalidated so the student's session list is reloaded from the server the next
 				// time it is read.
@@ -455,14 +455,14 @@ namespace ObviRix.Academic
 				command.Critical = true;
 				command.Priority = CommandPriority.Low;
 				command.CommandType = CommandType.CertificationExamSessionSchedule;
-				command.SetParamByName(StringResources.GetString(54), item.ID.ToString());
-				command.SetParamByName(StringResources.GetString(64), GlobalCommon.TimeStamp.Encode(item.ScheduledStartDateUtc));
-				command.SetParamByName(StringResources.GetString(65), GlobalCommon.TimeStamp.Encode(item.ScheduledEndDateUtc));
+				command.SetParamByName(T.U(54), item.ID.ToString());
+				command.SetParamByName(T.U(64), GlobalCommon.TimeStamp.Encode(item.ScheduledStartDateUtc));
+				command.SetParamByName(T.U(65), GlobalCommon.TimeStamp.Encode(item.ScheduledEndDateUtc));
 				// Existing results are sent back unchanged so rescheduling does not clear them.
-				if (item.FinalScore.HasValue) command.SetParamByName(StringResources.GetString(66), item.FinalScore.ToString());
-				if (item.TotalTime.HasValue) command.SetParamByName(StringResources.GetString(67), item.TotalTime.ToString());
-				if (item.DateCompletedUtc.HasValue) command.SetParamByName(StringResources.GetString(68), item.DateCompletedUtc.ToString());
-				if (item.PassingScore.HasValue) command.SetParamByName(StringResources.GetString(69), item.PassingScore.ToString());
+				if (item.FinalScore.HasValue) command.SetParamByName(T.U(66), item.FinalScore.ToString());
+				if (item.TotalTime.HasValue) command.SetParamByName(T.U(67), item.TotalTime.ToString());
+				if (item.DateCompletedUtc.HasValue) command.SetParamByName(T.U(68), item.DateCompletedUtc.ToString());
+				if (item.PassingScore.HasValue) command.SetParamByName(T.U(69), item.PassingScore.ToString());
 				DataClientQueue.Add(command, OnSessionRescheduled);
 				item.Student.ExamSessions.Invalidate();
 			}
@@ -473,7 +473,7 @@ namespace ObviRix.Academic
 				command.Critical = true;
 				command.Priority = CommandPriority.Low;
 				command.CommandType = CommandType.CertificationExamSessionDelete;
-				command.SetParamByName(StringResources.GetString(54), item.ID.ToString());
+				command.SetParamByName(T.U(54), item.ID.ToString());
 				DataClientQueue.Add(command, OnSessionDeleted);
 				item.Deleted = true;
 				item.Save();
@@ -524,7 +524,7 @@ namespace ObviRix.Academic
 			set
 			{
 				preventingClass = value;
-				preventingClassText.Text = String.Format(StringResources.GetString(72), preventingClass);
+				preventingClassText.Text = String.Format(T.U(72), preventingClass);
 				preventingClassText.Visibility = Visibility.Visible;
 			}
 		}

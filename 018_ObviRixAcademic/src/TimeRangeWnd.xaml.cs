@@ -3,12 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Interop;
-using Orbis.Extensions;
-using Orbis.Interop;
 using DalviLin;
-using DalviLin.Bll;
 using DalviLin.Controls;
-using DalviLin.Controls.LorlariaWPF;
 using DalviLin.Data;
 
 namespace ObviRix.Academic

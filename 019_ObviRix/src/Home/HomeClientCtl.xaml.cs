@@ -255,6 +255,9 @@ namespace ObviRix.Home
                     NoClassesPanel.Visibility = Visibility.Collapsed;
                     ClassesGrid.Visibility = Visibility.Visible;
 
+                    // Each class gets its page link (ClassPanel) and its exams' tiles (CertificationPanel).
+                    Close();
+                    ClassPanelHost.Children.Clear();
                     ClassListPanel.Children.Clear();
 
                     foreach (Class c in User.Current.AsStudent.Classes)
@@ -272,6 +275,9 @@ namespace ObviRix.Home
                         XmlTextReader xmlReader = new XmlTextReader(stringReader);
                         TextBlock tb = (TextBlock)XamlReader.Load(xmlReader);
                         ClassListPanel.Children.Add(tb);
+                        ClassPanelHost.Children.Add(new ClassPanel(c));
+                        foreach (CertificationExam exam in c.CertificationExams)
+                            if (exam.Certification != null) ClassListPanel.Children.Add(new CertificationPanel(DownloadIndicator) { DataContext = exam.Certification });
                     }
                 }
             }
@@ -766,6 +772,8 @@ namespace ObviRix.Home
         {
             foreach (ClassPanel classPanel in ClassPanelHost.Children)
                 classPanel.Dispose();
+            foreach (UIElement panel in ClassListPanel.Children)
+                if (panel is CertificationPanel) ((CertificationPanel)panel).Dispose();
 
             return true;
         }
