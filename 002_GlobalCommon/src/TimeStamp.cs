@@ -14,7 +14,7 @@ namespace GlobalCommon
         /// </summary>
         public static readonly string MinStr = Encode(new DateTime(2000, 01, 01));
 
-        public static string Encode(DateTime dateTime)
+        public static string Encode(this DateTime dateTime)
         {
             return Encode(dateTime, false);
         }

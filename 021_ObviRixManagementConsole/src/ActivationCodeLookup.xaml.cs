@@ -31,19 +31,19 @@ namespace ObviRix.ManagementConsole
 		{
 			InitializeComponent();
 
-			this.label_Entertitle.Text = User.Current.UserType == UserType.None ? Language.Strings[111] : Language.Strings[110];
+			this.label_Entertitle.Text = User.Current.UserType == UserType.None ? T.U(111) : T.U(110);
 		}
 
 
 		public void MakeVisible()
 		{
-			(this.Resources[Language.Strings[112]] as Storyboard).Begin(this);
+			(this.Resources[T.U(112)] as Storyboard).Begin(this);
 		}
 
 
 		public void MakeInvisible()
 		{
-			(this.Resources[Language.Strings[113]] as Storyboard).Begin(this);
+			(this.Resources[T.U(113)] as Storyboard).Begin(this);
 		}
 
 
@@ -55,9 +55,9 @@ namespace ObviRix.ManagementConsole
 
 		void Search()
 		{
-			if (this.entercodeTextBox.Text.Contains(Language.Strings[114]) && (User.Current.UserType != UserType.None))
+			if (this.entercodeTextBox.Text.Contains(T.U(114)) && (User.Current.UserType != UserType.None))
 			{
-				this.label_Result.Text = Language.Strings[115] + this.entercodeTextBox.Text.Trim() + Language.Strings[116];
+				this.label_Result.Text = T.U(115) + this.entercodeTextBox.Text.Trim() + T.U(116);
 			}
 			else
 			{
@@ -66,7 +66,7 @@ namespace ObviRix.ManagementConsole
 					this.addButton.IsEnabled = false;
 					this.linkLabelAssign.IsEnabled = false;
 
-					this.label_Result.Text = Language.Strings[117];
+					this.label_Result.Text = T.U(117);
 					this.serial = this.entercodeTextBox.Text.Trim();
 					
 					ThreadStart startPoint = new ThreadStart(SendToServer);
@@ -89,11 +89,11 @@ namespace ObviRix.ManagementConsole
 
 		private static string CleanRegistrationText(string input)
 		{
-			var cleanText = Regex.Replace(input, Language.Strings[118], "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-			cleanText = Regex.Replace(cleanText, Language.Strings[108], "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-			cleanText = Regex.Replace(cleanText, Language.Strings[119], "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-			cleanText = Regex.Replace(cleanText, Language.Strings[120], "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-			cleanText = Regex.Replace(cleanText, Language.Strings[121], Language.Strings[122], RegexOptions.Singleline | RegexOptions.IgnoreCase);
+			var cleanText = Regex.Replace(input, T.U(118), "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+			cleanText = Regex.Replace(cleanText, T.U(108), "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+			cleanText = Regex.Replace(cleanText, T.U(119), "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+			cleanText = Regex.Replace(cleanText, T.U(120), "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+			cleanText = Regex.Replace(cleanText, T.U(121), T.U(122), RegexOptions.Singleline | RegexOptions.IgnoreCase);
 
 			return cleanText.Trim();
 		}
@@ -106,7 +106,7 @@ namespace ObviRix.ManagementConsole
 
 				this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate()
 				{
-					string theText = Language.Strings[107] + this.response + Language.Strings[108];
+					string theText = T.U(107) + this.response + T.U(108);
 					StringReader stringReader = new StringReader(theText);
 
 					XmlTextReader xmlReader = new XmlTextReader(stringReader);
@@ -140,9 +140,9 @@ namespace ObviRix.ManagementConsole
 		{
 			if (User.Current.UserType == UserType.None)
 			{
-				if (!this.response.Contains(Language.Strings[123]) && !this.response.Contains(Language.Strings[124]))
+				if (!this.response.Contains(T.U(123)) && !this.response.Contains(T.U(124)))
 				{
-					if (!this.entercodeTextBox.Text.Contains(Language.Strings[114]))
+					if (!this.entercodeTextBox.Text.Contains(T.U(114)))
 					{
 						this.linkLabelAssign.Visibility = Visibility.Visible;
 					}
@@ -168,17 +168,17 @@ namespace ObviRix.ManagementConsole
 			this.linkLabel_CopyActivationInfo.Visibility = Visibility.Collapsed;
 			if (!string.IsNullOrEmpty(this.serial))
 			{
-				if (this.serial.Contains(Language.Strings[114]))
+				if (this.serial.Contains(T.U(114)))
 				{
-					System.Windows.Forms.MessageBox.Show(Language.Strings[125],
-					Language.Strings[24],
+					System.Windows.Forms.MessageBox.Show(T.U(125),
+					T.U(24),
 					System.Windows.Forms.MessageBoxButtons.OK,
 					System.Windows.Forms.MessageBoxIcon.Information);
 				}
 				else
 				{
-					if (System.Windows.Forms.MessageBox.Show(Language.Strings[126] + this.serial + Language.Strings[127],
-					Language.Strings[24],
+					if (System.Windows.Forms.MessageBox.Show(T.U(126) + this.serial + T.U(127),
+					T.U(24),
 					System.Windows.Forms.MessageBoxButtons.YesNo,
 					System.Windows.Forms.MessageBoxIcon.Question,
 					System.Windows.Forms.MessageBoxDefaultButton.Button2) == System.Windows.Forms.DialogResult.Yes)
@@ -197,7 +197,7 @@ namespace ObviRix.ManagementConsole
 			c.CommandType = CommandType.AssignSerial;
 			c.Priority = CommandPriority.CriticalActionByUser;
 			c.Critical = true;
-			c.SetParamByName(Language.Strings[128], this.entercodeTextBox.Text.Trim());
+			c.SetParamByName(T.U(128), this.entercodeTextBox.Text.Trim());
 			DataClientQueue.Add(c, new CommandHandler(CommandComplete));
 
 		}
@@ -208,8 +208,8 @@ namespace ObviRix.ManagementConsole
 			{
 				this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate()
 				{
-					System.Windows.Forms.MessageBox.Show(c.GetParamByName(Language.Strings[109]),
-									Language.Strings[24]);
+					System.Windows.Forms.MessageBox.Show(c.GetParamByName(T.U(109)),
+									T.U(24));
 					this.addButton.IsEnabled = true;
 					this.linkLabelAssign.IsEnabled = true;
 					ThreadStart startPoint = new ThreadStart(SendToServer);

@@ -35,7 +35,7 @@ namespace ObviRix.ManagementConsole
 			User user = (User)this.listPanelHost.DataContext;
 
 			CollectionPanel panel = new CollectionPanel( user.Activations, typeof( ActivationPanel ),
-									User.Current.UserType == UserType.None ? new Action[] { new Action( Language.Strings[26], new ActionHandler(OnDeassignSerial)) } : null );
+									User.Current.UserType == UserType.None ? new Action[] { new Action( T.U(26), new ActionHandler(OnDeassignSerial)) } : null );
 			panel.Refresh();
 			this.listPanelHost.Child = panel;
 		}
@@ -48,8 +48,8 @@ namespace ObviRix.ManagementConsole
 			c.Priority = CommandPriority.CriticalActionByUser;
 			c.Critical = true;
 			c.CommandType = CommandType.DeassignSerial;
-			c.SetParamByName( Language.Strings[27], user.ID.ToString() );
-			c.SetParamByName( Language.Strings[28], ((ProductActivation)args.DataContext).CDId.ToString() );
+			c.SetParamByName( T.U(27), user.ID.ToString() );
+			c.SetParamByName( T.U(28), ((ProductActivation)args.DataContext).CDId.ToString() );
 			DataClientQueue.Add( c, new CommandHandler( OnDeassignSerialComplete ) );
 		}
 

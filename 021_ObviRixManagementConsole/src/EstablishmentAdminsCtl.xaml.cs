@@ -198,7 +198,7 @@ namespace ObviRix.ManagementConsole
         // Send message.
         private static void sendMessage(object sender, ActionArgs e)
         {
-            ObviRix.Messages.SendMessage messageEditor = new ObviRix.Messages.SendMessage(e.DataContext);
+            ObviRix.SendMessage messageEditor = new ObviRix.SendMessage(e.DataContext);
             messageEditor.Show();
         }
 

@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using DalviLin.Runtime;
 using DalviLin.Data;
-using ControlClasses;
-using DalviLin.UI;
 using DalviLin.WCF;
 
 namespace ObviRix.ManagementConsole

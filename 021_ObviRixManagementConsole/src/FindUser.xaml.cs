@@ -8,6 +8,9 @@ using Action = Allador.Util.Action;
 
 namespace ObviRix.ManagementConsole
 {
+	// The labels these dialogs show are plain texts of Strings.
+	using T = Strings;
+
 	public partial class FindUser : Window
 	{
 		/// <summary>

@@ -13,6 +13,9 @@ using System.Windows.Forms;
 
 namespace ObviRix.ManagementConsole
 {
+	// The labels these dialogs show are plain texts of Strings.
+	using T = Strings;
+
 	public partial class ImportCtl : System.Windows.Controls.UserControl, DalviLin.Runtime.IVisibilityTransition
 	{
 		public ImportCtl()

@@ -31,7 +31,7 @@ namespace ObviRix.ManagementConsole
 
             this.establishment = establishment;
 
-            accountLookup.SetSearchTypes(Strings._11, Strings._12, Strings._13);
+            accountLookup.SetSearchTypes(T.U(11), T.U(12), T.U(13));
 
             accountLookup.GenerateActionsHandler = GenerateActions;
             accountLookup.FilterResultsHandler   = FilterResults;
@@ -41,7 +41,7 @@ namespace ObviRix.ManagementConsole
 		{
 			return new Action[]
 			{		
-				new Action(Strings._365, ShowAction),
+				new Action(T.U(365), ShowAction),
 			};
 		}
 
@@ -63,12 +63,12 @@ namespace ObviRix.ManagementConsole
                 CommandType = CommandType.AssociateEstablishment,
             };
 
-            command.SetParamByName(Strings._27,  ((User)args.DataContext).ID.ToString());
-            command.SetParamByName(Strings._366, establishment.ID.ToString());
+            command.SetParamByName(T.U(27),  ((User)args.DataContext).ID.ToString());
+            command.SetParamByName(T.U(366), establishment.ID.ToString());
 
             // Only a school import sends the academic user type; other establishments send no type
             // parameter.
-            if (establishment is School) command.SetParamByName(Strings._367, UserType.Academic.ToString());
+            if (establishment is School) command.SetParamByName(T.U(367), UserType.Academic.ToString());
             
             DataClientQueue.Add(command, LookupFinished);
         }

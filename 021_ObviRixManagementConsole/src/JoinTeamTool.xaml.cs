@@ -70,10 +70,10 @@ namespace ObviRix.ManagementConsole
             // The panels read the lists through these getters, so Refresh reflects later moves
             // without rebuilding the collections.
             ManagedCollection<Team> teams = new ManagedCollection<Team>(CommandType.NONE, string.Empty, GetJoinedTeams);
-            myTeams.Child        = new CollectionPanel(teams, typeof(TeamWithManagerPanel), new Action(Strings._407, LeaveTeam));
+            myTeams.Child        = new CollectionPanel(teams, typeof(TeamWithManagerPanel), new Action(T.U(407), LeaveTeam));
 
             teams                = new ManagedCollection<Team>(CommandType.NONE, string.Empty, GetAvailableTeams);            
-            otherTeams.Child     = new CollectionPanel(teams, typeof(TeamWithManagerPanel), new Action(Strings._71, JoinTeam));
+            otherTeams.Child     = new CollectionPanel(teams, typeof(TeamWithManagerPanel), new Action(T.U(71), JoinTeam));
             progressMsg.Visibility = Visibility.Collapsed;
         }
 
@@ -105,7 +105,7 @@ namespace ObviRix.ManagementConsole
             busy                      = true;
             ok.IsEnabled              = false;
             cancel.IsEnabled          = false;
-            progressMsg.Text          = Strings._408;
+            progressMsg.Text          = T.U(408);
             progressMsg.Visibility    = Visibility.Visible;
 
             Command command = new Command
@@ -115,15 +115,15 @@ namespace ObviRix.ManagementConsole
                 CommandType = CommandType.UpdateMemberTeams,
             };
 
-            command.SetParamByName(Strings._409, member.ID.ToString());
+            command.SetParamByName(T.U(409), member.ID.ToString());
 
             StringBuilder teamIDs = new StringBuilder();
 
-            // Strings._78 is appended after each ID; TrimEnd then removes a trailing ','. With no
+            // T.U(78) is appended after each ID; TrimEnd then removes a trailing ','. With no
             // teams joined, an empty list is sent.
-            foreach (Team team in joinedTeams) teamIDs.Append(team.ID + Strings._78);
+            foreach (Team team in joinedTeams) teamIDs.Append(team.ID + T.U(78));
 
-            command.SetParamByName(Strings._410, teamIDs.ToString().TrimEnd(','));
+            command.SetParamByName(T.U(410), teamIDs.ToString().TrimEnd(','));
 
             DataClientQueue.Add(command, CommandFinished);
         }

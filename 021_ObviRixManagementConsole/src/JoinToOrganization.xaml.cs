@@ -26,7 +26,7 @@ namespace ObviRix.ManagementConsole
 
             this.school = school;
 
-            accountLookup.SetSearchTypes(Strings._16);
+            accountLookup.SetSearchTypes(T.U(16));
 
             accountLookup.GenerateActionsHandler = GenerateActions;
         }
@@ -35,7 +35,7 @@ namespace ObviRix.ManagementConsole
 		{
 			return new Action[]
 			{		
-				new Action(Strings._369, ShowAction),
+				new Action(T.U(369), ShowAction),
 			};
 		}
 
@@ -53,8 +53,8 @@ namespace ObviRix.ManagementConsole
                 CommandType     = CommandType.JoinOrganization,
             };
 
-            command.SetParamByName(Strings._370, ((School)school).ID.ToString());
-            command.SetParamByName(Strings._349, ((Organization)args.DataContext).ID.ToString());
+            command.SetParamByName(T.U(370), ((School)school).ID.ToString());
+            command.SetParamByName(T.U(349), ((Organization)args.DataContext).ID.ToString());
 
             DataClientQueue.Add(command, JoinFinished);
         }

@@ -31,19 +31,19 @@ namespace ObviRix.ManagementConsole
             this.user                = user;
             this.forceLimitedAccount = forceLimitedAccount;
             
-            // Academic users can search only by Strings._15; other users can also search by
-            // Strings._17.
+            // Academic users can search only by T.U(15); other users can also search by
+            // T.U(17).
             if (this.user.IsAcademicUser)
             {
-                message.Content = string.Format(Strings._372, this.user.DisplayName);
+                message.Content = string.Format(T.U(372), this.user.DisplayName);
 
-                accountLookup.SetSearchTypes(Strings._15);
+                accountLookup.SetSearchTypes(T.U(15));
             }
             else
             {
-                message.Content = string.Format(Strings._373, this.user.DisplayName);
+                message.Content = string.Format(T.U(373), this.user.DisplayName);
                 
-                accountLookup.SetSearchTypes(Strings._15, Strings._17);
+                accountLookup.SetSearchTypes(T.U(15), T.U(17));
             }
 
             accountLookup.GenerateActionsHandler = GenerateActions;
@@ -59,25 +59,25 @@ namespace ObviRix.ManagementConsole
             {
                 if (user.UserType == UserType.Normal)
                 {
-                    actions.Add(new Action(string.Format(Strings._374, ((School)obj).HigherEd ? Strings._340 : Strings._339), ShowAction));
+                    actions.Add(new Action(string.Format(T.U(374), ((School)obj).HigherEd ? T.U(340) : T.U(339)), ShowAction));
 
-                    if (!forceLimitedAccount) actions.Add(new Action(string.Format(Strings._375, ((School)obj).HigherEd ? Strings._340 : Strings._339), ShowLimitedAction));
+                    if (!forceLimitedAccount) actions.Add(new Action(string.Format(T.U(375), ((School)obj).HigherEd ? T.U(340) : T.U(339)), ShowLimitedAction));
                 }
-                else actions.Add(new Action(string.Format(Strings._376, ((School)obj).HigherEd ? Strings._340 : Strings._339), ShowAction2));
+                else actions.Add(new Action(string.Format(T.U(376), ((School)obj).HigherEd ? T.U(340) : T.U(339)), ShowAction2));
 
             }
-            else if (obj is Company) actions.Add(new Action(Strings._377, ShowAction2));
+            else if (obj is Company) actions.Add(new Action(T.U(377), ShowAction2));
 
             return actions.ToArray();
         }
 
         private void ShowAction(object sender, ActionArgs args)
 		{
-            JoinAssociation((Establishment)args.DataContext, Strings._378);
+            JoinAssociation((Establishment)args.DataContext, T.U(378));
         }
 		private void ShowLimitedAction(object sender, ActionArgs args)
 		{
-            JoinAssociation((Establishment)args.DataContext, Strings._379);
+            JoinAssociation((Establishment)args.DataContext, T.U(379));
         }
 
         private void ShowAction2(object sender, ActionArgs args)
@@ -103,8 +103,8 @@ namespace ObviRix.ManagementConsole
                     CommandType = CommandType.AssociateAccount,
                 };
 
-                command.SetParamByName(Strings._380, user.ID.ToString());
-                command.SetParamByName(Strings._76,  account.ID.ToString());
+                command.SetParamByName(T.U(380), user.ID.ToString());
+                command.SetParamByName(T.U(76),  account.ID.ToString());
             }
             else
             {
@@ -115,12 +115,12 @@ namespace ObviRix.ManagementConsole
                     CommandType = CommandType.AssociateEstablishment,
                 };
 
-                command.SetParamByName(Strings._27,  user.ID.ToString());
-                command.SetParamByName(Strings._366, account.ID.ToString());
+                command.SetParamByName(T.U(27),  user.ID.ToString());
+                command.SetParamByName(T.U(366), account.ID.ToString());
 
                 // A null level omits the parameter entirely, so the command carries no access
                 // level.
-                if (!string.IsNullOrEmpty(level)) command.SetParamByName(Strings._367, level);
+                if (!string.IsNullOrEmpty(level)) command.SetParamByName(T.U(367), level);
             }
 
             DataClientQueue.Add(command, AssociateFinished);

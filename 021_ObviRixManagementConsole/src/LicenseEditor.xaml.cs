@@ -12,7 +12,6 @@ using System.Threading;
 using Allador.Util;
 using GlobalCommon;
 using DalviLin.Controls;
-using DalviLin.Communicator;
 using DalviLin.WCF.PortalService;
 using DalviLin.Data;
 using StatusPanelNS = DalviLin.Controls.StatusPanel;

@@ -63,7 +63,7 @@ namespace ObviRix.ManagementConsole
 				{
 					if ((activeDataContext as User).Owner != null)
 						actions.Add(new Action(String.Format("Remove From {0}", (activeDataContext as User).Owner is School ? ((activeDataContext as User).Owner as School).HigherEd ? Lingo.University : Lingo.School : Lingo.Organization), CreateProxyLogin));
-					actions.Add(new Action("View Login History", DisplayAccount));
+					actions.Add(new Action("View Login History", ViewHistory));
 					if ((activeDataContext as User).Owner == null)
 					{
 						if ((activeDataContext as User).IsAcademicUser)
@@ -74,7 +74,7 @@ namespace ObviRix.ManagementConsole
 							if ((activeDataContext as User).AsAcademicUser.Organization == null)
 								actions.Add(new Action("Add To " + Lingo.University, AddToOwner));
 							else
-								actions.Add(new Action("Add To " + Lingo.Organization, DoLogin));
+								actions.Add(new Action("Add To " + Lingo.Organization, AddToOwner));
 						}
 						else
 							actions.Add(new Action("Add To " + Lingo.University, AddToOwner));
@@ -90,14 +90,14 @@ namespace ObviRix.ManagementConsole
 				// This is added whether or not the user is deleted, and it depends only on the
 				// signed-in user's type.
 				if (User.Current.UserType == UserType.ClientSupport)
-					actions.Add(new Action("Login As This User (Use Caution)", ViewHistory));
+					actions.Add(new Action("Login As This User (Use Caution)", DoLogin));
 			}
 			else if (activeDataContext is School)
 			{
 				actions.Add(new Action(String.Format("View {0} Information", (activeDataContext as School).HigherEd ? Lingo.University : Lingo.School), CreateProxyLogin));
 				if ((activeDataContext as School).Organization == null)
 				{
-					actions.Add(new Action("Create Administrator", AddToOrganization));
+					actions.Add(new Action("Add To " + Lingo.Organization, AddToOrganization));
 					actions.Add(new Action(String.Format("Move {0} to Different Organization", (activeDataContext as School).HigherEd ? Lingo.University : Lingo.School), MoveSchool));
 				}
 			}

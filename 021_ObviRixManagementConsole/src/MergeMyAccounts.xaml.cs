@@ -12,10 +12,7 @@ using DalviLin;
 using DalviLin.Runtime;
 using DalviLin.Data;
 using DalviLin.Controls;
-using DalviLin.ActivityTypes;
 
-using Orbis;
-using Orbis.Windows;
 using DalviLin.WCF.PortalService;
 
 using Timer = System.Threading.Timer;

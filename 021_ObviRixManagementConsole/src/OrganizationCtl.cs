@@ -65,8 +65,8 @@ namespace ObviRix.ManagementConsole
                 List<Action> actions = new List<Action>();
                 if (isAdmin)
                 {
-                    actions.Add(new Action(Allador.Util.T.U(576), EditSchool));
-                    actions.Add(new Action(Allador.Util.T.U(322), DeleteSchool));
+                    actions.Add(new Action(T.U(576), EditSchool));
+                    actions.Add(new Action(T.U(322), DeleteSchool));
                 }
 
                 // The old schools panel is disposed before being replaced so it does not keep
@@ -93,22 +93,22 @@ namespace ObviRix.ManagementConsole
         {
             School school = (School)e.DataContext;
 
-            if (MessageBox.Show(string.Format(Allador.Util.T.U(618),school.Name), 
-                Allador.Util.T.U(24), MessageBoxButtons.YesNo, 
+            if (MessageBox.Show(string.Format(T.U(618),school.Name), 
+                T.U(24), MessageBoxButtons.YesNo, 
 				MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
             {
                 Command command = new Command();
                 command.CommandType = CommandType.DeleteEstablishment;
                 command.Critical = true;
                 command.Priority = CommandPriority.High;
-                command.SetParamByName(Allador.Util.T.U(76), school.ID.ToString());
+                command.SetParamByName(T.U(76), school.ID.ToString());
 
                 DataClientQueue.Add(command, DeleteSchool_CommandCompleted);
 
                 // The school is marked deleted locally right after queueing the command, so the
                 // list changes before the server answers; on failure the local change is not
                 // rolled back.
-                school.Name += Allador.Util.T.U(619);
+                school.Name += T.U(619);
                 school.Deleted = true;
                 school.Save();
             }
@@ -166,8 +166,8 @@ namespace ObviRix.ManagementConsole
                 chkDisableProductUsage.Visibility = DalviLin.Data.User.Current.UserType == UserType.ProductAdmin
                                         ? Visibility.Visible : Visibility.Collapsed;
                 
-                lblSchools.Text = org.HigherEd ? Allador.Util.T.U(621) : Allador.Util.T.U(620);
-                btnAddSchool.Content = org.HigherEd ? Allador.Util.T.U(623) : Allador.Util.T.U(622);
+                lblSchools.Text = org.HigherEd ? T.U(621) : T.U(620);
+                btnAddSchool.Content = org.HigherEd ? T.U(623) : T.U(622);
   
                 // A stored domain is shown with the prefix text in front; SubmitOrganization
                 // checks for that prefix and strips it again before saving.
@@ -178,7 +178,7 @@ namespace ObviRix.ManagementConsole
                 }
                 else
                 {
-                    txtEmailDomain.Text = Allador.Util.T.U(114) + org.RequiredEmailDomain;
+                    txtEmailDomain.Text = T.U(114) + org.RequiredEmailDomain;
                     chkRequiredEmailDomain.IsChecked = true;
                 }
             }
@@ -198,13 +198,13 @@ namespace ObviRix.ManagementConsole
             List<Action> actions = new List<Action>();
             if (isAdmin)
             {
-                actions.Add(new Action(Allador.Util.T.U(576), AdministratorAction));
-                actions.Add(new Action(Allador.Util.T.U(322), DeleteAdministrator));
-                actions.Add(new Action(Allador.Util.T.U(577), EditAdministrator));
+                actions.Add(new Action(T.U(576), AdministratorAction));
+                actions.Add(new Action(T.U(322), DeleteAdministrator));
+                actions.Add(new Action(T.U(577), EditAdministrator));
             }
 
             if (organization.UseMessages)
-                actions.Add(new Action(Allador.Util.T.U(578), SendMessageToAdmin));
+                actions.Add(new Action(T.U(578), SendMessageToAdmin));
 
             // Invalidated before the new panel is built so the list is reloaded rather than served
             // from the cached copy.
@@ -244,8 +244,8 @@ namespace ObviRix.ManagementConsole
             // A name made only of whitespace counts as empty, since the saved name is trimmed.
             if (txtName.Text.Trim().Length == 0)
             {
-                MessageBox.Show(Allador.Util.T.U(624),
-                    Allador.Util.T.U(24), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(T.U(624),
+                    T.U(24), MessageBoxButtons.OK, MessageBoxIcon.Error);
                 txtName.Focus();
                 return;
             }
@@ -256,9 +256,9 @@ namespace ObviRix.ManagementConsole
                 // user whenever the box is checked.
                 if (chkRequiredEmailDomain.IsChecked.Value)
                 {
-                    if (!txtEmailDomain.Text.StartsWith(Allador.Util.T.U(114)) || !txtEmailDomain.Text.Contains(Allador.Util.T.U(231)))
+                    if (!txtEmailDomain.Text.StartsWith(T.U(114)) || !txtEmailDomain.Text.Contains(T.U(231)))
                     {
-                        MessageBox.Show(Allador.Util.T.U(473), Allador.Util.T.U(24), MessageBoxButtons.OK);
+                        MessageBox.Show(T.U(473), T.U(24), MessageBoxButtons.OK);
                         return;
                     }
                 }
@@ -275,7 +275,7 @@ namespace ObviRix.ManagementConsole
             org.UseMessages = chkUseMessages.IsChecked.Value;
             org.DisableProductUsage = chkDisableProductUsage.IsChecked.Value;
             if (chkRequiredEmailDomain.IsChecked.Value)
-                org.RequiredEmailDomain = txtEmailDomain.Text.Replace(Allador.Util.T.U(114), "");
+                org.RequiredEmailDomain = txtEmailDomain.Text.Replace(T.U(114), "");
             else
                 org.RequiredEmailDomain = string.Empty;
             // Saved locally first; the command below then sends only the named attributes to the
@@ -286,15 +286,15 @@ namespace ObviRix.ManagementConsole
             Command command = new Command();
             command.CommandType = CommandType.UpdateOrgainization;
             List<string> atts = new List<string>();
-            atts.AddRange(new string[] { Allador.Util.T.U(477),  
-                Allador.Util.T.U(478), Allador.Util.T.U(479),
-                Allador.Util.T.U(625)}); 
+            atts.AddRange(new string[] { T.U(477),  
+                T.U(478), T.U(479),
+                T.U(625)}); 
             // The two extra attributes are sent only for product admins, matching the fields only
             // they can see.
             if (DalviLin.Data.User.Current.UserType == UserType.ProductAdmin)
             {
-                atts.Add(Allador.Util.T.U(484));
-                atts.Add(Allador.Util.T.U(486));
+                atts.Add(T.U(484));
+                atts.Add(T.U(486));
             }
             command.AddObject(PortalObjectConverter.ToPortalObject(org, atts.ToArray()));
             command.Critical = true;
@@ -314,8 +314,8 @@ namespace ObviRix.ManagementConsole
         {
             RefreshAdmins();
 
-            MessageBox.Show(Allador.Util.T.U(490),
-                Allador.Util.T.U(24), MessageBoxButtons.OK, MessageBoxIcon.Information);
+            MessageBox.Show(T.U(490),
+                T.U(24), MessageBoxButtons.OK, MessageBoxIcon.Information);
 
             btnSubmit.IsEnabled = true;
          }
@@ -324,11 +324,11 @@ namespace ObviRix.ManagementConsole
         {
             Organization org = (Organization)DataContext;
 
-            string[] roles = new string[] {Allador.Util.T.U(379), 
-                org.HigherEd ? Allador.Util.T.U(505) :  Allador.Util.T.U(504), Allador.Util.T.U(507)};
+            string[] roles = new string[] {T.U(379), 
+                org.HigherEd ? T.U(505) :  T.U(504), T.U(507)};
 
             UserAccountEditor dlg = new UserAccountEditor(
-		Allador.Util.T.U(626), org, roles, Allador.Util.T.U(507));
+		T.U(626), org, roles, T.U(507));
             bool? result = dlg.ShowDialog();
             // A false result with Promote set means the user chose to promote an existing account
             // instead of creating one; that dialog's result replaces the first.
@@ -372,8 +372,8 @@ namespace ObviRix.ManagementConsole
         {
             Organization org = (Organization)DataContext;
 
-            SchoolEditor dlg = new SchoolEditor(Allador.Util.T.U(627) +
-                (org.HigherEd ? Allador.Util.T.U(340) : Allador.Util.T.U(339)), org);
+            SchoolEditor dlg = new SchoolEditor(T.U(627) +
+                (org.HigherEd ? T.U(340) : T.U(339)), org);
 
             if (dlg.ShowDialog() ?? false)
                 ((CollectionPanel)schoolsBorder.Child).Refresh(dlg.School);
@@ -389,8 +389,8 @@ namespace ObviRix.ManagementConsole
 
         private void lblEmailDomainHelp_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            MessageBox.Show(Allador.Util.T.U(628),
-                Allador.Util.T.U(24), MessageBoxButtons.OK);
+            MessageBox.Show(T.U(628),
+                T.U(24), MessageBoxButtons.OK);
         }
     }
 }

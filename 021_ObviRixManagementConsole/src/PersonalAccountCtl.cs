@@ -42,15 +42,15 @@ namespace ObviRix.ManagementConsole
             // An invalid e-mail stops the save; the confirmation comes from ApplyCompleted, not
             // from this call.
             if (!uac.HasValidEmail)
-                MessageBox.Show(Allador.Util.T.U(400), Allador.Util.T.U(24), MessageBoxButtons.OK);
+                MessageBox.Show(T.U(400), T.U(24), MessageBoxButtons.OK);
             else
                 uac.Apply();
         }
 
         private void uac_ApplyCompleted(object sender, EventArgs e)
         {
-            MessageBox.Show(Allador.Util.T.U(393),
-                Allador.Util.T.U(24), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+            MessageBox.Show(T.U(393),
+                T.U(24), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
         }
 
         private void ActivationPIN_Click(object sender, EventArgs e)
@@ -103,7 +103,7 @@ namespace ObviRix.ManagementConsole
                 // The window type is loaded by name at run time and built with four boolean
                 // constructor arguments; a missing type or constructor ends in the catch, which
                 // shows the exception text.
-                Type t = Type.GetType(Allador.Util.T.U(401));
+                Type t = Type.GetType(T.U(401));
                 Window theWindow = (Window)Activator.CreateInstance(t, true, true, false, false);
                 theWindow.ShowDialog();
             }
@@ -121,7 +121,7 @@ namespace ObviRix.ManagementConsole
 
             Command cDeactivatePin = new Command();
             cDeactivatePin.CommandType = CommandType.DeactivateUserPin;
-            cDeactivatePin.SetParamByName(Allador.Util.T.U(310),
+            cDeactivatePin.SetParamByName(T.U(310),
                 ((DalviLin.Data.User)DataContext).ID.ToString());
             DataClientQueue.Add(cDeactivatePin, 
                     new CommandHandler(CommandCompleted_DeactivatePin));
@@ -139,9 +139,9 @@ namespace ObviRix.ManagementConsole
                     Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)delegate()
                     {
 
-                        MessageBox.Show(Allador.Util.T.U(394) + 
-                            c.GetParamByName(Allador.Util.T.U(395)) + 
-                            Allador.Util.T.U(396), Allador.Util.T.U(24), MessageBoxButtons.OK);
+                        MessageBox.Show(T.U(394) + 
+                            c.GetParamByName(T.U(395)) + 
+                            T.U(396), T.U(24), MessageBoxButtons.OK);
                         deactivatePin.IsEnabled = true;
                     });
                 }
@@ -159,8 +159,8 @@ namespace ObviRix.ManagementConsole
 
         private void DeactivatePinFailed()
         {
-            MessageBox.Show(Allador.Util.T.U(405), 
-                Allador.Util.T.U(24), MessageBoxButtons.OK);
+            MessageBox.Show(T.U(405), 
+                T.U(24), MessageBoxButtons.OK);
             deactivatePin.IsEnabled = true;
         }
 
@@ -172,21 +172,21 @@ namespace ObviRix.ManagementConsole
             {
                 // Copying settings onto the same account is refused before any command is sent.
                 if (currentUser.ID == targetUser.ID)
-                    MessageBox.Show(Allador.Util.T.U(402),
-                        Allador.Util.T.U(24), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    MessageBox.Show(T.U(402),
+                        T.U(24), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 else
                 {
-                    if (MessageBox.Show(string.Format(Allador.Util.T.U(403),
+                    if (MessageBox.Show(string.Format(T.U(403),
                         targetUser.DisplayName, currentUser.DisplayName),
-                        Allador.Util.T.U(24), MessageBoxButtons.YesNo, MessageBoxIcon.Question)
+                        T.U(24), MessageBoxButtons.YesNo, MessageBoxIcon.Question)
                         == System.Windows.Forms.DialogResult.Yes)
                     {
                         Command cMoveSettings = new Command();
                         cMoveSettings.CommandType = CommandType.MoveUserSettings;
                         // The command is keyed by the current user's ID but by the target's login.
-                        cMoveSettings.SetParamByName(Allador.Util.T.U(359),
+                        cMoveSettings.SetParamByName(T.U(359),
                             currentUser.ID.ToString());
-                        cMoveSettings.SetParamByName(Allador.Util.T.U(360),
+                        cMoveSettings.SetParamByName(T.U(360),
                             targetUser.Login);
                         DataClientQueue.Add(cMoveSettings,
                             new CommandHandler(CommandCompleted_MoveSettings));
@@ -201,15 +201,15 @@ namespace ObviRix.ManagementConsole
             {
                 if (c.Status == CommandStatus.Succeeded)
                 {
-                    MessageBox.Show(Allador.Util.T.U(397),
-                        Allador.Util.T.U(24), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                    MessageBox.Show(T.U(397),
+                        T.U(24), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 }
                 else if (c.Status == CommandStatus.Failed)
                 {
                     // The failure detail is shown with a fixed fragment removed from it.
-                    MessageBox.Show(Allador.Util.T.U(398) +
-                        c.StatusDetail.Replace(Allador.Util.T.U(399), ""),
-                        Allador.Util.T.U(24), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show(T.U(398) +
+                        c.StatusDetail.Replace(T.U(399), ""),
+                        T.U(24), MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             });
         }

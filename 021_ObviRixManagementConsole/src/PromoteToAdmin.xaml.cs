@@ -29,10 +29,10 @@ namespace ObviRix.ManagementConsole
             // Schools word the header by their HigherEd flag; other containers use their type
             // name.
             if (container is School)
-                m_HeaderLabel.Content = string.Format(ManagementConsole.Resources.SelectStudentForPromotion,
+                m_HeaderLabel.Content = string.Format(Properties.Resources.SelectStudentForPromotion,
                                                        ((School) container).HigherEd ? "instructeur" : "encadrant");
             else 
-                m_HeaderLabel.Content = string.Format(ManagementConsole.Resources.SelectStudentForPromotion,
+                m_HeaderLabel.Content = string.Format(Properties.Resources.SelectStudentForPromotion,
                                                        container.GetType().Name);
 
             IManagedCollection nonAdmins;
@@ -43,12 +43,12 @@ namespace ObviRix.ManagementConsole
             else if (container is Company)
                 nonAdmins = ((Company) container).NonAdmins;
             else 
-                throw new Exception(ManagementConsole.Resources.PromoteToAdminCant);
+                throw new Exception(Properties.Resources.PromoteToAdminCant);
             // Invalidated so the candidate list reflects current membership when shown.
             nonAdmins.Invalidate();
             
             m_CandidateList.Child = new CollectionPanel(nonAdmins, typeof (UserPanel),
-                                                        new Allador.Util.Action(ManagementConsole.Resources.PromoteToAdmin, onPromote));
+                                                        new Allador.Util.Action(Properties.Resources.PromoteToAdmin, onPromote));
         }
 
         /// <summary>

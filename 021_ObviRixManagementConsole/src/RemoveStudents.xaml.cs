@@ -25,7 +25,7 @@ namespace ObviRix.ManagementConsole
             m_LastAccessedBefore.SelectedDate = DateTime.Today.AddMonths(-6);
             m_LastAccessedBefore2.SelectedDate = DateTime.Today.AddMonths(-6);
             
-            m_Etablissement.Text = ManagementConsole.Resources.Etablissement + m_S.Name;
+            m_Etablissement.Text = Properties.Resources.Etablissement + m_S.Name;
             ((System.Windows.Media.Animation.Storyboard)this.Resources[Common.AssemblyResource.RESOURCEPREFIX + ".LabelAppear"]).Begin(this);
      }
 
@@ -35,7 +35,7 @@ namespace ObviRix.ManagementConsole
             if ((!isChecked(m_CreatedBeforeOpt)) && (!isChecked(m_LastAccessedOpt2)) &&
                 (!isChecked(m_RemoveChild)) && (!isChecked(m_RemoveAllStudents)))
             {
-                MessageBox.Show(ManagementConsole.Resources.RemoveStudentsNoOption, ManagementConsole.Resources.PleaseNote);
+                MessageBox.Show(Properties.Resources.RemoveStudentsNoOption, Properties.Resources.PleaseNote);
                 return;
             }
 

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using Action = Allador.Util.Action;
-using Res = T;
+using Res = ObviRix.ManagementConsole;
 using DalviLin.Controls;
 using DalviLin.Data;
 using DalviLin.Runtime;
@@ -92,6 +92,14 @@ namespace ObviRix.ManagementConsole
             }
         }
 
+        /// <summary>
+        /// The class list shows the refreshing text until the classes are loaded again.
+        /// </summary>
+        void OnRefreshList(object sender, ActionArgs e)
+        {
+            ((User)DataContext).AsStudent.Classes.Refresh();
+        }
+
         void Busy(bool busy)
         {
             busyIndicatorLabel.Text = busy ? Res.TS.RefreshingClassesList : Res.TS.ClassList;
@@ -121,7 +129,7 @@ namespace ObviRix.ManagementConsole
                         if ((User.Current.ID == cls.Teacher.ID && User.Current.UserType == UserType.Teacher) ||  User.Current.UserType == UserType.Staff)
                         classActions = new Action[2] {
                             new Action(Res.TS.Disenroll, OnDropClass),
-		                    new Action(Res.TS.RefreshList, OnDisenroll)};
+		                    new Action(Res.TS.RefreshList, OnRefreshList)};
                         else 
                         classActions = new Action[1] {
                             new Action(Res.TS.Disenroll, OnDropClass)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using Action = Allador.Util.Action;
-using Res = T;
+using Res = ObviRix.ManagementConsole;
 using Allador.Util;
 using DalviLin.Controls;
 using DalviLin.Data;

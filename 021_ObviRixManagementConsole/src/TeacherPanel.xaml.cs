@@ -9,7 +9,6 @@ using DalviLin.Controls;
 using DalviLin.Data;
 using DalviLin.WCF.PortalService;
 using DalviLin.Runtime;
-using T = Localisation.Translator;
 
 namespace ObviRix.ManagementConsole
 {
@@ -60,7 +59,7 @@ namespace ObviRix.ManagementConsole
             }
 
             // A professional user with no owner shows T.U(413) in place of the user type.
-            tblUserType.Text = T.U(412).AddStr(u.IsProfessionalUser ? (u.Owner == null ? T.U(413) : u.UserType.ToString()) : u.UserType.ToString(), T.U(414));
+            tblUserType.Text = T.U(412) + (u.IsProfessionalUser ? (u.Owner == null ? T.U(413) : u.UserType.ToString()) : u.UserType.ToString()) + T.U(414);
             // The owner is cast to School without a type check, so a non-school owner throws here.
             // No owner shows T.U(560), as does a higher-ed school.
             tblEstType.Text = u.Owner != null && !((School)u.Owner).HigherEd ? T.U(561) : T.U(560);
@@ -216,8 +215,8 @@ namespace ObviRix.ManagementConsole
         {
             User t = (User)DataContext;
             DalviLin.Data.Class c = (DalviLin.Data.Class)args.DataContext;
-            if (System.Windows.Forms.MessageBox.Show(string.Format(Localisation.Translator.U(432), c.Name), 
-                                                                   Localisation.Translator.U(24), 
+            if (System.Windows.Forms.MessageBox.Show(string.Format(T.U(432), c.Name), 
+                                                                   T.U(24), 
                                                                    System.Windows.Forms.MessageBoxButtons.YesNo,
                                                                    System.Windows.Forms.MessageBoxIcon.Question,
                                                                    System.Windows.Forms.MessageBoxDefaultButton.Button2)

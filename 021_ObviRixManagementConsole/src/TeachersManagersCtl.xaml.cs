@@ -8,7 +8,6 @@ using Allador.Util;
 using DalviLin.Controls;
 using DalviLin.Data;
 using DalviLin.Runtime;
-using T = Localisation.Translator;
 
 namespace ObviRix.ManagementConsole
 {

@@ -191,10 +191,107 @@ namespace ObviRix.ManagementConsole
         {
             PleaseWait.Visibility = Visibility.Collapsed;
             HoverOffCompleted();
+            FillTree();
             Dirty = false;
             OnLoadHtml();
             SetEnabled(true);
         }
 
+        /// <summary>
+        /// One top-level item per phase and one child per trigger, from the keys "phase|||child"
+        /// of the triggers kept here.
+        /// </summary>
+        void FillTree()
+        {
+            CommTriggerTree.Items.Clear();
+            var phases = new Dictionary<string, TreeViewItem>();
+            lock (LocalDB.Current)
+                using (var reader = LocalDB.Current.ExecuteReader("SELECT Key FROM CommunicationTriggers ORDER BY Key"))
+                    while (reader.Read())
+                    {
+                        string[] parts = reader.GetString(0).Split(new string[] { "|||" }, StringSplitOptions.None);
+                        if (parts.Length != 2)
+                            continue;
+                        TreeViewItem phase;
+                        if (!phases.TryGetValue(parts[0], out phase))
+                        {
+                            phases[parts[0]] = phase = new TreeViewItem { Header = parts[0] };
+                            CommTriggerTree.Items.Add(phase);
+                        }
+                        phase.Items.Add(new TreeViewItem { Header = parts[1] });
+                    }
+        }
+
+        /// <summary>
+        /// The teacher tab edits the selected trigger's e-mail text and the student tab its popup
+        /// text. An edited text is kept in the trigger, which is listed for the next save; the
+        /// tabs show only while a trigger is selected.
+        /// </summary>
+        void CommitTab()
+        {
+            CommunicationTrigger t = SelectedTrigger;
+            if (t != null && (TeachUI.IsModified || StudentUI.IsModified))
+            {
+                if (TeachUI.IsModified)
+                    t.Email = TeachUI.HtmlText;
+                if (StudentUI.IsModified)
+                    t.Popup = StudentUI.HtmlText;
+                TeachUI.IsModified = false;
+                StudentUI.IsModified = false;
+                t.Save();
+                if (!_dirtyTriggers.Contains(t))
+                    _dirtyTriggers.Add(t);
+                _dirty = true;
+            }
+            Tabs.Visibility = t != null ? Visibility.Visible : Visibility.Collapsed;
+            SelectionHint.Visibility = t == null ? Visibility.Visible : Visibility.Collapsed;
+            SaveButton.IsEnabled = _dirty;
+        }
+
+        void OnHtmlModified(object sender, EventArgs e)
+        {
+            CommitTab();
+        }
+
+        void OnLoadHtml()
+        {
+            CommunicationTrigger t = SelectedTrigger;
+            if (t != null)
+            {
+                TeachUI.HtmlText = t.Email;
+                StudentUI.HtmlText = t.Popup;
+                TeachUI.SetSupportedTags(t.SupportedTags);
+                StudentUI.SetSupportedTags(t.SupportedTags);
+                TeacherTab.IsEnabled = t.IsEmailCapable;
+                StudentTab.IsEnabled = t.IsPopupCapable;
+            }
+            CommitTab();
+        }
+
+        /// <summary>
+        /// The portal's copy of the saved triggers replaces the local one.
+        /// </summary>
+        void OnSaveFinished()
+        {
+            OnRefreshTriggers();
+        }
+
+        #region IClosableControl Members
+
+        /// <summary>
+        /// Unsaved edits are offered for saving; Cancel keeps the screen open.
+        /// </summary>
+        public bool Close()
+        {
+            if (_dirty)
+                switch (AlladorWinForms.MessageBox.Show("Save the changed communication triggers?", "Communication Triggers", AlladorWinForms.MessageBoxButtons.YesNoCancel, AlladorWinForms.MessageBoxIcon.Question))
+                {
+                    case AlladorWinForms.DialogResult.Cancel: return false;
+                    case AlladorWinForms.DialogResult.Yes: OnSaveTriggers(); break;
+                }
+            return true;
+        }
+
+        #endregion
     }
 }
