@@ -70,8 +70,10 @@ namespace DalviLin.Tests
 			Process.Start("chmod", "+x " + Path.Combine(_dir, name)).WaitForExit();
 			using (Process sleeper = Process.Start(Path.Combine(_dir, name), "60"))
 			{
+				for (int i = 0; i < 100 && Process.GetProcessesByName(name).Length == 0; i++)
+					System.Threading.Thread.Sleep(100);
 				Assert.Equal(0, Run("/killProcesses=nosuchprocess," + name));
-				Assert.True(sleeper.WaitForExit(5000));
+				Assert.True(sleeper.WaitForExit(10000));
 			}
 		}
 
