@@ -74,7 +74,7 @@ namespace ObviRix.ManagementConsole
 							if ((activeDataContext as User).AsAcademicUser.Organization == null)
 								actions.Add(new Action("Add To " + Lingo.University, AddToOwner));
 							else
-								actions.Add(new Action("Add To " + Lingo.Organization, AddToOwner));
+								actions.Add(new Action("Add To " + Lingo.Organization, DoLogin));
 						}
 						else
 							actions.Add(new Action("Add To " + Lingo.University, AddToOwner));
@@ -90,7 +90,7 @@ namespace ObviRix.ManagementConsole
 				// This is added whether or not the user is deleted, and it depends only on the
 				// signed-in user's type.
 				if (User.Current.UserType == UserType.ClientSupport)
-					actions.Add(new Action("Login As This User (Use Caution)", DoLogin));
+					actions.Add(new Action("Login As This User (Use Caution)", DisplayAccount));
 			}
 			else if (activeDataContext is School)
 			{
