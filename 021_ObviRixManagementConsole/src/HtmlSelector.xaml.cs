@@ -73,7 +73,7 @@ namespace ObviRix.ManagementConsole
 				Array.Sort(tags);
 				foreach (string name in tags)
 				{
-					m_supportedTagsPanel.Children.Add(new Image() { Source = new BitmapImage(new Uri("/ObviRix;component/images/HTMLform.png", UriKind.Relative)), Margin = new Thickness(0, 0, 5, 0), Width = 16, Height = 16 });
+					m_supportedTagsPanel.Children.Add(new Image() { Source = new BitmapImage(new Uri("/DalviLin.Theme;component/Images/16x16/HTMLform.png", UriKind.Relative)), Margin = new Thickness(0, 0, 5, 0), Width = 16, Height = 16 });
 					m_supportedTagsPanel.Children.Add(new TextBlock() { Foreground = Brushes.White, Text = name.ToUpper(), Margin = new Thickness(0, 0, 15, 0) });
 				}
 			}
@@ -123,7 +123,7 @@ namespace ObviRix.ManagementConsole
 					}
 					foreach (string tagName in tags.Keys)
 					{
-						m_tagsPanel.Children.Add(new Image() { Source = new BitmapImage(new Uri("/ObviRix;component/images/HTMLform.png", UriKind.Relative)), Margin = new Thickness(0, 0, 5, 0), Width = 16, Height = 16 });
+						m_tagsPanel.Children.Add(new Image() { Source = new BitmapImage(new Uri("/DalviLin.Theme;component/Images/16x16/HTMLform.png", UriKind.Relative)), Margin = new Thickness(0, 0, 5, 0), Width = 16, Height = 16 });
 						m_tagsPanel.Children.Add(new TextBlock() { Foreground = Brushes.White, Text = tagName, Margin = new Thickness(0, 0, 15, 0) });
 					}
 					m_htmlTitle.Text = "Title: " + GetHtmlTitle(m_htmlText);
