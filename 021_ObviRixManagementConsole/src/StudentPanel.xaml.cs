@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using Action = Allador.Util.Action;
-using Res = T;
+using Res = ObviRix.ManagementConsole;
 using DalviLin.Controls;
 using DalviLin.Data;
 using DalviLin.Runtime;
@@ -121,7 +121,7 @@ namespace ObviRix.ManagementConsole
                         if ((User.Current.ID == cls.Teacher.ID && User.Current.UserType == UserType.Teacher) ||  User.Current.UserType == UserType.Staff)
                         classActions = new Action[2] {
                             new Action(Res.TS.Disenroll, OnDropClass),
-		                    new Action(Res.TS.RefreshList, OnDisenroll)};
+		                    new Action(Res.TS.RemoveFromClass, OnDisenroll)};
                         else 
                         classActions = new Action[1] {
                             new Action(Res.TS.Disenroll, OnDropClass)
