@@ -41,6 +41,17 @@ namespace Allador.Util
             groupColumns = new ReportColumns( doc, true );
         }
 
+        /// <summary>
+        /// The document as text, with every change made through this object.
+        /// </summary>
+        public string Xml
+        {
+            get
+            {
+                return doc.OuterXml;
+            }
+        }
+
         public string DataSource
         {
             get

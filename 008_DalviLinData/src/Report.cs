@@ -278,6 +278,16 @@ namespace DalviLin.Data
 		public Guid OwnerGuid { get; set; }
 		public string ReportName { get; set; }
 		public string ReportXml { get; set; }
+
+		/// <summary>
+		/// The report name as the portal's objects carry it.
+		/// </summary>
+		public string Name
+		{
+			get { return ReportName; }
+			set { ReportName = value; }
+		}
+
 		public bool Deleted { get; set; }
 
 		public string CacheID

@@ -538,7 +538,7 @@ namespace ObviRix.Drarovik
 
             if (rx.Filters["OneOwner"].Value == "True" && !String.IsNullOrEmpty(rx.Filters["OwnersListOneOwner"].Value))
             {
-                string[] workArray = rx.Filters["OwnersListOneOwner"].Value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] workArray = rx.Filters["OwnersListOneOwner"].Value.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (var variableOne in workArray)
                 {
                     foreach (var child in MultiSelectGrid.Children)

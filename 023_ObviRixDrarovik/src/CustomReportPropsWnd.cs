@@ -172,7 +172,7 @@ namespace ObviRix.Drarovik
                 // Starts from the stored XML, so settings not touched by the current panels are
                 // kept. Panels apply in tab order, and a later panel may overwrite what an earlier
                 // one set.
-                Allador.Util.ReportXml reportXml = new Allador.Util.ReportXml(rdef.ReportXml);
+                Allador.Util.ReportXml reportXml = new Allador.Util.ReportXml(rdef.ReportXml ?? "<ReportData/>");
                 reportXml.DataSource = txtTipoReporte.Text;
                 Allador.Util.ReportXml repxml = reportXml;
                 foreach (System.Windows.Controls.TabItem tabPage in tabControl.Items)
@@ -182,6 +182,7 @@ namespace ObviRix.Drarovik
                     IReportDefinitionCtl pnl = (IReportDefinitionCtl)viewer.Content;
                     pnl.Apply(repxml);
                 }
+                rdef.ReportXml = repxml.Xml;
                 rdef.Save();
 
                 // The portal update is queued only after a successful Save; if Save throws,

@@ -25,6 +25,7 @@ using DalviLin.WCF.PortalService;
 
 using CommandType=DalviLin.WCF.PortalService.CommandType;
 using MessageBox=System.Windows.Forms.MessageBox;
+using ReportXml=Allador.Util.ReportXml;
 using Timer=System.Threading.Timer;
 
 namespace ObviRix.Drarovik
@@ -712,6 +713,13 @@ namespace ObviRix.Drarovik
 					}
 				}
 			}
+		}
+
+		private void linkPrint_Click(object sender,EventArgs e)
+		{
+			// Prints the rows shown, as the report browser prints its grid
+			if(_dataSource!=null && _dataSource.Count>0)
+				new GridPrintReport().Print(new DataViewReportAdapter(_dataSource,GetDataGridValue),((ReportDefinition)listReports.SelectedItem).ReportName,"report");
 		}
 
 		private User[] BuildUserList(bool allPeople)

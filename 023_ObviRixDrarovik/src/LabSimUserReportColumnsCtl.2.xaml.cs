@@ -12,4 +12,12 @@ namespace ObviRix.Drarovik
         void Apply(ReportXml rx);
         void Load(ReportXml rx);
     }
+
+    /// <summary>
+    /// A panel that serves several report sources is told which one it shows.
+    /// </summary>
+    public interface IReportCtl
+    {
+        string TipoReporte { set; }
+    }
 }
