@@ -99,8 +99,8 @@ namespace Lorlaria.Data {
       double numCorrect = 0.0;
       double numTotal = MultiAnswer ? 0 : 1;
 
-      // One part per choice, and "X" means the user ticked it. Choices beyond the last part still
-      // count toward the total but never score.
+      // One part per choice, and "True" means the user ticked it, as the choice viewers write it.
+      // Choices beyond the last part still count toward the total but never score.
       string[] selected = answer.Split ('¯');
       int counter = 0;
 
@@ -110,12 +110,12 @@ namespace Lorlaria.Data {
             if (MultiAnswer) {
               // Multi-answer counts every choice whose tick matches the key. Example: 4 choices, 2
               // matching gives 2/4 = 0.5 with partial credit, 2 in points mode and 0 otherwise.
-              if ((eb as TextChoiceElement).Selected == (selected[counter] == "X"))
+              if ((eb as TextChoiceElement).Selected == (selected[counter] == "True"))
                 ++numCorrect;
             } else {
               // Single answer scores 1 on the first ticked choice that is correct. numTotal stays
               // 1.
-              if ((eb as TextChoiceElement).Selected && selected[counter] == "X") {
+              if ((eb as TextChoiceElement).Selected && selected[counter] == "True") {
                 numCorrect = 1;
                 break;
               }

@@ -4,7 +4,6 @@ using System.Windows;
 using DalviLin.Data;
 using System.IO;
 using DalviLin.Controls;
-using DalviLin.Controls.CourseControl;
 
 namespace Lorlaria.Viewer
 {

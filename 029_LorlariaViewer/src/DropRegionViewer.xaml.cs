@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Markup;
 
 using Lorlaria.Data;
+using Lorlaria.Viewer.T;
 
 namespace Lorlaria.Viewer
 {

@@ -8,6 +8,7 @@ using System.Windows.Media.Imaging;
 using DalviLin.Printing;
 using System.Collections;
 using Lorlaria.Data;
+using Lorlaria.Viewer.T;
 using DalviLin.Controls;
 
 namespace Lorlaria.Viewer
@@ -139,7 +140,7 @@ namespace Lorlaria.Viewer
 					Objective = ResourceText.ExamResultsPrintObjectiveScoreGeneral,
 					Points = generalScore.PointsEarned, 
 					PossiblePoints = generalScore.PossiblePoints,
-                    tbValue = { Margin = new System.Windows.Thickness(0, 4, 0, 4) }
+                    ScoreText = { Margin = new System.Windows.Thickness(0, 4, 0, 4) }
 				};
                 item.Measure(new System.Windows.Size(width, int.MaxValue));
                 item.Arrange(new Rect(0, 0, width, int.MaxValue));

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Lorlaria.Data;
-using Lorlaria.Data.Viewer;
 using DalviLin.Controls;
 using Allador.Util;
 

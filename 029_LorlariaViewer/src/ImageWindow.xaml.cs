@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using Lorlaria.Data;
-using Lorlaria.Data.Viewer;
 using DalviLin.Controls;
 using Allador.Util;
 

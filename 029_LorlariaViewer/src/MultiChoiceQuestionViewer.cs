@@ -283,7 +283,7 @@ namespace Lorlaria.Viewer
 							{
 								// A viewer without an answer still writes a block, so every option
 								// keeps its position in the string.
-								var currentAns = ((IElementViewer)childFE).CurrentAnswer ?? ResourceStrings.GetString(11);
+								var currentAns = ((IElementViewer)childFE).CurrentAnswer ?? global::T.U(11);
 
 								ret += currentAns + ANS_BLOCK_SEP;
 							}

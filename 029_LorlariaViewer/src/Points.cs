@@ -1,8 +1,6 @@
 using DalviLin.Data;
 using DalviLin.Viewers;
 using Lorlaria.Data;
-using Lorlaria.Data.Viewer;
-using Lorlaria.Data.GhostSubmitter;
 using GlobalCommon;
 
 namespace Lorlaria.Viewer

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using DalviLin.Courses;
 using DalviLin.Controls;
 using Lorlaria.Data;
 using Lorlaria.Viewer;

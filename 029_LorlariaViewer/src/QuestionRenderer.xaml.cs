@@ -68,13 +68,13 @@ namespace Lorlaria.Viewer
 				Type type = null;
 
 				string typeName = question.GetType().ToString();
-				if (typeName == ResourceStrings.GetString(86))
+				if (typeName == global::T.U(86))
 					type = typeof(MultiChoiceQuestionViewer);
-				else if (typeName == ResourceStrings.GetString(87))
+				else if (typeName == global::T.U(87))
 					type = typeof(FillInBlankQuestionViewer);
-				else if (typeName == ResourceStrings.GetString(88))
+				else if (typeName == global::T.U(88))
 					type = typeof(SimQuestionViewer);
-				else if (typeName == ResourceStrings.GetString(89))
+				else if (typeName == global::T.U(89))
 					type = typeof(DragDropQuestionViewer);
 
 				if (type != null)
@@ -106,23 +106,23 @@ namespace Lorlaria.Viewer
 						panel.Children.Add((UIElement)currentViewer);
 
 						if (ShowExplanation && !Exam.IsEmptyFlowDocument(question.Explanation))
-							AddDocumentSection(panel, ResourceStrings.GetString(90), question.Explanation, 0);
+							AddDocumentSection(panel, global::T.U(90), question.Explanation, 0);
 
 						if (ShowExplanation && question.ObjectiveId != Guid.Empty)
 						{
 							Objective objective = Exam.Current.Objectives.LoadObjective(question.ObjectiveId);
 							if (objective != null)
-								AddDocumentSection(panel, ResourceStrings.GetString(91), string.Format(ResourceStrings.GetString(92), HttpUtility.HtmlEncode(objective.Description)), 10);
+								AddDocumentSection(panel, global::T.U(91), string.Format(global::T.U(92), HttpUtility.HtmlEncode(objective.Description)), 10);
 						}
 
 						if (ShowExplanation && !Exam.IsEmptyFlowDocument(question.References) && !Exam.Current.HideReferences)
-							AddDocumentSection(panel, ResourceStrings.GetString(93), question.References, 10);
+							AddDocumentSection(panel, global::T.U(93), question.References, 10);
 
 						if (ShowExplanation)
 						{
 							TextBlock source = new TextBlock
 							{
-								Text = string.Format(ResourceStrings.GetString(94),
+								Text = string.Format(global::T.U(94),
 									((XSimDb.Persistent)question).Database != null ? Path.GetFileName(Exam.GetPathFromDB(((XSimDb.Persistent)question).Database)) : "",
 									question.Name).Trim(),
 								Foreground = Brushes.DarkGray,
@@ -161,7 +161,7 @@ namespace Lorlaria.Viewer
 				HorizontalAlignment = HorizontalAlignment.Stretch,
 				VerticalAlignment = VerticalAlignment.Top,
 				IsReadOnly = true,
-				Style = (Style)this.Resources[ResourceStrings.GetString(95)]
+				Style = (Style)this.Resources[global::T.U(95)]
 			};
 
 			FlowDocument document;

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Markup;
 
-using Orbis.Printing;
 
 namespace Lorlaria.Viewer
 {

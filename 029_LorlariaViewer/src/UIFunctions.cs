@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using DalviLin;
-using OrbisCommon;
 using DalviLin.Controls;
 
 namespace Lorlaria.Viewer

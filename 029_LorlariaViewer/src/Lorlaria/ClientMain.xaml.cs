@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 using System.Text;
 using System.IO;
@@ -42,6 +43,47 @@ namespace Lorlaria
 		TimeSpan TotalTime;
 		Hashtable PointsByObjective;
 		bool ExamStarted;
+		readonly bool PrintQuestionsDisabled;
+
+		/// <summary>
+		/// Runs Exam.Current for User.Current: its question groups pick the questions. Launched for
+		/// an exam session ("servermode"), each score and the result go to the portal under that
+		/// session; otherwise they are queued for it. The launcher may forbid printing questions.
+		/// </summary>
+		public ClientMain(Guid? examSessionId, bool serverMode, bool disablePrintQuestions)
+		{
+			List<QuestionInstance> instances = new List<QuestionInstance>();
+			foreach (QuestionGroup group in Exam.Current.QuestionGroups)
+				group.BuildQuestionInstances(instances, Exam.Current.RandomizeQuestions && !Exam.Current.DebugMode, group.ActualQuestionCount);
+			if (Exam.Current.FixedQuestionCount.HasValue && instances.Count > Exam.Current.FixedQuestionCount.Value)
+				instances.RemoveRange(Exam.Current.FixedQuestionCount.Value, instances.Count - Exam.Current.FixedQuestionCount.Value);
+			Questions = new ObservableCollection<QuestionInstance>(instances);
+			ExamSessionId = examSessionId;
+			IsServerConnected = serverMode;
+			PrintQuestionsDisabled = disablePrintQuestions;
+			// A timed exam waits on its introduction, so the clock starts when the user does.
+			HasIntroduction = !string.IsNullOrEmpty(Exam.Current.CustomIntroduction) || Exam.Current.TimeLimit.HasValue;
+
+			InitializeComponent();
+			WindowUtils.FixBorderlessWindow(this, 28, true);
+			Title = TitleText.Text = Exam.Current.Title;
+			QuestionView.AllowRandomized = !Exam.Current.DebugMode;
+
+			RestoreMenuItem = new MenuItem { Header = "Restore" };
+			RestoreMenuItem.Click += RestoreMenuItem_Click;
+			MenuItem minimizeMenuItem = new MenuItem { Header = "Minimize" };
+			minimizeMenuItem.Click += MinimizeMenuItem_Click;
+			MaximizeMenuItem = new MenuItem { Header = "Maximize" };
+			MaximizeMenuItem.Click += MaximizeMenuItem_Click;
+			MenuItem closeMenuItem = new MenuItem { Header = "Close" };
+			closeMenuItem.Click += CloseMenuItem_Click;
+			WindowContextMenu = new ContextMenu { PlacementTarget = ScoreImage, Items = { RestoreMenuItem, minimizeMenuItem, MaximizeMenuItem, closeMenuItem } };
+
+			Loaded += delegate { ShowIntroduction(); };
+		}
+
+		[System.Runtime.InteropServices.DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
+		static extern uint RegisterWindowMessage(string message);
 
 		void ShowIntroduction()
 		{
@@ -449,7 +491,7 @@ namespace Lorlaria
 						Objective = global::T.U(32),
 						Points = rem.PointsEarned,
 						PossiblePoints = rem.PossiblePoints,
-						hx = {
+						RootPanel = {
 							Margin = new System.Windows.Thickness(0,4,0,4)
 						}
 					});
@@ -583,6 +625,114 @@ namespace Lorlaria
 				if (remaining.TotalMilliseconds <= 0)
 					FinishExam();
 			}
+		}
+
+		/// <summary>
+		/// Keeps the answer given to the question on show and scores it, adding the time it was shown.
+		/// </summary>
+		void SaveCurrentAnswer()
+		{
+			if (!ExamStarted || IsFinished || Questions.Count == 0)
+				return;
+			QuestionInstance question = Questions[CurrentQuestionStep];
+			question.UserAnswer = QuestionView.CurrentAnswer;
+			question.CalculateScore();
+		}
+
+		/// <summary>
+		/// Shows the current question with its saved answer and review mark; after the exam, the
+		/// results' buttons. Going back needs AllowReview.
+		/// </summary>
+		void UpdateView()
+		{
+			if (IsFinished) {
+				ScorePanel.Visibility = System.Windows.Visibility.Visible;
+				PrintQuestionsButton.Visibility = PrintQuestionsDisabled ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+				return;
+			}
+			if (Questions.Count == 0)
+				return;
+			QuestionInstance question = Questions[CurrentQuestionStep];
+			question.QuestionDisplayStart = DateTime.Now;
+			QuestionView.DataContext = question.Question;
+			QuestionView.CurrentAnswer = question.UserAnswer;
+			ReviewCheckBox.IsChecked = question.Review;
+			QuestionNumberText.Text = string.Format("{0} / {1}", CurrentQuestionStep + 1, Questions.Count);
+			PreviousButton.IsEnabled = CurrentQuestionStep > 0 && Exam.Current.AllowReview;
+			NextButton.IsEnabled = CurrentQuestionStep < Questions.Count - 1;
+			RefreshQuestionList();
+			QuestionListBox.SelectedItem = question;
+		}
+
+		/// <summary>
+		/// The results line says in short what the graph shows.
+		/// </summary>
+		void UpdateResultsLayout()
+		{
+			ResultsText.Text = ScoreGraph.UserScoreText.Text + " " + ScoreGraph.ResultText.Text;
+		}
+
+		void ShowQuestion(int step)
+		{
+			SaveCurrentAnswer();
+			QuestionStep = step;
+			UpdateView();
+		}
+
+		void PreviousButton_Click(object sender, RoutedEventArgs e)
+		{
+			ShowQuestion(CurrentQuestionStep - 1);
+		}
+
+		void NextButton_Click(object sender, RoutedEventArgs e)
+		{
+			ShowQuestion(CurrentQuestionStep + 1);
+		}
+
+		void ReviewCheckBox_Click(object sender, RoutedEventArgs e)
+		{
+			Questions[CurrentQuestionStep].Review = ReviewCheckBox.IsChecked == true;
+			ShowQuestion(CurrentQuestionStep);
+		}
+
+		/// <summary>
+		/// During the exam a question picked in the list is shown to answer; after it, read-only
+		/// with the answer given, and for a study exam the right one beside it.
+		/// </summary>
+		void QuestionListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			QuestionInstance question = QuestionListBox.SelectedItem as QuestionInstance;
+			if (question == null || !ExamStarted)
+				return;
+			if (!IsFinished) {
+				if (Questions.IndexOf(question) != CurrentQuestionStep && Exam.Current.AllowReview)
+					ShowQuestion(Questions.IndexOf(question));
+				return;
+			}
+			QuestionView.BeginUpdate();
+			QuestionView.DataContext = question.Question;
+			QuestionView.ReadOnly = true;
+			QuestionView.IsCorrect = question.Score >= 1;
+			QuestionView.ShowComparison = Exam.Current.ExamType == ExamType.Study;
+			QuestionView.EndUpdate();
+			QuestionView.CurrentAnswer = question.UserAnswer;
+		}
+
+		void PrintQuestionsButton_Click(object sender, RoutedEventArgs e)
+		{
+			QuestionInstance current = QuestionListBox.SelectedItem as QuestionInstance ?? (Questions.Count > 0 ? Questions[CurrentQuestionStep] : null);
+			new PrintQuestionsWindow(current, Questions) { Owner = this }.ShowDialog();
+		}
+
+		void PrintResultsButton_Click(object sender, RoutedEventArgs e)
+		{
+			ExamReportData data = new ExamReportData {
+				TimeSpent = TotalTime,
+				UserScore = FinalScore,
+				TimeLimitString = Exam.Current.TimeLimit.HasValue ? DataStrings.GetTimeSpanShortString(TimeSpan.FromMinutes(Exam.Current.TimeLimit.Value)) : "",
+				ObjectiveScoresHash = PointsByObjective
+			};
+			new ExamReport().Print(data, Exam.Current.Title, "results");
 		}
 
 		void RaiseDeviceChange()

@@ -45,5 +45,53 @@ namespace Lorlaria.Viewer.T {
                 resourceCulture = value;
             }
         }
+        
+        internal static string DefaultDropRegionText {
+            get {
+                return ResourceManager.GetString("DefaultDropRegionText", resourceCulture);
+            }
+        }
+        
+        internal static string ExamResultsPrintDateFormat {
+            get {
+                return ResourceManager.GetString("ExamResultsPrintDateFormat", resourceCulture);
+            }
+        }
+        
+        internal static string ExamResultsPrintExamTimeLimit {
+            get {
+                return ResourceManager.GetString("ExamResultsPrintExamTimeLimit", resourceCulture);
+            }
+        }
+        
+        internal static string ExamResultsPrintObjectiveScoreGeneral {
+            get {
+                return ResourceManager.GetString("ExamResultsPrintObjectiveScoreGeneral", resourceCulture);
+            }
+        }
+        
+        internal static string ExamResultsPrintObjectiveScoreSummaryTitle {
+            get {
+                return ResourceManager.GetString("ExamResultsPrintObjectiveScoreSummaryTitle", resourceCulture);
+            }
+        }
+        
+        internal static string ExamResultsPrintStudentDate {
+            get {
+                return ResourceManager.GetString("ExamResultsPrintStudentDate", resourceCulture);
+            }
+        }
+        
+        internal static string ExamResultsPrintStudentName {
+            get {
+                return ResourceManager.GetString("ExamResultsPrintStudentName", resourceCulture);
+            }
+        }
+        
+        internal static string ExamResultsPrintStudentTime {
+            get {
+                return ResourceManager.GetString("ExamResultsPrintStudentTime", resourceCulture);
+            }
+        }
     }
 }
