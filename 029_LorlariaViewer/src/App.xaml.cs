@@ -26,7 +26,7 @@ namespace Lorlaria.Viewer
             ResourceDictionary rd = new ResourceDictionary();
             // Skin entries are copied into the application resources one by one, so a key already
             // present makes Add throw.
-            rd.Source = new Uri("/ExamClient.ViewerWpf;Component/App/NaneStudio4.xaml", UriKind.Relative);
+            rd.Source = new Uri("/Lorlaria.Viewer;Component/App/NaneStudio4.xaml", UriKind.Relative);
 
             foreach (System.Collections.DictionaryEntry de in rd)
                 Resources.Add(de.Key, de.Value);

@@ -42,8 +42,8 @@ namespace Lorlaria.Viewer
 		}
 		private void Configure()
 		{
-			this.PassingScoreText.Text = PassingScoreValue.HasValue ? string.Format("{0:p}", PassingScoreValue.Value) : "";
-			this.UserScoreText.Text = string.Format("{0:p}", UserScoreValue);
+			this.PassingScoreText.Text = PassingScoreValue.HasValue ? string.Format("{0:p}", PassingScoreValue.Value / 100) : "";
+			this.UserScoreText.Text = string.Format("{0:p}", UserScoreValue / 100);
 			this.ResultText.Text = PassingScoreValue.HasValue ? (UserScoreValue >= PassingScoreValue ? "(passed)" : "(failed)") : "";
 			
 			this.PassingMarkerGrid.Visibility = PassingScoreValue.HasValue ? Visibility.Visible : Visibility.Collapsed;
