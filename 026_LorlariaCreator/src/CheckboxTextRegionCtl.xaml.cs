@@ -76,7 +76,7 @@ namespace Lorlaria.Creator
             element.Selected = Checked;
             // Only the text is copied from the text area's element. The cast throws if that
             // element is not a TextElement.
-            element.Text = ((TextElement)TextRegion.GenerateElement()).Text;
+            element.Text = ((Data.TextElement)TextRegion.GenerateElement()).Text;
 
             return element;
         }

@@ -208,7 +208,7 @@ namespace Lorlaria.Creator
 				if (Exam.IsEmptyFlowDocument(((DragRegionCtl) drag).Element.Text))
 				{
 					// Stops at the first drag item with empty text, after showing one message.
-					System.Windows.Forms.MessageBox.Show(ResourceStrings.GetString(40), ResourceStrings.GetString(7), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+					System.Windows.Forms.MessageBox.Show(T.U(40), T.U(7), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
 					return false;
 				}
 			}
@@ -221,12 +221,12 @@ namespace Lorlaria.Creator
 		public bool AllowPartial
 		{
 			get { return AllowPartialValue; }
-			set { AllowPartialValue = value; OnPropertyChanged(ResourceStrings.GetString(44)); }
+			set { AllowPartialValue = value; OnPropertyChanged(T.U(44)); }
 		}
 		public bool AllowItemMultiUse
 		{
 			get { return AllowItemMultiUseValue; }
-			set { AllowItemMultiUseValue = value; OnPropertyChanged(ResourceStrings.GetString(45)); }
+			set { AllowItemMultiUseValue = value; OnPropertyChanged(T.U(45)); }
 		}
 		public int DragRegionCount
 		{
@@ -241,7 +241,7 @@ namespace Lorlaria.Creator
 				if (DragRegionCountValue > 50)
 					DragRegionCountValue = 50;
 				BuildDragRegions();
-				OnPropertyChanged(ResourceStrings.GetString(46));
+				OnPropertyChanged(T.U(46));
 			}
 		}
 		public int DropRegionCount
@@ -255,7 +255,7 @@ namespace Lorlaria.Creator
 				if (DropRegionCountValue > 50)
 					DropRegionCountValue = 50;
 				BuildDropRegions();
-				OnPropertyChanged(ResourceStrings.GetString(47));
+				OnPropertyChanged(T.U(47));
 			}
 		}
 		public bool DragStackHorizontal
@@ -268,7 +268,7 @@ namespace Lorlaria.Creator
 				// panel width is unchanged.
 				CachedLayoutWidth = null;
 				ArrangeRegions();
-				OnPropertyChanged(ResourceStrings.GetString(48));
+				OnPropertyChanged(T.U(48));
 			}
 		}
 		public bool DropStackHorizontal
@@ -279,7 +279,7 @@ namespace Lorlaria.Creator
 				DropStackHorizontalValue = value;
 				CachedLayoutWidth = null;
 				ArrangeRegions();
-				OnPropertyChanged(ResourceStrings.GetString(49));
+				OnPropertyChanged(T.U(49));
 			}
 		}
 		double? CachedLayoutWidth;
@@ -383,7 +383,7 @@ namespace Lorlaria.Creator
 
 				RootGrid.ColumnDefinitions[0].Width = new GridLength(dw, GridUnitType.Star);
 				RootGrid.ColumnDefinitions[1].Width = new GridLength(dd, GridUnitType.Star);
-				OnPropertyChanged(ResourceStrings.GetString(50));
+				OnPropertyChanged(T.U(50));
 			}
 		}
 
@@ -411,7 +411,7 @@ namespace Lorlaria.Creator
 					Grid.SetRow(DragZoneBorder, 0);
 					Grid.SetRow(DropZoneBorder, 1);
 				}
-				OnPropertyChanged(ResourceStrings.GetString(51));
+				OnPropertyChanged(T.U(51));
 			}
 		}
 
@@ -509,7 +509,7 @@ namespace Lorlaria.Creator
 						}
 						else if (!string.IsNullOrEmpty(lastGroup))
 						{
-							GroupCtl gc = new GroupCtl(ResourceStrings.GetString(41));
+							GroupCtl gc = new GroupCtl(T.U(41));
 							DropRegionPanel.Children.Add(gc);
 
 						}
@@ -553,7 +553,7 @@ namespace Lorlaria.Creator
 		}
 		private void Element_Edited(object sender, EventArgs e)
 		{
-			OnPropertyChanged(ResourceStrings.GetString(42));
+			OnPropertyChanged(T.U(42));
 		}
 		private void Drag_Delete(object sender, EventArgs e)
 		{
@@ -590,13 +590,13 @@ namespace Lorlaria.Creator
 			// Editing a drag item also rebuilds the drop targets, so their display of the linked
 			// item is refreshed.
 			BuildDropRegions();
-			OnPropertyChanged(ResourceStrings.GetString(42));
+			OnPropertyChanged(T.U(42));
 		}
 		private void DropRegion_Edited(object sender, EventArgs e)
 		{
 			CachedLayoutWidth = null;
 			BuildDropRegions();
-			OnPropertyChanged(ResourceStrings.GetString(42));
+			OnPropertyChanged(T.U(42));
 		}
 	}
 }

@@ -113,13 +113,13 @@ namespace Lorlaria.Creator
 			{
 				saveLink.IsEnabled = true;
 				saveLink.TextColor = new SolidColorBrush(Color.FromRgb(255, 215, 0));
-				saveLink.ImageSource = new BitmapImage(new Uri("images/common/save.png"));
+				saveLink.ImageSource = new BitmapImage(new Uri("images/common/save.png", UriKind.Relative));
 			}
 			else
 			{
 				saveLink.IsEnabled = false;
 				saveLink.TextColor = new SolidColorBrush(Color.FromRgb(113, 113, 113));
-				saveLink.ImageSource = new BitmapImage(new Uri("images/common/save_disable.png"));
+				saveLink.ImageSource = new BitmapImage(new Uri("images/common/save_disable.png", UriKind.Relative));
 			}
 		}
 

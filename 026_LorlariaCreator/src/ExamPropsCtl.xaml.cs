@@ -126,9 +126,9 @@ namespace Lorlaria.Creator
 				if (User.Current.UserType == UserType.INSTRUCTOR)
 				{
 					if (isImport)
-						Exam.Current.ImportPassword = ResourceStrings.GetString(3);
+						Exam.Current.ImportPassword = T.U(3);
 					else
-						Exam.Current.Password = ResourceStrings.GetString(3);
+						Exam.Current.Password = T.U(3);
 				} // if
 				else
 				{
@@ -261,14 +261,14 @@ namespace Lorlaria.Creator
 		/// </summary>
 		public bool DoEditCustomIntro()
 		{
-			CustomTextWnd ctw = new CustomTextWnd();
+			TextEditWnd ctw = new TextEditWnd();
 
 			if (!String.IsNullOrEmpty(Exam.Current.CustomIntroduction))
-				ctw.Text = Exam.Current.CustomIntroduction;
+				ctw.DocumentText = Exam.Current.CustomIntroduction;
 
 			if (ctw.ShowDialog() == true)
 			{
-				Exam.Current.CustomIntroduction = ctw.Text;
+				Exam.Current.CustomIntroduction = ctw.DocumentText;
 				return true;
 			} // if
 			else
@@ -302,14 +302,14 @@ namespace Lorlaria.Creator
 		/// </summary>
 		public bool DoEditCustomComplete()
 		{
-			CustomTextWnd ctw = new CustomTextWnd();
+			TextEditWnd ctw = new TextEditWnd();
 
 			if (!String.IsNullOrEmpty(Exam.Current.CustomCompletionMessage))
-				ctw.Text = Exam.Current.CustomCompletionMessage;
+				ctw.DocumentText = Exam.Current.CustomCompletionMessage;
 
 			if (ctw.ShowDialog() == true)
 			{
-				Exam.Current.CustomCompletionMessage = ctw.Text;
+				Exam.Current.CustomCompletionMessage = ctw.DocumentText;
 				return true;
 			} // if
 			else

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using Lorlaria.Data;
 using DalviLin.Data;
 using Allador.Util;
-using DalviLin.Controls.Legacy;
 
 namespace Lorlaria.Creator
 {
@@ -146,7 +145,7 @@ namespace Lorlaria.Creator
                         // find and select the primary answer
                         answerComboBox.SelectedItem = !String.IsNullOrEmpty(Answer) ? Answer : null;
 
-                        actionButton.Content = ResourceStrings.GetString(72);
+                        actionButton.Content = T.U(72);
                     }
                     else
                     {
@@ -164,7 +163,7 @@ namespace Lorlaria.Creator
                         answerComboBox.Visibility = System.Windows.Visibility.Collapsed;
                         answerTextBox.Visibility = System.Windows.Visibility.Visible;
 
-                        actionButton.Content = ResourceStrings.GetString(73);
+                        actionButton.Content = T.U(73);
                     }
 
                     // Changing IsChecked raises Checked or Unchecked, which runs this setter again

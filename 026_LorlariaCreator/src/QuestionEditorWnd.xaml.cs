@@ -138,7 +138,7 @@ namespace Lorlaria.Creator
                 if (Exam.Current.Password != Exam.ExtractPassword(Question.Database))
                 {
                     this.OkButton.Visibility = System.Windows.Visibility.Collapsed;
-                    StatusText.Text = global::ResourceStrings.GetString(119);
+                    StatusText.Text = global::T.U(119);
                 }
             }
 
@@ -152,14 +152,14 @@ namespace Lorlaria.Creator
                 // The runtime type name of the question picks the combo box entry, so a question
                 // type not listed here leaves the previous selection.
                 string qt = Question.GetType().ToString();
-                if (qt == global::ResourceStrings.GetString(120))
-                    this.TypeComboBox.SelectedIndex = this.TypeComboBox.Items.IndexOf(global::ResourceStrings.GetString(124));
-                else if (qt == global::ResourceStrings.GetString(121))
-                    this.TypeComboBox.SelectedIndex = this.TypeComboBox.Items.IndexOf(global::ResourceStrings.GetString(125));
-                else if (qt == global::ResourceStrings.GetString(122))
-                    this.TypeComboBox.SelectedIndex = this.TypeComboBox.Items.IndexOf(global::ResourceStrings.GetString(126));
-                else if (qt == global::ResourceStrings.GetString(123))
-                    this.TypeComboBox.SelectedIndex = this.TypeComboBox.Items.IndexOf(global::ResourceStrings.GetString(127));
+                if (qt == global::T.U(120))
+                    this.TypeComboBox.SelectedIndex = this.TypeComboBox.Items.IndexOf(global::T.U(124));
+                else if (qt == global::T.U(121))
+                    this.TypeComboBox.SelectedIndex = this.TypeComboBox.Items.IndexOf(global::T.U(125));
+                else if (qt == global::T.U(122))
+                    this.TypeComboBox.SelectedIndex = this.TypeComboBox.Items.IndexOf(global::T.U(126));
+                else if (qt == global::T.U(123))
+                    this.TypeComboBox.SelectedIndex = this.TypeComboBox.Items.IndexOf(global::T.U(127));
 
 				this.ExplanationRegion.Text = question.Explanation;
 				this.ReferencesRegion.Text = question.References;
@@ -224,28 +224,28 @@ namespace Lorlaria.Creator
 
             // An item that matches none of the four type names throws.
             string type = this.TypeComboBox.SelectedItem.ToString();
-            if (type == global::ResourceStrings.GetString(124))
+            if (type == global::T.U(124))
             {
                 editor = new MultipleChoiceEditCtl();   //create a multiple choice question editor
                 (editor as INotifyPropertyChanged).PropertyChanged += new PropertyChangedEventHandler(editor_PropertyChanged);
             }
-            else if (type == global::ResourceStrings.GetString(125))
+            else if (type == global::T.U(125))
             {
                 editor = new DragDropEditCtl();         //create a drag and drop question editor
                 (editor as INotifyPropertyChanged).PropertyChanged += new PropertyChangedEventHandler(editor_PropertyChanged);
             }
-            else if (type == global::ResourceStrings.GetString(126))
+            else if (type == global::T.U(126))
             {
                 editor = new FillInBlankEditCtl();      //create a fill-in-the-blank question editor
                 (editor as INotifyPropertyChanged).PropertyChanged += new PropertyChangedEventHandler(editor_PropertyChanged);
             }
-            else if (type == global::ResourceStrings.GetString(127))
+            else if (type == global::T.U(127))
             {
                 editor = new SimQuestionEditCtl();      //create a sim question editor
                 (editor as INotifyPropertyChanged).PropertyChanged += new PropertyChangedEventHandler(editor_PropertyChanged);
             }
             else
-                throw new Exception(global::ResourceStrings.GetString(128));
+                throw new Exception(global::T.U(128));
 
             ((ScrollViewer)this.EditorHost.Child).Content = editor;
 
@@ -347,7 +347,7 @@ namespace Lorlaria.Creator
 
 			string exhibit = "";
 			foreach (string file in ExhibitList.Items)
-				exhibit += file + global::ResourceStrings.GetString(129);
+				exhibit += file + global::T.U(129);
 			// Removes the trailing separator; for example "a.png|b.png|" becomes "a.png|b.png".
 			exhibit = exhibit.TrimEnd('|');
 			q.Exhibit = exhibit;
@@ -365,12 +365,12 @@ namespace Lorlaria.Creator
                 {
                     // Only the four extensions from the resource strings are accepted, compared
                     // case-insensitively.
-                    if (string.Compare(Path.GetExtension(path), global::ResourceStrings.GetString(130), true) != 0 &&
-                        string.Compare(Path.GetExtension(path), global::ResourceStrings.GetString(131), true) != 0 &&
-                        string.Compare(Path.GetExtension(path), global::ResourceStrings.GetString(132), true) != 0 &&
-                        string.Compare(Path.GetExtension(path), global::ResourceStrings.GetString(133), true) != 0)
+                    if (string.Compare(Path.GetExtension(path), global::T.U(130), true) != 0 &&
+                        string.Compare(Path.GetExtension(path), global::T.U(131), true) != 0 &&
+                        string.Compare(Path.GetExtension(path), global::T.U(132), true) != 0 &&
+                        string.Compare(Path.GetExtension(path), global::T.U(133), true) != 0)
                     {
-                        System.Windows.Forms.MessageBox.Show(global::ResourceStrings.GetString(134), global::ResourceStrings.GetString(7), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
+                        System.Windows.Forms.MessageBox.Show(global::T.U(134), global::T.U(7), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
                         return;
                     }
 
@@ -384,7 +384,7 @@ namespace Lorlaria.Creator
 					ApplyButton.IsEnabled = true;
 				}
                 else
-                    System.Windows.Forms.MessageBox.Show(global::ResourceStrings.GetString(135), global::ResourceStrings.GetString(7), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
+                    System.Windows.Forms.MessageBox.Show(global::T.U(135), global::T.U(7), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
             }
         }
 
@@ -409,8 +409,8 @@ namespace Lorlaria.Creator
                 if (f == null)
                     f = Path.GetDirectoryName(Exam.Current.Filename);
                 dlg.InitialDirectory = f;
-                dlg.Title = global::ResourceStrings.GetString(136);
-                dlg.Filter = global::ResourceStrings.GetString(137);
+                dlg.Title = global::T.U(136);
+                dlg.Filter = global::T.U(137);
                 dlg.Multiselect = false;
 
                 if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
@@ -563,8 +563,8 @@ namespace Lorlaria.Creator
 			// Asks only when there are unsaved changes; No discards them and carries on.
 			if (this.ApplyButton.IsEnabled)
 			{
-				switch (System.Windows.Forms.MessageBox.Show(global::ResourceStrings.GetString(138),
-					global::ResourceStrings.GetString(7), System.Windows.Forms.MessageBoxButtons.YesNoCancel, System.Windows.Forms.MessageBoxIcon.Question))
+				switch (System.Windows.Forms.MessageBox.Show(global::T.U(138),
+					global::T.U(7), System.Windows.Forms.MessageBoxButtons.YesNoCancel, System.Windows.Forms.MessageBoxIcon.Question))
 				{
 					case System.Windows.Forms.DialogResult.Cancel:
 						return false;

@@ -216,7 +216,7 @@ namespace Lorlaria.Creator
             // Format string 144 must match the one used in WeightBox_TextChanged. Otherwise the
             // freshly loaded text differs from the formatted weight and is treated as a user edit.
             // A missing context shows a weight of 1.
-            box.Text = string.Format(ResourceStrings.GetString(144), box.DataContext != null ? ((QuestionReference)box.DataContext).Weight : 1f);
+            box.Text = string.Format(T.U(144), box.DataContext != null ? ((QuestionReference)box.DataContext).Weight : 1f);
         }
 
         private void PracticeRadio_Checked(object sender, RoutedEventArgs e)
@@ -261,7 +261,7 @@ namespace Lorlaria.Creator
             // The text is parsed and saved only when it differs from the formatted stored weight.
             // This ignores the TextChanged raised by the Loaded handler and edits that do not
             // change the value. Unparseable text is ignored and the old weight is kept.
-            if (reference != null && string.Format(ResourceStrings.GetString(144), reference.Weight) != box.Text)
+            if (reference != null && string.Format(T.U(144), reference.Weight) != box.Text)
             {
                 float weight;
                 if (float.TryParse(box.Text, out weight))
