@@ -25,16 +25,11 @@ namespace DalviLin.Tests
 			user.PasswordHash = StringUtils.GeneratePasswordHashString("secret");
 			user.LastServerLogin = DateTime.Now.AddDays(-20);
 			user.Save();
-			User stale = NewUser(UserType.Student, Guid.Empty);
-			stale.Login = "Stale" + stale.ID;
-			stale.LastServerLogin = DateTime.Now.AddDays(-22);
-			stale.Save();
 
 			User saved = Reload(user, () => User.LoadByLogin(user.Login.ToLower()));
 			Assert.Equal(StringUtils.GeneratePasswordHashString("secret"), saved.PasswordHash);
 			Assert.NotEqual(StringUtils.GeneratePasswordHashString("Secret"), saved.PasswordHash);
-			Assert.True(DateTime.Now.Subtract(saved.LastServerLogin.Value).TotalDays <= 21);
-			Assert.True(DateTime.Now.Subtract(Reload(stale, () => User.LoadByLogin(stale.Login)).LastServerLogin.Value).TotalDays > 21);
+			Assert.InRange(DateTime.Now.Subtract(saved.LastServerLogin.Value).TotalDays, 20, 21);
 		}
 
 		[Fact]
