@@ -47,6 +47,14 @@ namespace DalviLin.Tests
 				Type activity = Type.GetType(item.GetAttribute("activity"));
 				Assert.True(activity != null && typeof(IActivity).IsAssignableFrom(activity), item.GetAttribute("activity"));
 			}
+
+			// The role is the user type's name (the one each value is declared under first).
+			foreach (UserType type in Enum.GetValues(typeof(UserType)))
+			{
+				string role = type == UserType.ValroDexAdmin ? "Administrator" : User.NameOf(type);
+				Assert.True(doc.SelectSingleNode("/menus/menu[@role='" + role + "']") != null, role);
+			}
+			Assert.Equal("Teacher", User.NameOf(UserType.Instructor));
 		}
 	}
 }

@@ -94,7 +94,16 @@ namespace DalviLin.Data
 
 		public string UserTypeString
 		{
-			get { return userType.ToString(); }
+			get { return NameOf(userType); }
+		}
+
+		/// <summary>
+		/// UserType has other names for some values and ToString may give any of them, so a
+		/// value's name is the one it is declared under first.
+		/// </summary>
+		public static string NameOf(UserType type)
+		{
+			return Array.Find(typeof(UserType).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static), f => f.GetValue(null).Equals(type)).Name;
 		}
 
 		public string FullName
@@ -418,7 +427,7 @@ namespace DalviLin.Data
 		{
 			LocalDB.Current.ExecuteNonQuery("INSERT OR REPLACE INTO Users (ID, Login, Password, PasswordHash, LastServerLogin, FirstName, LastName, Email, EmailNotification, Country, CustomerId, UserType, OwnerGuid, OrgId, Deleted, RegistrationDate, UseMessages, BbUserId) VALUES (?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?)",
 				ID.ToString(), Login, Password, PasswordHash, Encode(LastServerLogin), FirstName, LastName, Email, EmailNotification, Country, CustomerId,
-				UserType.ToString(), OwnerGuid.ToString(), OrganizationGuid.ToString(), Deleted, Encode(RegistrationDate), UseMessages, BbUserId);
+				UserTypeString, OwnerGuid.ToString(), OrganizationGuid.ToString(), Deleted, Encode(RegistrationDate), UseMessages, BbUserId);
 			PortalObjectCache.CacheObject(this);
 		}
 

@@ -135,10 +135,8 @@ namespace ObviRix
 
                 // The company admin check comes last, so it overrides any user type. The result
                 // must equal a menu element's role attribute; if no menu matches, the list is
-                // empty. UserType has other names for some values and ToString may give any of
-                // them, so the role is the name the value is declared under first.
-                string role = Array.Find(typeof(DalviLin.Data.UserType).GetFields(BindingFlags.Public | BindingFlags.Static),
-                    f => f.GetValue(null).Equals(DalviLin.Data.User.Current.UserType)).Name;
+                // empty.
+                string role = DalviLin.Data.User.Current.UserTypeString;
                 if (role == "ValroDexAdmin")
                     role = "Administrator";
                 if (DalviLin.Data.User.Current.IsProfessionalUser)

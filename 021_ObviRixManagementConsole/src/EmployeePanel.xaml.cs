@@ -58,8 +58,8 @@ namespace ObviRix.ManagementConsole
             content.Text = (u.IsProfessionalUser
                 ? u.Owner == null
                     ? "management console.employee.unassigned"
-                    : u.UserType.ToString()
-                : u.UserType.ToString()) + "management console.employee.status and role separator";
+                    : u.UserTypeString
+                : u.UserTypeString) + "management console.employee.status and role separator";
             school.Text = u.Owner != null ? u.Owner.Name : "management console.employee.none assigned";
             foreach (Action a in actions)
             {

@@ -37,7 +37,7 @@ namespace ObviRix.ManagementConsole
 			DataContext = u;
 			// A professional user with no owner is labelled with the company teams caption;
 			// everyone else is labelled with their user type.
-			_accessType.Text = (u.IsProfessionalUser ? (u.Owner==null? Strings.UI_TEAMS_COMPANY: u.UserType.ToString()): u.UserType.ToString()) + " " + Strings.UI_TEAMS_ARE;
+			_accessType.Text = (u.IsProfessionalUser ? (u.Owner==null? Strings.UI_TEAMS_COMPANY: u.UserTypeString): u.UserTypeString) + " " + Strings.UI_TEAMS_ARE;
 			_owner.Text = u.Owner != null ? u.Owner.Name : Strings.UI_PORTAL;
 
 			foreach (Action action in actions)

@@ -59,7 +59,7 @@ namespace ObviRix.ManagementConsole
             }
 
             // A professional user with no owner shows T.U(413) in place of the user type.
-            tblUserType.Text = T.U(412) + (u.IsProfessionalUser ? (u.Owner == null ? T.U(413) : u.UserType.ToString()) : u.UserType.ToString()) + T.U(414);
+            tblUserType.Text = T.U(412) + (u.IsProfessionalUser ? (u.Owner == null ? T.U(413) : u.UserTypeString) : u.UserTypeString) + T.U(414);
             // The owner is cast to School without a type check, so a non-school owner throws here.
             // No owner shows T.U(560), as does a higher-ed school.
             tblEstType.Text = u.Owner != null && !((School)u.Owner).HigherEd ? T.U(561) : T.U(560);

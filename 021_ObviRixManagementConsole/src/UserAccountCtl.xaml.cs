@@ -292,7 +292,7 @@ namespace ObviRix.ManagementConsole
 					PortalObject po = new PortalObject() { ObjectType = PortalObjectType.User, ID = user.ID.ToString() };
 					// Admin users keep the Admin type. No role boxes are built for them, so
 					// GetUserType would not return it.
-					po.SetProperty(T.U(520), (user.UserType == UserType.Admin) ? user.UserType.ToString() : userType.ToString());
+					po.SetProperty(T.U(520), (user.UserType == UserType.Admin) ? user.UserTypeString : User.NameOf(userType));
 					po.SetProperty(T.U(521), loginTextBox.Text.Trim());
 					if (passwordTextBox.Visibility == Visibility.Visible)
 						po.SetProperty(T.U(201), passwordTextBox.Text.Trim());

@@ -20,7 +20,7 @@ namespace ObviRix.ManagementConsole
 			DataContext = u;
 			// Independent professional accounts (no Owner) get a fixed label; all other accounts
 			// show their UserType, e.g. "Professional: Independent Account".
-			lblUserType.Text = (u.IsProfessionalUser ? u.Owner == null ? "Professional: Independent" : u.UserType.ToString() : u.UserType.ToString()) + " Account";
+			lblUserType.Text = (u.IsProfessionalUser ? u.Owner == null ? "Professional: Independent" : u.UserTypeString : u.UserTypeString) + " Account";
 		}
 
 		public bool Selected

@@ -31,7 +31,7 @@ namespace ObviRix.ManagementConsole
 			}
 
 			//userTypeComponent
-			lblUserType.Text = (u.IsProfessionalUser ? u.Owner == null ? "Professional: Independent" : u.UserType.ToString() : u.UserType.ToString()) + " Account";
+			lblUserType.Text = (u.IsProfessionalUser ? u.Owner == null ? "Professional: Independent" : u.UserTypeString : u.UserTypeString) + " Account";
 
 			// Independent professional accounts have no organization or school, so both lines are
 			// hidden.
