@@ -115,16 +115,17 @@ namespace BbLearnServer
 
         private void Serve(HttpListenerContext context)
         {
-            XmlDocument request = new XmlDocument();
-            request.Load( context.Request.InputStream );
-            XmlElement op = request.GetElementsByTagName( "Body", SoapNamespace )[0].ChildNodes.OfType<XmlElement>().First();
-            XmlNode token = request.GetElementsByTagName( "Password", Microsoft.Web.Services2.Security.Security.Namespace ).Item( 0 );
-
             context.Response.ContentType = "text/xml; charset=utf-8";
+            XmlElement op = null;
             object[] results = null;
             string fault = null;
             try
             {
+                // A request that is no SOAP call gets a fault like any failed operation.
+                XmlDocument request = new XmlDocument();
+                request.Load( context.Request.InputStream );
+                op = request.GetElementsByTagName( "Body", SoapNamespace )[0].ChildNodes.OfType<XmlElement>().First();
+                XmlNode token = request.GetElementsByTagName( "Password", Microsoft.Web.Services2.Security.Security.Namespace ).Item( 0 );
                 lock (Data)
                     results = Answer( op, token == null ? null : token.InnerText );
             }
