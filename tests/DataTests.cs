@@ -91,21 +91,34 @@ namespace DalviLin.Tests
 	public class LocalObjectTests : DataTestBase
 	{
 		[Fact]
-		public void NoteAndBookmarkRoundTripAndANoteIsDeleted()
+		public void NoteAndBookmarkRoundTripAndDeletedOnesAreLeftOut()
 		{
 			User.Current = NewUser(UserType.Student, Guid.Empty);
 			new Note { UserGuid = User.Current.ID, HRef = "a'b.htm", NoteText = "remember" }.Save();
 			var bookmark = new Bookmark { UserGuid = User.Current.ID, OutlineFile = "Course.xml", Title = "Two", ResourceIndex = "1.10", HRef = "x.htm" };
 			bookmark.Save();
+			new Bookmark { UserGuid = User.Current.ID, OutlineFile = "Course.xml", Title = "Gone", HRef = "y.htm", Deleted = true }.Save();
 
 			Assert.Equal("remember", Note.Load(User.Current, "a'b.htm").NoteText);
 			Note.Delete(User.Current, "a'b.htm");
 			PortalObjectCache.UnCacheObject(Note.Load(User.Current, "a'b.htm"));
 			Assert.True(Note.Load(User.Current, "a'b.htm").Deleted);
 			PortalObjectCache.UnCacheObject(bookmark);
-			Bookmark loaded = Bookmark.Load(User.Current, "course.xml")[0];
+			Bookmark loaded = Assert.Single(User.Current.GetBookmarks("course.xml"));
 			Assert.Equal("1.10", loaded.ResourceIndex);
 			Assert.Equal("Two", loaded.Title);
+		}
+
+		[Fact]
+		public void SchoolListsItsTeachersAndStudents()
+		{
+			var school = new School(Guid.NewGuid()) { Name = "North" };
+			NewUser(UserType.Teacher, school.ID);
+			NewUser(UserType.Student, school.ID);
+			NewUser(UserType.Student, school.ID);
+
+			Assert.Single(school.Teachers);
+			Assert.Equal(2, school.Students.Count);
 		}
 
 		[Fact]

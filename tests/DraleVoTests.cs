@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
+using BbLearnServer;
 using BbWsClient;
 using DalviLin.Data;
 using DalviLin.WCF.PortalService;
@@ -22,8 +25,36 @@ namespace DalviLin.Tests
 		public DraleVoTests()
 		{
 			int port;
-			server = BbWsClientTests.StartServer(out port);
+			server = StartServer(out port);
 			host = "127.0.0.1:" + port;
+		}
+
+		/// <summary>
+		/// A teacher and two students in one course, on a free port of this machine.
+		/// </summary>
+		internal static Server StartServer(out int port)
+		{
+			BbLearnData data = new BbLearnData { ToolRegistrationPassword = "regpass" };
+			data.Users.Add(new Account { Id = "_1_1", Login = "teacher", Password = "pw", GivenName = "Tess", FamilyName = "Teach" });
+			data.Users.Add(new Account { Id = "_2_1", Login = "ann", GivenName = "Ann", FamilyName = "Able" });
+			data.Users.Add(new Account { Id = "_3_1", Login = "bob", GivenName = "Bob", FamilyName = "Baker" });
+			data.Courses.Add(new Course { Id = "_7_1", Name = "Networking" });
+			data.Members.Add(new Member { Id = "_10_1", CourseId = "_7_1", UserId = "_1_1", Role = "P" });
+			data.Members.Add(new Member { Id = "_11_1", CourseId = "_7_1", UserId = "_2_1", Role = "S" });
+			data.Members.Add(new Member { Id = "_12_1", CourseId = "_7_1", UserId = "_3_1", Role = "S" });
+			port = FreePort();
+			Server server = new Server(data);
+			server.Start(port);
+			return server;
+		}
+
+		internal static int FreePort()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
 		}
 
 		public void Dispose() => server.Stop();
@@ -51,7 +82,7 @@ namespace DalviLin.Tests
 		{
 			new BbInterop(false, host).RegisterTool("regpass", "secret");
 			Assert.Throws<BbInterop.BbLoginException>(() => new BbInterop(false, host).LoginAsTool("wrong"));
-			Assert.Throws<BbInterop.BbConnectException>(() => new BbInterop(false, "127.0.0.1:" + BbWsClientTests.FreePort()).LoginAsTool("secret"));
+			Assert.Throws<BbInterop.BbConnectException>(() => new BbInterop(false, "127.0.0.1:" + FreePort()).LoginAsTool("secret"));
 		}
 
 		[Fact]
@@ -84,6 +115,7 @@ namespace DalviLin.Tests
 
 			Assert.True(export());
 			new ResourceResult(bob.ID, lab.ID, DateTime.Now) { Score = 0.75f }.Save();
+			new ResourceResult(ann.ID, lab.ID, DateTime.Now) { Score = 0.6f }.Save();
 			Assert.True(export());
 
 			ColumnVO column = server.Data.Columns.Single();

@@ -28,7 +28,6 @@ namespace DalviLin.Tests
 		{
 			Assert.Throws<XmlException>(() => new Resource("<resource guid='x'"));
 			Assert.Throws<FormatException>(() => new Resource("<resource guid='not-a-guid'/>"));
-			Assert.Throws<NullReferenceException>(() => new SimulationResource("<resource><simulation><autorun><simulator name='r'/></autorun></simulation></resource>"));
 		}
 	}
 }

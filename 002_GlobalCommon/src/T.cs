@@ -33,6 +33,14 @@ public class T
 		strings[i] = r;
 		return r;
 	}
+	/// <summary>
+	/// The table's entry at index, or the caller's own text where the table has none.
+	/// </summary>
+	public static string _(int index, string text)
+	{
+		string r = U(index);
+		return r.Length == 0 ? text : r;
+	}
 	static void Initialize(bool firstCall)
 	{
 		// With no packed table, every lookup falls through to the empty-string result.

@@ -429,6 +429,7 @@ namespace DraleVo
                                                                                                                   SaveBbUserLinkToServer();
                                                                                                                   SetActivePage(
                                                                                                                       gClass);
+                                                                                                                  PopulateClassPage();
                                                                                                               }
                                                                                                               else
                                                                                                                   MessageBox.Show(

@@ -277,7 +277,7 @@ namespace DalviLin.Data
 			var list = new List<Certification>();
 
 			lock (LocalDB.Current)
-			using (var reader = LocalDB.Current.ExecuteReader("SELECT certification.* FROM certification INNER JOIN product_certification ON certification.certification_id=product_certification.certification_id WHERE product_certification.product_id=" + cdid))
+			using (var reader = LocalDB.Current.ExecuteReader("SELECT certification.* FROM certification INNER JOIN product_certification ON certification.certification_id=product_certification.certification_id WHERE product_certification.product_id=?", cdid))
 				while (reader.Read())
 					list.Add(LoadCertificationsFromReader(reader));
 

@@ -218,7 +218,7 @@ namespace DalviLin.Data
 
 		internal User[] LoadMembers(UserType userType)
 		{
-			return User.LoadUsersByQuery("SELECT * FROM Users WHERE OwnerGuid = ? AND UserType = ? ORDER BY LastName", false, ID.ToString(), userType.ToString());
+			return User.LoadUsersByQuery("SELECT * FROM Users WHERE OwnerGuid = ? AND UserType = ? ORDER BY LastName", false, ID.ToString(), User.NameOf(userType));
 		}
 
 		internal User[] LoadAdministrators()

@@ -91,8 +91,8 @@ namespace DalviLin.Data
 		public static void Delete(User current, string href)
 		{
 			LocalDB.Current.ExecuteNonQuery(
-				string.Format("UPDATE Note SET Modified='{2}',Deleted='1' WHERE UserGuid='{0}' AND HRef='{1}'",
-				User.Current.ID, href.Replace(Strings.ApostropheString, Strings.EscapedApostropheString), TimeStamp.Encode(DateTime.Now)));
+				string.Format("UPDATE Note SET Modified=?,Deleted='1' WHERE UserGuid='{0}' AND HRef='{1}'",
+				User.Current.ID, href.Replace(Strings.ApostropheString, Strings.EscapedApostropheString)), TimeStamp.Encode(DateTime.Now));
 		}
 
 		private static Note RecordCache(Note obj)

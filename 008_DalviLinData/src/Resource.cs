@@ -100,8 +100,8 @@ namespace DalviLin.Data
 
 		/// <summary>
 		/// The user's results on the title's resources of the given types within the dates, oldest
-		/// first. Summarized gives one result per resource: the latest score with the time of all
-		/// attempts.
+		/// first. Summarized gives one result per resource: the best score of its attempts, with their
+		/// total time and the latest date.
 		/// </summary>
 		public static ResourceResult[] LoadResourceResultsByCDId(Guid userId, int cdid, DateRange dateRange, bool summarize, char[] resourceTypes)
 		{
@@ -116,7 +116,7 @@ namespace DalviLin.Data
 				ResourceResult summary;
 				if (latest.TryGetValue(result.ResourceId, out summary))
 				{
-					summary.Score = result.Score;
+					summary.Score = Math.Max(summary.Score, result.Score);
 					summary.resultDateTime = result.ResultDateTime;
 					summary.SecondsInResource += result.SecondsInResource;
 				}

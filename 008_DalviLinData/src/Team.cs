@@ -477,7 +477,7 @@ namespace DalviLin.Data
 			// Query Database
 			lock (LocalDB.Current)
 			{
-				using (SQLiteDataReader reader = LocalDB.Current.ExecuteReader(string.Format(@"SELECT team.* FROM team INNER JOIN teammember ON team.id = teammember.teamguid WHERE teammember.userguid = '{0}'", user.ID)))
+				using (SQLiteDataReader reader = LocalDB.Current.ExecuteReader(@"SELECT team.* FROM team INNER JOIN teammember ON team.id = teammember.teamguid WHERE teammember.userguid = ?", user.ID.ToString()))
 				{
 					while (reader.Read())
 					{

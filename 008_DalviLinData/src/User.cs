@@ -267,7 +267,7 @@ namespace DalviLin.Data
 
 		public ManagedCollection<Bookmark> GetBookmarks(string outlineFile)
 		{
-			return new ManagedCollection<Bookmark>(CommandType.GetBookmarksForUser, ID.ToString(), delegate { return Bookmark.Load(this, outlineFile); }, outlineFile, ThreadingStyle.Asyncronous, null);
+			return new ManagedCollection<Bookmark>(CommandType.GetBookmarksForUser, ID.ToString(), delegate { return Array.FindAll(Bookmark.Load(this, outlineFile), b => !b.Deleted); }, outlineFile, ThreadingStyle.Asyncronous, null);
 		}
 
 		public ICollection<Report> GetReports(ReportType reportType)

@@ -42,7 +42,7 @@ namespace ObviRix.ManagementConsole
             if ((rdoOrg.IsChecked == true || rdoSchool.IsChecked == true || rdoCompany.IsChecked == true) &&
                 txtName.Text.Trim().Length == 0)
             {
-                SetMessage(T.U(82));
+                SetMessage(T._(82, "Please specify the Name before you continue."));
                 txtName.Focus();
                 return;
             }
@@ -72,16 +72,16 @@ namespace ObviRix.ManagementConsole
                     CommandType = CommandType.CreateOrganization, 
                     Priority = CommandPriority.High 
                 };
-                command.SetParamByName(T.U(83), txtName.Text.Trim());
+                command.SetParamByName(T._(83, "OrganizationName"), txtName.Text.Trim());
                 // A logged-in user with a CustomerId always creates under their own customer; the
                 // typed value is used only when the current user has none, which is also when the
                 // field is visible.
-                command.SetParamByName(T.U(84), string.IsNullOrEmpty(User.Current.CustomerId) ? txtCustomerID.Text.Trim() : User.Current.CustomerId);
+                command.SetParamByName(T._(84, "CustomerId"), string.IsNullOrEmpty(User.Current.CustomerId) ? txtCustomerID.Text.Trim() : User.Current.CustomerId);
                 // Organizations send bool.ToString(), while schools and companies send the
                 // localized True/False strings below; both forms must stay acceptable to the
                 // service.
-                command.SetParamByName(T.U(85), (chkIsActive.IsChecked == true).ToString());
-                command.SetParamByName(T.U(86), (chkIsPublic.IsChecked == true).ToString());
+                command.SetParamByName(T._(85, "IsActive"), (chkIsActive.IsChecked == true).ToString());
+                command.SetParamByName(T._(86, "IsPublic"), (chkIsPublic.IsChecked == true).ToString());
 
                 DataClientQueue.Add(command, new CommandHandler(AccountCreated));
             }
@@ -94,27 +94,27 @@ namespace ObviRix.ManagementConsole
                     command.CommandType = CommandType.CreateSchool;
                     // IsActive is sent only for schools; for companies the checkbox is hidden and
                     // its value ignored.
-                    command.SetParamByName(T.U(85), (chkIsActive.IsChecked == true ? T.U(88) : T.U(87)));
+                    command.SetParamByName(T._(85, "IsActive"), (chkIsActive.IsChecked == true ? T._(88, "True") : T._(87, "False")));
                 }
                 else
                     command.CommandType = CommandType.CreateCompany;
 
-                command.SetParamByName(T.U(54), txtName.Text.Trim());
+                command.SetParamByName(T._(54, "Name"), txtName.Text.Trim());
                 // For schools and companies, CustomerId is sent only by a SuperAdmin, unlike
                 // organizations where it is always sent.
                 if (User.Current.UserType == UserType.SuperAdmin)
-                    command.SetParamByName(T.U(84), string.IsNullOrEmpty(User.Current.CustomerId) ? txtCustomerID.Text.Trim() : User.Current.CustomerId);
+                    command.SetParamByName(T._(84, "CustomerId"), string.IsNullOrEmpty(User.Current.CustomerId) ? txtCustomerID.Text.Trim() : User.Current.CustomerId);
                 command.Priority = CommandPriority.High;
-                command.SetParamByName(T.U(89), (chkIsPublic.IsChecked == true ? T.U(88) : T.U(87)));
-                command.SetParamByName(T.U(90), ctlAddress.Country);
+                command.SetParamByName(T._(89, "IsPublic"), (chkIsPublic.IsChecked == true ? T._(88, "True") : T._(87, "False")));
+                command.SetParamByName(T._(90, "Country"), ctlAddress.Country);
                 // Both address lines are joined into the single AddressLine1 parameter with CRLF;
                 // Trim drops the break when line 2 is empty, e.g. "1 Main St" + "\r\n" + ""
                 // becomes "1 Main St".
-                command.SetParamByName(T.U(91), (ctlAddress.AddressLine1 + T.U(92) + ctlAddress.AddressLine2).Trim());
-                command.SetParamByName(T.U(57), ctlAddress.City);
-                command.SetParamByName(T.U(56), ctlAddress.State);
-                command.SetParamByName(T.U(93), ctlAddress.PostalCode);
-                command.SetParamByName(T.U(94), ctlAddress.PhoneNumber);
+                command.SetParamByName(T._(91, "AddressLine1"), (ctlAddress.AddressLine1 + T._(92, "\r\n") + ctlAddress.AddressLine2).Trim());
+                command.SetParamByName(T._(57, "City"), ctlAddress.City);
+                command.SetParamByName(T._(56, "State"), ctlAddress.State);
+                command.SetParamByName(T._(93, "PostalCode"), ctlAddress.PostalCode);
+                command.SetParamByName(T._(94, "Phone"), ctlAddress.PhoneNumber);
 
                 DataClientQueue.Add(command, new CommandHandler(AccountCreated));
             }

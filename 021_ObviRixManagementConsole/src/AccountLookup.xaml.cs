@@ -30,14 +30,14 @@ namespace ObviRix.ManagementConsole
             // The "Users Organizations" search is removed for users tied to a customer;
             // SetSearchTypes applies the same rule to a replacement list.
             if (!string.IsNullOrEmpty(User.Current.CustomerId))
-                cboSearchType.Items.Remove(T.U(18));
+                cboSearchType.Items.Remove(T._(18, "Users Organizations"));
         }
         public void SetSearchTypes(params string[] searchTypes)
         {
             cboSearchType.Items.Clear();
             foreach (string type in searchTypes)
             {
-                if (string.Compare(T.U(18), type, true) == 0 && !string.IsNullOrEmpty(User.Current.CustomerId))
+                if (string.Compare(T._(18, "Users Organizations"), type, true) == 0 && !string.IsNullOrEmpty(User.Current.CustomerId))
                 {
                     // This option only available at the main site
                 }
@@ -85,9 +85,9 @@ namespace ObviRix.ManagementConsole
                     CommandType = CommandType.ObjectSearch, 
                     Parameters = new CommandParameter[] 
                     { 
-                        new CommandParameter(T.U(10), (string)cboSearchType.SelectedItem),
-                        new CommandParameter(T.U(20), txtQuery.Text),
-                        new CommandParameter(T.U(21), RestrictToCustomerId ? User.Current.CustomerId : "")
+                        new CommandParameter(T._(10, "SearchType"), (string)cboSearchType.SelectedItem),
+                        new CommandParameter(T._(20, "QueryText"), txtQuery.Text),
+                        new CommandParameter(T._(21, "CustomerId"), RestrictToCustomerId ? User.Current.CustomerId : "")
                     } 
                 };
                 DataClientQueue.Add(cmd, new CommandHandler(OnFind));
@@ -103,8 +103,8 @@ namespace ObviRix.ManagementConsole
                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (System.Threading.ThreadStart)delegate
                 {
                     System.Windows.Forms.MessageBox.Show(
-                        T.U(23),
-                        T.U(24),
+                        T._(23, "The specified organization(s) could not be found."),
+                        T._(24, "Find"),
                         System.Windows.Forms.MessageBoxButtons.OK,
                         System.Windows.Forms.MessageBoxIcon.Exclamation);
                     SearchFailed();
@@ -137,8 +137,8 @@ namespace ObviRix.ManagementConsole
                     this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (System.Threading.ThreadStart)delegate
                     {
                         System.Windows.Forms.MessageBox.Show(
-                            T.U(25),
-                            T.U(24),
+                            T._(25, "No matching accounts were found."),
+                            T._(24, "Find"),
                             System.Windows.Forms.MessageBoxButtons.OK,
                             System.Windows.Forms.MessageBoxIcon.Asterisk);
                         SearchFailed();
@@ -157,7 +157,7 @@ namespace ObviRix.ManagementConsole
 
                 // The search type is read back from the command, so the labels in these cases must
                 // match the strings sent in DoFind exactly; an unknown type renders nothing.
-                string searchType = cmd.GetParamByName(T.U(10));
+                string searchType = cmd.GetParamByName(T._(10, "SearchType"));
                 if (searchType != null)
                 {
                     switch (searchType)
@@ -287,25 +287,25 @@ namespace ObviRix.ManagementConsole
                 object account = dlg.Account;
                 if (account is DalviLin.Data.Organization)
                 {
-                    cboSearchType.SelectedItem = T.U(16);
+                    cboSearchType.SelectedItem = T._(16, "Organizations");
                     txtQuery.Text = ((DalviLin.Data.Organization)account).Name;
                     DoFind();
                 }
                 else if (account is DalviLin.Data.School)
                 {
-                    cboSearchType.SelectedItem = T.U(15);
+                    cboSearchType.SelectedItem = T._(15, "Schools");
                     txtQuery.Text = ((DalviLin.Data.School)account).Name;
                     DoFind();
                 }
                 else if (account is DalviLin.Data.Company)
                 {
-                    cboSearchType.SelectedItem = T.U(17);
+                    cboSearchType.SelectedItem = T._(17, "Companies");
                     txtQuery.Text = ((DalviLin.Data.Company)account).Name;
                     DoFind();
                 }
                 else if (account is DalviLin.Data.User)
                 {
-                    cboSearchType.SelectedItem = T.U(11);
+                    cboSearchType.SelectedItem = T._(11, "User Logins");
                     txtQuery.Text = ((DalviLin.Data.User)account).Login;
                     DoFind();
                 }
