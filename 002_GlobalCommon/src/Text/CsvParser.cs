@@ -25,10 +25,10 @@ namespace GlobalCommon.Text
 			// Splitting only on '\n' means a quoted value that contains a newline is broken across
 			// two lines.
 			string[] lines=text.Split(new char[] {'\n'});
-			// The first line is always the header. Every later line, including a trailing empty
+			// The first line is always the header. Every later line, except a trailing empty
 			// one, becomes a CsvLine.
 			_header=new CsvHeader(lines[0]);
-			for (int index=1; index < lines.Length; index++)
+			for (int index=1; index < lines.Length - (lines[lines.Length - 1].Length == 0 ? 1 : 0); index++)
 				_lines.Add(new CsvLine(_header, lines[index]));
 		}
 }
