@@ -32,11 +32,39 @@ namespace GlobalCommon.Text
             string escapeString = escapeChar.ToString();
             retVal = s;
 
-            foreach (char c in charsToUnEscape)
-                retVal = retVal.Replace(GetHexEscape(escapeChar, c), c.ToString());
-
-            // Doubled escape chars are collapsed last, the reverse of the escaping order.
-            retVal = retVal.Replace(escapeString + escapeString, escapeString);
+            // Doubled escape chars and hex escapes are read together in a single left-to-right pass.
+            StringBuilder sb = new StringBuilder();
+            int i = 0;
+            while (i < retVal.Length)
+            {
+                if (retVal[i] == escapeChar && i + 1 < retVal.Length && retVal[i + 1] == escapeChar)
+                {
+                    sb.Append(escapeChar);
+                    i += 2;
+                    continue;
+                }
+                bool matched = false;
+                if (retVal[i] == escapeChar)
+                {
+                    foreach (char c in charsToUnEscape)
+                    {
+                        string hex = GetHexEscape(escapeChar, c);
+                        if (i + hex.Length <= retVal.Length && retVal.Substring(i, hex.Length) == hex)
+                        {
+                            sb.Append(c);
+                            i += hex.Length;
+                            matched = true;
+                            break;
+                        }
+                    }
+                }
+                if (!matched)
+                {
+                    sb.Append(retVal[i]);
+                    i++;
+                }
+            }
+            retVal = sb.ToString();
             
 
             return retVal;
