@@ -407,6 +407,11 @@ namespace Allador.Util
 					courseFiles.ClearPatches(outlineFile);
 					courseFiles.CommitTransaction();
 				}
+				catch (Exception exc)
+				{
+					ex = exc.Message;
+					throw;
+				}
 				finally
 				{
 					// The finally block runs before the outer catch, so the callback always
@@ -837,9 +842,14 @@ namespace Allador.Util
 						// The outline path is rebuilt from the root only when the working
 						// directory differs. It is compared in lower case, with separators
 						// normalised and the outer separators trimmed.
-						if (workingDirectory != currentOutlineDirectory)
+						if (workingDirectory != Path.Combine(ftpDirectory.Trim('\\'), currentOutlineDirectory).ToLower())
 						{
 							client.ChangeDir("/");
+							if (ftpDirectory.Length > 0)
+							{
+								foreach (string directory in ftpDirectory.Split('\\'))
+									client.ChangeDir(directory);
+							}
 							foreach (string directory in currentOutlineDirectory.Split('\\'))
 							{
 								try
