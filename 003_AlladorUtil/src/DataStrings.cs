@@ -69,6 +69,8 @@ namespace Allador.Util
 					else if ( Convert.ToInt32(availableParts[i]) > Convert.ToInt32(localParts[i]) )
 						return true; //available version is greater than local version, return true
 				}
+				else if ( Convert.ToInt32(availableParts[i]) > 0 )
+					return true; //available version has an extra non-zero part, return true
 			}
 
 			return false;
