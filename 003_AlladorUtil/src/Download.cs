@@ -139,6 +139,8 @@ namespace Allador.Util
 
     private static void ProcessNextRequest()
     {
+      ContentRequest takenRequest = null;
+
       try
       {
         WebRetriever retriever = null;
@@ -201,6 +203,7 @@ namespace Allador.Util
 
             ContentRequest request = requests[0];
             requests.RemoveAt(0);
+            takenRequest = request;
 
             // Mode defaults to 2 for any priority the switch below does not list; Medium, High and
             // Critical all share 6. The numbers are passed straight to WebRetriever and their
@@ -267,8 +270,23 @@ namespace Allador.Util
           retriever.BeginDownload();
         }
       }
-      catch
+      catch (Exception e)
       {
+        if (takenRequest != null)
+        {
+          lock (requests)
+          {
+            if (currentRetriever != null && currentRetriever.Tag == (object)takenRequest)
+              currentRetriever = null;
+          }
+
+          lock (statusQueue)
+          {
+            statusQueue.Enqueue(new object[] { RetrievalStatus.Error, takenRequest.ContentSource, takenRequest.ContentPath, e });
+          }
+
+          statusSignal.Set();
+        }
       }
     }
 
@@ -613,6 +631,7 @@ namespace Allador.Util
       catch (Exception e)
       {
         GlobalCommon.Logger.Log(e.ToString());
+        throw;
       }
     }
 
