@@ -21,7 +21,7 @@ namespace Allador.Util
 		{
 			memoryMapAddress = storeName;
 			memoryMappedAddress = Kernel32.CreateFileMapping(uint.MaxValue, IntPtr.Zero, (uint)MmFileProtection.PageReadWrite, 0, storeSize, memoryMapAddress);
-			memoryWindowAddress = Kernel32.MapViewOfFile(memoryMappedAddress, (uint)(MmFileAccess.FileMapWrite | MmFileAccess.FileMapRead), 0, 0, 1024);
+			memoryWindowAddress = Kernel32.MapViewOfFile(memoryMappedAddress, (uint)(MmFileAccess.FileMapWrite | MmFileAccess.FileMapRead), 0, 0, storeSize);
 			mutexAddress = Kernel32.CreateMutex(IntPtr.Zero, false, memoryMapAddress + "_mutex"); //sync not auto-managed , false parameter ensures 'ownership' doesn't belong to create thread
 		}
 		#endregion
