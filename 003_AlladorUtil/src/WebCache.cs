@@ -284,6 +284,13 @@ namespace Allador.Util
                 while ( reader.Read() )
                     fileGroups[reader.GetGuid( 0 )] = true;
             }
+            // An ungrouped file gets a group of its own so that only this file is removed.
+            if ( fileGroups.Remove( Guid.Empty ) )
+            {
+                Guid singleFileGroup = Guid.NewGuid();
+                db.ExecuteNonQuery( string.Format( "UPDATE \"File\" SET FileGroup = '{1}' WHERE FilePath = '{0}'", filePath.Replace( "'", "''" ), singleFileGroup ) );
+                fileGroups[singleFileGroup] = true;
+            }
             if ( fileGroups.Count > 0 )
                 Cleanup( fileGroups, 0 );
         }
@@ -360,7 +367,8 @@ namespace Allador.Util
                         while ( reader.Read() )
                         {
                             Guid fileGroup = reader.GetGuid( 0 );
-                            fileGroups[fileGroup] = true;
+                            if ( fileGroup != Guid.Empty )
+                                fileGroups[fileGroup] = true;
                         }
                     }
                     finally
