@@ -71,11 +71,11 @@ namespace Allador.Util
                     }
                 }
 
-                Finish();
+                bool finished = Finish();
 
                 // The queue takes a progress report from a finished retriever as its completion;
-                // a failed Finish has reported its error and left no target.
-                if (m_Done && !m_Canceled && File.Exists(TargetFilename) && DownloadProgressHandler != null)
+                // a failed Finish has reported its error and returns false.
+                if (finished && m_Done && !m_Canceled && File.Exists(TargetFilename) && DownloadProgressHandler != null)
                     DownloadProgressHandler(this, new DownloadProgressArgs(DesiredBytesRetrieved, DesiredBytesRetrieved, Retries, LastKBps, LastKBps, NoDownloadRequiredOn != DateTime.MinValue));
             }
             catch (Exception e)

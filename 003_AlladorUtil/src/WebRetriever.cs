@@ -304,7 +304,15 @@ namespace Allador.Util
         /// </summary>
         public static void GetFileInfo(ICredentials credentials, Uri requestUri, out long fileSize, out DateTime modifiedDate, out FileMetadata metadata) 
         {
-            GetFileInfo(credentials, requestUri, out metadata);
+            try
+            {
+                GetFileInfo(credentials, requestUri, out metadata);
+            }
+            catch (WebException ex) when ((ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.NotFound)
+            {
+                ex.Response.Close();
+                metadata = null;
+            }
 
             if (metadata != null)
             {
@@ -461,12 +469,12 @@ namespace Allador.Util
         { 
             try 
             { 
-                // This request never passes through InitializeDownloadInfo, so the proxy,
-                // credentials, cache bypass and keep-alive settings applied to the metadata
-                // requests are not set on it.
+                // This request passes through InitializeDownloadInfo, so it gets the same proxy,
+                // credentials, cache bypass and keep-alive settings as the metadata requests.
                 DalviLin.Net.DefaultWebProxy.Initialize();
 
                 HttpWebRequest httpWR = (HttpWebRequest)WebRequest.Create(StripWcResourceHeader(RequestUri));
+                InitializeDownloadInfo(httpWR, Credentials);
 
                 using (HttpWebResponse httpWP = (HttpWebResponse)httpWR.GetResponse()) 
                 { 
@@ -898,7 +906,7 @@ namespace Allador.Util
             } 
         } 
         
-        private void Finish() 
+        private bool Finish() 
         { 
             lock (this) 
             { 
@@ -910,11 +918,6 @@ namespace Allador.Util
                     // Move the temporary file and meta file to their final names if possible 
                     try 
                     { 
-                        // The existing target is deleted first because File.Move fails when the
-                        // destination already exists. If the checksum check below then throws, the
-                        // old target is gone and no new one replaces it.
-                        if (File.Exists(TargetFilename))
-                            File.Delete(TargetFilename); 
                         
                         // Recalculate the CRC value for temp file and verify it matches the expected one
                         if (mTargetMetadata != null)
@@ -968,6 +971,10 @@ namespace Allador.Util
 
                         // This move follows the unzip. A zip that fails to unpack therefore stays
                         // under its temp name and is reported through DownloadErrorHandler.
+                        // The existing target is deleted only now, after verification, because
+                        // File.Move fails when the destination already exists.
+                        if (File.Exists(TargetFilename))
+                            File.Delete(TargetFilename);
                         File.Move(Path.ChangeExtension(TargetFilename, Path.GetExtension(TargetFilename) + TranslationPrefixes.ItemTempExtension), TargetFilename);
                         File.Delete(Path.ChangeExtension(TargetFilename, Path.GetExtension(TargetFilename) + TranslationPrefixes.ItemTempExtension) + TranslationPrefixes.ObjectInfoMetaExtension);
                         File.Delete(Path.ChangeExtension(TargetFilename, Path.GetExtension(TargetFilename) + TranslationPrefixes.ItemTempExtension) + TranslationPrefixes.ObjectMetaExtension);
@@ -980,6 +987,7 @@ namespace Allador.Util
                         // Callers must tell success from failure through DownloadError.
                         this.m_Done = true; 
                         GlobalCommon.Logger.Log(ex2.ToString()); 
+                        return false;
                     } 
                 } 
 
@@ -1057,7 +1065,9 @@ namespace Allador.Util
                     if (DownloadErrorHandler != null)
                         DownloadErrorHandler(this, new DownloadErrorArgs(ex));
                     this.m_Done = true;
+                    return false;
                 } 
+                return true;
             } 
         }
 
