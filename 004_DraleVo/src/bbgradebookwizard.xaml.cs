@@ -93,7 +93,7 @@ namespace DraleVo
         /// <summary>
         /// Runs on a thread-pool thread. It logs in as the tool only when both host and shared
         /// secret are stored, and shows setup otherwise. A teacher without a linked Blackboard id
-        /// is asked for a login first. The class list still starts loading either way.
+        /// is asked for a login first. The class list starts loading once an id is linked.
         /// </summary>
         private void DoPrepare()
         {
@@ -108,7 +108,7 @@ namespace DraleVo
                 Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (ThreadStart)(() =>
                                                                                                               {
                                                                                                                   SetActivePage(String.IsNullOrEmpty(User.Current.BbUserId) ? gTeacherId : gClass);
-                                                                                                                  PopulateClassPage();
+                                                                                                                  if (!String.IsNullOrEmpty(User.Current.BbUserId)) PopulateClassPage();
                                                                                                               }));
             }
             else
@@ -453,9 +453,14 @@ namespace DraleVo
                 {
                     ((ParameterizedThreadStart)ar.AsyncState).EndInvoke(ar);
                 }
-                catch
+                catch (Exception ex)
                 {
-                    bTeacherLogin.IsEnabled = true;
+                    Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (ThreadStart)(() =>
+                    {
+                        bTeacherLogin.IsEnabled = true;
+                        MessageBox.Show("A general error occured, please try again.\r\n\r\n" + ex.Message, "LabSim",
+                                        MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    }));
                 }
             }
         }
@@ -616,18 +621,24 @@ namespace DraleVo
         private void DoFindStudents()
         {
             _classStudents = _exportClass.GetStudentsSynchronous(null);
-            _bbStudents = _bb.FindStudentsNameByCourseId(_exportClass.BbCourseId);
+            _bbStudents = _bb.FindStudentsNameByCourseId(_exportClass.BbCourseId) ?? throw new Exception("The students of the Blackboard course could not be loaded.");
         }
 
         private void CompleteDoFindStudents(IAsyncResult ar)
         {
             try
             {
-                Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (ThreadStart)UpdateStudents);
                 ((ThreadStart)ar.AsyncState).EndInvoke(ar);
+                Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (ThreadStart)UpdateStudents);
             }
-            catch
+            catch (Exception ex)
             {
+                Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (ThreadStart)(() =>
+                {
+                    lLoadingStudents.Visibility = Visibility.Collapsed;
+                    MessageBox.Show("A general error occured, please try again.\r\n\r\n" + ex.Message, "LabSim",
+                                    MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }));
             }
         }
 
