@@ -408,9 +408,9 @@ namespace DraleVo
                         if (string.Compare( member.roleId, "S" ) == 0 && (!member.available.HasValue || member.available.Value))
                         {
                             // Each student needs a separate user lookup. If the lookup finds
-                            // nothing, it returns null, and the name access on the next line then
-                            // throws.
+                            // nothing, it returns null, and that student is skipped.
                             UserVO user = this.FindUserByBBUserId( member.userId );
+                            if (user != null)
                             students.Add( new BBUser() { Name = user.extendedInfo.familyName + ", " + user.extendedInfo.givenName, Login = user.name, BBUserId = user.id } );
                         }
                     }
@@ -656,10 +656,10 @@ namespace DraleVo
                             }
 
                             // The save is sent even when updScores is empty. An error from this
-                            // call is not checked, and success is set regardless.
+                            // call counts the student as a failure.
                             _ws.getGradebookWrapper().saveGrades( bbCourseId, updScores.ToArray(), false );
 
-                            success = true;
+                            success = !hadError( _ws );
                             callback.Invoke( progress, "Saving scores to Blackboard for: " + student.DisplayName );
                         }
                         finally
