@@ -487,7 +487,7 @@ namespace DalviLin.Controls.DateControls
         {
             if (this.IncrementPressed)
             {
-                if (this.IncrementButton.IsMouseOver)
+                if ((bool)this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Func<bool>(() => this.IncrementButton.IsMouseOver)))
                 {
                     this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(IncreaseValue));
                     this.RepeatDispatched = true;
@@ -495,7 +495,7 @@ namespace DalviLin.Controls.DateControls
             }
             else if (this.DecrementPressed)
             {
-                if (this.DecrementButton.IsMouseOver)
+                if ((bool)this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Func<bool>(() => this.DecrementButton.IsMouseOver)))
                 {
                     this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(DecreaseValue));
                     this.RepeatDispatched = true;
