@@ -23,7 +23,8 @@ namespace DalviLin.Controls
       // Interval changes how often it polls, not the 1000 ms pause.
       debounceTimer = new System.Timers.Timer(250);
       debounceTimer.Elapsed += new ElapsedEventHandler(OnPollingTimerElapsed);
-      debounceTimer.Enabled = true;
+      Loaded += (s, e) => { if (debounceTimer != null) debounceTimer.Enabled = true; };
+      Unloaded += (s, e) => { if (debounceTimer != null) debounceTimer.Enabled = false; };
     }
     ~SearchCtl()
     {
