@@ -69,7 +69,7 @@ namespace DalviLin.Controls
 				// Replays every status that already has an element, so a new host also receives
 				// those. Statuses with no element yet are not replayed.
 				foreach (object status in PanelsByStatus.Keys)
-					StatusPanel.GenerateStatusPanels(status);
+					element.Dispatcher.BeginInvoke(DispatcherPriority.Normal, acceptStatus, new EmbedStatusArgs(status));
 			}
 		}
 
