@@ -24,6 +24,7 @@ namespace DalviLin.Courses {
            {
                // Opacity changes only how the panel is drawn, not its place in the layout.
                this.CopyOptionsPanel.Opacity = allow ? 100 : 0;
+               this.CopyOptionsPanel.IsEnabled = allow;
            }
 
       public void DoCopy(bool forceUpdates) {
