@@ -1519,13 +1519,12 @@ namespace DalviLin.Courses
                 this.IsSearching = true;
                 XmlNode node = this.CurrentNode;
                 // CurrentNode is cleared so the first InternalBrowse is not treated as a restore;
-                // the second call with null lets the search block pick the first result when the
-                // previous node did not match.
+                // the search block there picks the first result when the previous node did not
+                // match, and the second call browses that node again, keeping its viewer.
                 this.CurrentNode = null;
                 this.InternalBrowse(node);
-                // With a null node and no matches, CurrentNode stays null and the viewer is
-                // emptied.
-                this.InternalBrowse(null);
+                // With no matches, CurrentNode stays null and the viewer is emptied.
+                this.InternalBrowse(this.CurrentNode);
             }
         }
 
