@@ -210,7 +210,7 @@ namespace DalviLin.Data
                 {
                     if (AcceleratorsAvailable && IsUsable(outlineFile) && Current != null)
                     {
-                        if (Current.Contains(@"\\"))
+                        if (Current.Contains(@"\\") || Path.IsPathRooted(Current))
                         {
                             ContentRequestQueue.ShareAccelerator = Current;
                         }
