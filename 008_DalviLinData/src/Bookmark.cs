@@ -168,7 +168,7 @@ namespace DalviLin.Data
 			string guid = node.Attributes["guid"] != null ? node.Attributes["guid"].Value : "";
 		
 			string selectStatement = string.Format("SELECT * FROM Bookmarks WHERE UserGuid='{0}' AND OutlineFile='{1}' AND (ResourceIndex='{2}' OR ID='{3}' OR (ResourceIndex='{2}' AND HRef='{4}'))",
-				user.ID, outlineFile == null ? outlineFile : outlineFile.Replace("'","''"), outline.Replace("'","''"), FixResourceIndex(resourceIndex), guid.Replace("'","''"));
+				user.ID, outlineFile == null ? outlineFile : outlineFile.Replace("'","''"), FixResourceIndex(resourceIndex), guid.Replace("'","''"), outline.Replace("'","''"));
 
 			lock (LocalDB.Current)
 			{
