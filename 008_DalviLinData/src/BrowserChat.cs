@@ -10,6 +10,7 @@ namespace DalviLin.Data
     {
         static bool _isChatAvailable;
         static System.Threading.Timer _availabilityChecker;
+        static WebBrowser _lastBrowser;
 
         public static bool IsAvailable
         {
@@ -67,7 +68,13 @@ namespace DalviLin.Data
 
         static void CheckChatAvailability()
         {
+            if (_lastBrowser != null)
+            {
+                _lastBrowser.StatusTextChanged -= new EventHandler(WebBrowser_StatusTextChanged);
+                _lastBrowser.Dispose();
+            }
             WebBrowser w = new WebBrowser();
+            _lastBrowser = w;
             w.StatusTextChanged += new EventHandler(WebBrowser_StatusTextChanged);
             w.DocumentText = "<body onunload='p.status = \"closed\"'><script language='javaScript' event='onload()' for='window'>p.status = \"running\";</script><object name='p' id='p'><param name='status' /><param name='SRC' value='NAME_IN_INDEX_ELSEWHERE' /></object></body>";
         }
