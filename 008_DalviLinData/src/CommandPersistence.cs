@@ -234,9 +234,8 @@ namespace DalviLin.Data
 		
 		public static void EndUpdate()
 		{
-			// This locks a different object than BeginUpdate, so the two do not exclude each
-			// other.
-			lock(typeof(DataClientQueue))
+			// This locks the same object as BeginUpdate, so the two exclude each other.
+			lock(typeof(CommandPersistence))
 			{
 				m_UpdateCount -= 1;
 				if (m_UpdateCount == 0)
