@@ -182,17 +182,16 @@ namespace DalviLin.Data
 			cmd.Priority = CommandPriority.Normal;
 			cmd.CommandType = CommandType.GetTriggers;
 		
-			// The state is stored as "remote:local", and only the part after the first colon is
-			// sent as LocalDateTime. For example, "A:B" sends RemoteDateTime=A and
-			// LocalDateTime=B, while "A:" sends only A.
+			// The state is stored in the RemoteDateTime and LocalDateTime columns, and
+			// LocalDateTime is sent only when it is not empty.
 			object val = LocalDB.Current.ExecuteScalar(String.Format("select RemoteDateTime from CommandTypeState where CommandType = '{0}'",cmd.CommandType));
 			if(val != null && !(val is DBNull))
 			{
-				string[] values = ((string)val).Split(':');
+				object local = LocalDB.Current.ExecuteScalar(String.Format("select LocalDateTime from CommandTypeState where CommandType = '{0}'",cmd.CommandType));
 		
-				cmd.SetParamByName("RemoteDateTime",values[0]);
-				if(values.Length > 1 && values[1].Length > 0 )
-					cmd.SetParamByName("LocalDateTime",values[1]);
+				cmd.SetParamByName("RemoteDateTime",(string)val);
+				if(local is string && ((string)local).Length > 0 )
+					cmd.SetParamByName("LocalDateTime",(string)local);
 			}
 			DataClientQueue.Add(cmd,new CommandHandler(HandleCommandResult));
 		}
@@ -238,7 +237,7 @@ namespace DalviLin.Data
 		
 		private static void HandleCommandResult2(Command command)
 		{
-			if (command.Status == CommandStatus.Completed)
+			if (command.Status == CommandStatus.Failed)
 			{
 				try
 				{
