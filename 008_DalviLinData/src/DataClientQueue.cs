@@ -198,17 +198,20 @@ namespace DalviLin.Data
             {
                 _sSentCommands[command.ID] = true;
             }
-            // _sOutQueue is read and trimmed here without the lock that Add takes.
-            int bulkQueueSize = (_sOutQueue.Count > (10 - package.Commands.Length)) ? (10 - package.Commands.Length) : _sOutQueue.Count;
-            if (bulkQueueSize > 0)
+            // _sOutQueue is read and trimmed here under the same lock that Add takes.
+            lock (typeof(DataClientQueue))
             {
-                var commands = package.Commands;
-                Array.Resize(ref commands, commands.Length + bulkQueueSize);
-                _sOutQueue.CopyTo(0, commands, commands.Length - bulkQueueSize, bulkQueueSize);
-                _sOutQueue.RemoveRange(0, bulkQueueSize);
-                package.Commands = commands;
+                int bulkQueueSize = (_sOutQueue.Count > (10 - package.Commands.Length)) ? (10 - package.Commands.Length) : _sOutQueue.Count;
+                if (bulkQueueSize > 0)
+                {
+                    var commands = package.Commands;
+                    Array.Resize(ref commands, commands.Length + bulkQueueSize);
+                    _sOutQueue.CopyTo(0, commands, commands.Length - bulkQueueSize, bulkQueueSize);
+                    _sOutQueue.RemoveRange(0, bulkQueueSize);
+                    package.Commands = commands;
+                }
+                moreCommands = moreCommands || (_sOutQueue.Count > 0);
             }
-            moreCommands = moreCommands || (_sOutQueue.Count > 0);
         }
 
         /// <summary>
