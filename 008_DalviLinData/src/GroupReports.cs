@@ -316,19 +316,20 @@ namespace DalviLin.Data
                         }
                     ))
                     {
-                        ResourceResult low = null, high = null, first = null;
+                        ResourceResult low = null, high = null, first = null, last = null;
                         float average = 0.0f;
                         foreach (ResourceResult r in results)
                         {
                             average += r.Score;
 
-                            if ((first == null) || (first.ResultDateTime < r.ResultDateTime)) first = r;
+                            if ((first == null) || (first.ResultDateTime > r.ResultDateTime)) first = r;
+                            if ((last == null) || (last.ResultDateTime < r.ResultDateTime)) last = r;
                             if ((high == null) || (high.Score < r.Score)) high = r;
                             if ((low == null) || (low.Score > r.Score)) low = r;
                         }
 
                         rowdata[1] = first;
-                        rowdata[2] = high;
+                        rowdata[2] = last;
                         rowdata[3] = low;
 
                         if (results.Count > 0)
@@ -553,9 +554,10 @@ namespace DalviLin.Data
             args.ReportData = reportData.ToArray();
 
             // Create the report columns.
-            args.Columns = new ReportColumn[2];
+            args.Columns = new ReportColumn[3];
             args.Columns[0] = new ReportColumn(ug.MemberTypeName, 150, false, StringAlignment.Near, true);
-            args.Columns[1] = new ReportColumn("Password", 150, false, StringAlignment.Near);
+            args.Columns[1] = new ReportColumn("Login", 150, false, StringAlignment.Near);
+            args.Columns[2] = new ReportColumn("Password", 150, false, StringAlignment.Near);
 
             // Finish the process.
             if (args.ProgressChangeHandler != null) args.ProgressChangeHandler(typeof(GroupReports), new ProgressArgs(1.0f));
