@@ -121,9 +121,9 @@ namespace DalviLin.Data
 					|| data.Length < 2
 					|| !long.TryParse(data[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out localId))
 					continue;
-				// data[2] is read without a length check, so a record with only two fields throws
-				// here. The timestamp argument is not referenced by the format string.
-				string query = string.Format(CultureInfo.InvariantCulture, "UPDATE UserExams SET StudentID = {0}, Saved = 1 WHERE LocalID = {1}", studentId, localId, GlobalCommon.TimeStamp.Encode(Convert.ToDateTime(data[2], CultureInfo.GetCultureInfo("en-US")), true));
+				// data[2] is read only when the record has a third field. The timestamp argument is
+				// not referenced by the format string.
+				string query = string.Format(CultureInfo.InvariantCulture, "UPDATE UserExams SET StudentID = {0}, Saved = 1 WHERE LocalID = {1}", studentId, localId, data.Length > 2 ? (object)GlobalCommon.TimeStamp.Encode(Convert.ToDateTime(data[2], CultureInfo.GetCultureInfo("en-US")), true) : null);
 				LocalDB.Current.ExecuteNonQuery(query);
 			}
 		}
