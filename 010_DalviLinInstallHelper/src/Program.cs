@@ -92,9 +92,13 @@ namespace DalviLin.InstallHelper
 						catch { }
 
 						// remove the .___ files in the OrbisUpdates folder in case they got extracted during a sysvol refresh pull operation
-						string[] updateFiles = Directory.GetFiles(Path.Combine(fullInstallPath, "OrbisUpdates"), "*.___");
-						foreach (string file in updateFiles)
-							File.Delete(file);
+						try
+						{
+							string[] updateFiles = Directory.GetFiles(Path.Combine(fullInstallPath, "OrbisUpdates"), "*.___");
+							foreach (string file in updateFiles)
+								File.Delete(file);
+						}
+						catch { }
 						break;
 
 					case "startProcess":
