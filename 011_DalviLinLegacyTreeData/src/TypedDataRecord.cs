@@ -30,12 +30,12 @@ namespace DalviLin.Legacy.TreeData
 		protected static void LoadBlobField( BinaryReader reader, MemoryStream target )
 		{
 			// The target is emptied first, so a size of zero, a negative size or one of 10 MB or
-			// more leaves an empty blob and nothing is read past the size field.
+			// more leaves an empty blob; the bytes of a refused blob are skipped.
 			target.SetLength( 0 );
 
 			Int32 size = reader.ReadInt32();
-			// Sizes of 10485760 bytes (10 MB) or more are refused, but their bytes are not
-			// skipped, so any later field would be read from inside the refused data.
+			// Sizes of 10485760 bytes (10 MB) or more are refused, and their bytes are
+			// skipped so that later fields stay aligned.
 			if ( size > 0 && size < 10485760 )
 			{
 				// We check the size before insisting that the blob resides in memory
@@ -49,6 +49,7 @@ namespace DalviLin.Legacy.TreeData
 				target.Position = 0;
 				target.Write( buffer, 0, size );
 			}
+			else if ( size > 0 ) reader.BaseStream.Seek( size, SeekOrigin.Current );
 		}
 
 		protected static void LoadBooleanField( BinaryReader reader, ref bool target )
@@ -247,19 +248,19 @@ namespace DalviLin.Legacy.TreeData
 
 				int type = 0;
 				Bitmap bitmap = source as Bitmap;
-				// Formats are compared with ==, which works because the ImageFormat properties
-				// hand back instances that compare by GUID.
-				if (bitmap.RawFormat == ImageFormat.Bmp || bitmap.RawFormat == ImageFormat.MemoryBmp)
+				// Formats are compared with Equals, which compares by GUID, because RawFormat
+				// hands back a new instance each time.
+				if (bitmap.RawFormat.Equals( ImageFormat.Bmp ) || bitmap.RawFormat.Equals( ImageFormat.MemoryBmp ))
 				{
 					source.Save( ms, ImageFormat.Bmp );
 					type = 1;
 				}
-				else if (bitmap.RawFormat == ImageFormat.Jpeg)
+				else if (bitmap.RawFormat.Equals( ImageFormat.Jpeg ))
 				{
 					source.Save( ms, ImageFormat.Jpeg );
 					type = 2;
 				}
-				else if (bitmap.RawFormat == ImageFormat.Png)
+				else if (bitmap.RawFormat.Equals( ImageFormat.Png ))
 				{
 					type = 3;
 					source.Save( ms, ImageFormat.Png );
