@@ -605,11 +605,9 @@ namespace DalviLin.Legacy.TreeData
 									if ( MakeIdentifier( rField.Name ) == MakeIdentifier( field.Name ) && rField.FieldType == field.FieldType )
 									{
 										output.Write( string.Format( StringTable.GetString( 140 ), label, MakeIdentifier( record.Name ) ) );
-										// The raw names are compared here, while the declared
-										// member got its suffix from comparing identifiers, so a
-										// name that differs only in punctuation can give a member
-										// name that doesn't match.
-										if ( record.Name == rField.Name ) output.Write( string.Format( StringTable.GetString( 141 ), MakeIdentifier( record.Name ), MakeIdentifier( rField.Name ) ) );
+										// The identifiers are compared here, as when the declared
+										// member got its suffix, so the member name matches.
+										if ( MakeIdentifier( record.Name ) == MakeIdentifier( rField.Name ) ) output.Write( string.Format( StringTable.GetString( 141 ), MakeIdentifier( record.Name ), MakeIdentifier( rField.Name ) ) );
 										else output.Write( string.Format( StringTable.GetString( 142 ), MakeIdentifier( record.Name ), MakeIdentifier( rField.Name ) ) );
 
 										output.Write( StringTable.GetString( 143 ) );
@@ -634,7 +632,7 @@ namespace DalviLin.Legacy.TreeData
 									if ( MakeIdentifier( rField.Name ) == MakeIdentifier( field.Name ) && rField.FieldType == field.FieldType )
 									{
 										output.Write( string.Format( StringTable.GetString( 140 ), label, MakeIdentifier( record.Name ) ) );
-										if ( record.Name == rField.Name ) output.Write( string.Format( StringTable.GetString( 147 ), MakeIdentifier( record.Name ), MakeIdentifier( rField.Name ) ) );
+										if ( MakeIdentifier( record.Name ) == MakeIdentifier( rField.Name ) ) output.Write( string.Format( StringTable.GetString( 147 ), MakeIdentifier( record.Name ), MakeIdentifier( rField.Name ) ) );
 										else output.Write( string.Format( StringTable.GetString( 148 ), MakeIdentifier( record.Name ), MakeIdentifier( rField.Name ) ) );
 
 										output.Write( StringTable.GetString( 143 ) );
