@@ -225,6 +225,7 @@ namespace DalviLin.Net
 
             Initialize();
             Instance.Reload();
+            WebRequest.DefaultWebProxy = UseProxy ? Instance : null;
         }
 
         #endregion
