@@ -159,6 +159,7 @@ namespace DalviLin.Printing
 					height -= this.Spacing;
 					if (height < 0)
 					{
+						height = 0;
 						if (args.PrintRect.Height - height > maxHeight)
 							maxHeight = args.PrintRect.Height - height;
 						break;
