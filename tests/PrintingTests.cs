@@ -66,7 +66,7 @@ namespace DalviLin.Tests
 		{
 			PlainTextReport report = new PlainTextReport("line one\r\nline two\fline three");
 			report.BuildReport(null, "Title", new Hashtable { { PrintReportBase.PDFFilenameOption, NewPdfName() } });
-			Assert.Equal(new[] { "line one", "", "line two", "line three" }, report.Builder.Elements.Cast<TextElement>().Select(e => e.Text));
+			Assert.Equal(new[] { "line one", "line two", "line three" }, report.Builder.Elements.Cast<TextElement>().Select(e => e.Text));
 			// The page number replaces a token that comes from the hidden string table, which holds
 			// no data here: replacing "" throws.
 			Assert.Throws<ArgumentException>(() => report.Builder.Document.Print());

@@ -16,14 +16,13 @@ namespace DalviLin.Printing
 		{
 			base.BuildReport (reportData, title, options);
 
-            // turn line feeds into carriage returns so the text can be split on \r
-            String modifiedCr = cr.Replace("\n", "\r");
+            // turn CR-LF pairs and line feeds into carriage returns so the text can be split on \r
+            String modifiedCr = cr.Replace("\r\n", "\n").Replace("\n", "\r");
 
             // Form feeds also become line breaks, so each page-break character starts a new text
             // element instead of printing as a control character.
             modifiedCr = modifiedCr.Replace("\f", "\r");
-            // Splitting on '\r' means a Windows "\r\n" pair yields an empty string between them,
-            // which adds a blank line element.
+            // Windows "\r\n" pairs were collapsed above, so each line break yields one element.
             string[] parts = modifiedCr.Split('\r');
 			foreach (string part in parts)
 			{
