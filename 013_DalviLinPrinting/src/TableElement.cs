@@ -219,9 +219,9 @@ namespace DalviLin.Printing
 					if (cellHeight > usedHeight)
 						usedHeight = cellHeight;
 				}
-				// The "v > 0" guard lets the very first row print even when it alone is taller
-				// than the page; otherwise such a row would never be placed.
-				if (_headerHeight + calculatedHeight + usedHeight > args.PrintRect.Height && v > 0)
+				// The "v > _currentRow" guard lets the first row of each page print even when it
+				// alone is taller than the page; otherwise such a row would never be placed.
+				if (_headerHeight + calculatedHeight + usedHeight > args.PrintRect.Height && v > this._currentRow)
 				{
 					break;
 				}
@@ -309,7 +309,7 @@ namespace DalviLin.Printing
 				}
 				int cellHeight = (int)_rowHeights[_currentRow];
 				// The same fit test as CalcSize, so both agree on where the page ends.
-				if (_headerHeight + y + cellHeight > args.PrintRect.Height && _currentRow > 0)
+				if (_headerHeight + y + cellHeight > args.PrintRect.Height && y > 0)
 				{
 					break;
 				}
