@@ -923,7 +923,7 @@ namespace DalviLin.Runtime
                         Workflow.Activity activity1 = this.ActivityGroup.Activities[this.currentIndex];
                         IActivity iactivity1 = (IActivity)Activator.CreateInstance(activity1.Type);
                         Workflow.ActivityDelegate d1 = new Workflow.ActivityDelegate(iactivity1.Execute);
-                        d1.BeginInvoke(null, new AsyncCallback(this.OnActivityCompleted), d1);
+                        d1.BeginInvoke(null, activity1.WaitForCompletion ? new AsyncCallback(this.OnActivityCompleted) : new AsyncCallback(Workflow.OnActivityCompleted), d1);
                         // A step that does not wait starts the next one at once. A waiting step
                         // leaves that to its completion callback.
                         if (!activity1.WaitForCompletion)
