@@ -207,6 +207,7 @@ namespace DalviLin.Viewers
 
         void DisplayInfo()
         {
+            if (m_unloaded) return;
             if (progress_1.HasValue && progress_2.HasValue)
             {
                 progress1.Text = string.Format("{0}%", (int)Math.Round(progress_1.Value * 100));
