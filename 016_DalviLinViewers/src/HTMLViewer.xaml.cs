@@ -269,6 +269,7 @@ namespace DalviLin.Viewers
 
 						foreach (Match match in hrefLinkRegex.Matches(html)) {
 							if (match.Groups[1].Length == 0) continue;
+							try {
 
 							string path = Paths.ExtractRelativePath(htmlPathDir, match.Groups[1].Value.Replace('/', '\\')).Replace("%20", " ").Replace("%3D", "=");
 							string[] tokens = path.Split(new char[] { '?' });
@@ -286,6 +287,8 @@ namespace DalviLin.Viewers
 
 								string linkedPath = parameters.Length > 1 ? parameters[1] : parameters[0];
 								HTMLHelper.BuildFilePathsForHTML(contentArgs.ContentSource.ResolvedPath, linkedPath, requestedPageAssets);
+							}
+							} catch {
 							}
 						}
 					}
@@ -410,7 +413,7 @@ namespace DalviLin.Viewers
 		public void Print()
 		{
 			if (this.IsVisible) {
-				string title = node.Attributes["title"] == null ? "" : node.Attributes["title"].Value;
+				string title = node == null || node.Attributes["title"] == null ? "" : node.Attributes["title"].Value;
 
 				Product product = RuntimeData.GetData("CURRENT_PRODUCT") as Product;
 				string productName = product == null ? "" : product.Title;
