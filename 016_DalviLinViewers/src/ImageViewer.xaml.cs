@@ -143,12 +143,12 @@ namespace DalviLin.Viewers
                 newImageWitdth = Convert.ToInt32(Convert.ToDouble(newImageHeight) * (Convert.ToDouble(mWidth) / Convert.ToDouble(mHeight)));
             }
 
-            if (newImageWitdth > ev.MarginBounds.Width)
+            if (newImageHeight > ev.MarginBounds.Height)
             {
                 newImageHeight = ev.MarginBounds.Height;
                 newImageWitdth = Convert.ToInt32(Convert.ToDouble(newImageHeight) * (Convert.ToDouble(mWidth) / Convert.ToDouble(mHeight)));
             }
-            else if (newImageHeight > ev.MarginBounds.Height)
+            else if (newImageWitdth > ev.MarginBounds.Width)
             {
                 newImageWitdth = ev.MarginBounds.Width;
                 newImageHeight = Convert.ToInt32(Convert.ToDouble(newImageWitdth) * (Convert.ToDouble(mHeight) / Convert.ToDouble(mWidth)));
