@@ -117,6 +117,12 @@ namespace DalviLin.Viewers
 
         public string ShowCaption(double position, out int marker)
         {
+            if (captions.Count == 0)
+            {
+                marker = current;
+                return String.Empty;
+            }
+
             if (captions[current].Start < position)
                 return ShowNextOrSame(position, out marker);
             else
