@@ -303,7 +303,7 @@ where r.ResourceName = '{0}' and rr.UserGuid = '{1}'", resourceName.Replace("'",
         /// </summary>
         public static ScoreInfoBase GetScoreInfo(User user, XmlNode node)
         {
-            if (node.Attributes["href"] == null)
+            if (node.Attributes == null || node.Attributes["href"] == null)
                 return null;
 
             string resourceName = Paths.ExtractRelativePath("Outlines", node.Attributes["href"].Value);
