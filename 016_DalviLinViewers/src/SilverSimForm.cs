@@ -157,9 +157,15 @@ namespace DalviLin.Viewers
 				{
 					HTMLDocument doc = ((HTMLDocument)browser.Document);
 					((HTMLWindow2Class)doc.Script).execScript("if (control != null) control.Content.XSimEngine.DoDone();", "JScript");
+					e.Cancel = true;
 				}
-				catch { }
-				e.Cancel = true;
+				catch
+				{
+					if (timer != null)
+						timer.Dispose();
+					_timerID = Guid.Empty;
+					_response = null;
+				}
 			}
 		}
 

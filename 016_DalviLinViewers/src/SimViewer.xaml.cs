@@ -955,6 +955,8 @@ namespace DalviLin.Viewers
 			TimeSpan ts = dt.Subtract(launchTime);
 
 			ViewerResponse viewerResponse = SilverSimForm.ViewerResponse;
+			if (viewerResponse == null)
+				return;
 
 			// A response with no time takes the wall-clock duration since launch. Otherwise the
 			// sim's own time wins for the post.
