@@ -33,7 +33,7 @@ namespace DalviLin.Viewers.SimTasks
 		{
 			SilverSimResource ret = null;
 
-			XmlReader reader = XmlReader.Create( htmlFilename );
+			using( XmlReader reader = XmlReader.Create( htmlFilename ) )
 			while( reader.Read() )
 			{
 				if( string.Compare( reader.Name, "meta", true ) == 0 )
