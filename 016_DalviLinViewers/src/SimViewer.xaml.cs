@@ -436,7 +436,14 @@ namespace DalviLin.Viewers
 			Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(ShowApplication));
 
 			ThreadStart ts = (ThreadStart)ar.AsyncState;
-			ts.EndInvoke(ar);
+			try
+			{
+				ts.EndInvoke(ar);
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(ex.ToString());
+			}
 		}
 
 		void ShowApplication()
