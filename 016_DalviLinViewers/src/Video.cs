@@ -366,7 +366,7 @@ namespace DalviLin.Viewers
 
         public void ResizeVideo()
         {
-            if (wmPlayer.currentMedia != null)
+            if (wmPlayer != null && wmPlayer.currentMedia != null)
                 ResizeVideo(wmPlayer.currentMedia);
         }
 
