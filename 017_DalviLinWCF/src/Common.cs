@@ -612,7 +612,11 @@ namespace DalviLin.WCF
                                     {
                                         hostAddresses = new IPAddress[] { new IPAddress(new byte[] { 203, 0, 113, 10 }) };
                                     }
-                                    else throw;
+                                    else
+                                    {
+                                        PortalClient = null;
+                                        throw;
+                                    }
                                 }
                                 foreach (IPAddress ipAddress in hostAddresses)
                                 {
