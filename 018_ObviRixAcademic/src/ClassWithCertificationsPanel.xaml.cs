@@ -35,7 +35,7 @@ namespace ObviRix.Academic
             if (c.CertificationExams.IsValid) this.LoadCertifications();
             else
             {
-                c.CertificationExams.InvokeOnRequestItemsCompleted(this.OnClassCertificationExamsRequestItemsCompleted);
+                c.CertificationExams.InvokeOnRequestItemsCompleted(this.Dispatcher, this.OnClassCertificationExamsRequestItemsCompleted);
                 c.CertificationExams.Refresh();
             }
         }
@@ -120,7 +120,7 @@ namespace ObviRix.Academic
                 return;
             }
             // The callback is registered before Refresh so a fast completion is not missed.
-            d.CertificationExams.InvokeOnRequestItemsCompleted((a, b) =>
+            d.CertificationExams.InvokeOnRequestItemsCompleted(this.Dispatcher, (a, b) =>
             {
                 foreach (CertificationExam ee in d.CertificationExams)
                     if (ee.Certification != null && ee.Certification.ID == c.ID)
