@@ -346,8 +346,8 @@ namespace ObviRix.Academic
 		}
 		void OnSessionScheduled(Command command)
 		{
-			// A failed command removes nothing, so the counts never reach zero, isSaving stays
-			// true and the Closing handler keeps the window open.
+			// A failed command removes nothing, so the counts never reach zero; instead isSaving
+			// is cleared and Cancel is enabled again so the window can be closed.
 			if (command.Status == CommandStatus.Succeded)
 			{
 				lock (syncLock)
@@ -359,6 +359,7 @@ namespace ObviRix.Academic
 					CheckSaveCompleted();
 				}
 			}
+			else OnSaveFailed();
 		}
 		void OnSessionRescheduled(Command command)
 		{
@@ -370,6 +371,7 @@ namespace ObviRix.Academic
 					CheckSaveCompleted();
 				}
 			}
+			else OnSaveFailed();
 		}
 		void OnSessionDeleted(Command command)
 		{
@@ -381,6 +383,12 @@ namespace ObviRix.Academic
 					CheckSaveCompleted();
 				}
 			}
+			else OnSaveFailed();
+		}
+		void OnSaveFailed()
+		{
+			isSaving = false;
+			Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Threading.ThreadStart(delegate { cancelButton.IsEnabled = true; }));
 		}
 		void CheckSaveCompleted()
 		{
