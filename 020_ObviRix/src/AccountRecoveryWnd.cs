@@ -242,7 +242,8 @@ namespace ObviRix
         {
             ShowError(ResourceStrings.GetString(64));
             ConfirmationPanel.Visibility = Visibility.Collapsed;
-            SecurityQuestionsPanel.Visibility = Visibility.Visible;
+            ThreadStart load = new ThreadStart(LoadSecurityQuestions);
+            load.BeginInvoke(new AsyncCallback(LoadQuestionsCompleted), load);
         }
 
         private void bReceived_Click(object sender, RoutedEventArgs e)
@@ -297,6 +298,7 @@ namespace ObviRix
                 {
                     Logger.Log(ResourceStrings.GetString(47) + ex);
                     ShowError(ResourceStrings.GetString(39) + ex.Message);
+                    Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() => ConfirmationPanel.Visibility = Visibility.Visible));
                 }
             }
             else
