@@ -128,7 +128,10 @@ namespace ObviRix
 						OkButton.IsEnabled = true;
 					}
 					else if (c.Status == CommandStatus.Failed)
+					{
+						this.CancelButton.Visibility = Visibility.Visible;
 						this.DialogResult = false;
+					}
 				});
 		}
 
