@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Linq;
 using DalviLin.Data;
 using DalviLin.WCF.PortalService;
 using DalviLin;
@@ -134,6 +135,13 @@ namespace ObviRix.ManagementConsole
         {
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (System.Threading.ThreadStart)delegate
             {
+                if (cmd.Objects == null || !cmd.Objects.Any())
+                {
+                    m_closeRequired = false;
+                    btnOk.IsEnabled = true;
+                    btnCancel.IsEnabled = true;
+                    return;
+                }
                 m_account = PortalObjectConverter.ToLocalObject(cmd.Objects[0], null);
                 // Must be cleared before setting DialogResult, because setting it closes the
                 // window and Window_Closing would otherwise cancel that close.
