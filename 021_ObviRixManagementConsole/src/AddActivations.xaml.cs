@@ -19,7 +19,7 @@ namespace ObviRix.ManagementConsole
         /// </summary>
         private readonly User _user;
         /// <summary>
-        /// True from the moment the command is queued until a successful reply arrives; while set,
+        /// True from the moment the command is queued until a reply arrives; while set,
         /// Window_Closing refuses to close the window.
         /// </summary>
         private bool _saving;
@@ -213,14 +213,25 @@ namespace ObviRix.ManagementConsole
         }
 
         /// <summary>
-        /// On failure the window stays disabled with _saving still set, so it cannot be closed from
-        /// here.
+        /// On failure the window is re-enabled, _saving is cleared and the status is shown.
         /// </summary>
         private void SaveCompleted(Command command)
         {
             // The reply can arrive off the UI thread, so closing goes through the dispatcher.
             if (command.Status == CommandStatus.Success)
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(CloseAfterSave));
+            else
+            {
+                string status = command.Status.ToString();
+                Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate { SaveFailed(status); }));
+            }
+        }
+
+        private void SaveFailed(string status)
+        {
+            _saving = false;
+            LayoutGrid.IsEnabled = true;
+            Forms.MessageBox.Show(status, global::T.U(24), Forms.MessageBoxButtons.OK, Forms.MessageBoxIcon.Exclamation);
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
