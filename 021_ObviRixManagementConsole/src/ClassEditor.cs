@@ -59,10 +59,11 @@ namespace ObviRix.ManagementConsole {
             if (((User.Current.UserType == UserType.Administrator) 
                         || (User.Current.AsAcademicUser.IsSchoolAdmin || User.Current.AsAcademicUser.IsOrgAdmin))) {
                 School school;
-                // When editing, the teacher list comes from the class's own school. For a new
+                // When editing, the teacher list comes from the class's own school, or from the
+                // school set in the constructor when the class has none. For a new
                 // class it comes from the school passed in.
                 if ((this._Class != null)) {
-                    school = this._Class.School;
+                    school = (this._Class.School ?? this._School);
                 } else {
                     school = this._School;
                 }
@@ -220,7 +221,8 @@ namespace ObviRix.ManagementConsole {
         }
         
         private void SaveCommandCompleted(Command com) {
-            // Only a completed command continues. For any other status, nothing here changes.
+            // Only a completed command continues. For any other status, the dialog is unlocked
+            // so the save can be retried or the window closed.
             if ((com.Status == CommandStatus.Completed)) {
                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Threading.ThreadStart(delegate() {
                     // The class is reloaded by the ID in the first returned object. For a new
@@ -237,6 +239,13 @@ namespace ObviRix.ManagementConsole {
                         this._IsSaving = false;
                         this.DialogResult = true;
                     }
+                }));
+            } else {
+                this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Threading.ThreadStart(delegate() {
+                    this._IsSaving = false;
+                    this.saveButton.IsEnabled = true;
+                    this.cancelButton.IsEnabled = true;
+                    this.processingLabel.Visibility = Visibility.Collapsed;
                 }));
             }
         }
