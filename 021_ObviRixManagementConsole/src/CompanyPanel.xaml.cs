@@ -37,7 +37,16 @@ namespace ObviRix.ManagementConsole
 				this.nameText.BitmapEffect = glow;
 			}
 
-			c.PropertyChanged += new PropertyChangedEventHandler(this.OnCompanyPropertyChanged);
+			this.Loaded += delegate
+			{
+				this.company.PropertyChanged -= new PropertyChangedEventHandler(this.OnCompanyPropertyChanged);
+				this.company.PropertyChanged += new PropertyChangedEventHandler(this.OnCompanyPropertyChanged);
+				this.UpdateAddress();
+			};
+			this.Unloaded += delegate
+			{
+				this.company.PropertyChanged -= new PropertyChangedEventHandler(this.OnCompanyPropertyChanged);
+			};
       this.UpdateAddress();
 
       foreach (Action a in actions)
@@ -67,8 +76,8 @@ namespace ObviRix.ManagementConsole
 
 		~CompanyPanel()
 		{
-			// This unhooks the handler only when the finalizer runs, and the subscription on the
-			// company itself keeps this panel reachable.
+			// The handler is hooked while the panel is loaded and unhooked when it unloads; this
+			// removes it again in case it is still attached.
 			this.company.PropertyChanged -= new PropertyChangedEventHandler(this.OnCompanyPropertyChanged);
 		}
 
