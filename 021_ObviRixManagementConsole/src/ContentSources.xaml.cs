@@ -182,8 +182,10 @@ namespace ObviRix.ManagementConsole
 		private void CheckForPatches_Click(object sender, EventArgs e)
 		{
 			// scope is null when nothing is selected and DataContext is not an establishment,
-			// which makes scope.ID throw.
+			// in which case no request is queued.
 			Establishment scope = (DataContext as Establishment) ?? (Establishment)_establishments.SelectedItem;
+			if (scope == null)
+				return;
 
 			Command command = new Command();
 			command.CommandType = CommandType.UpdateCourseOutlines;
