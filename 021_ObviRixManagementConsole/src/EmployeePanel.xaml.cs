@@ -42,6 +42,8 @@ namespace ObviRix.ManagementConsole
                 // marshal through the Dispatcher.
                 professional.Teams.RequestItemsStarted += new EventHandler(EmployeePanel_BeginGetItems);
                 professional.Teams.RequestItemsCompleted += new EventHandler(EmployeePanel_EndGetItems);
+                Loaded += new RoutedEventHandler(EmployeePanel_Loaded);
+                Unloaded += new RoutedEventHandler(EmployeePanel_Unloaded);
             }            
 
             _suspendCommands = suspendCommands;
@@ -99,6 +101,21 @@ namespace ObviRix.ManagementConsole
             }
         }
 
+        private void EmployeePanel_Loaded(object sender, RoutedEventArgs e)
+        {
+            professional.Teams.RequestItemsStarted -= new EventHandler(EmployeePanel_BeginGetItems);
+            professional.Teams.RequestItemsCompleted -= new EventHandler(EmployeePanel_EndGetItems);
+            professional.Teams.RequestItemsStarted += new EventHandler(EmployeePanel_BeginGetItems);
+            professional.Teams.RequestItemsCompleted += new EventHandler(EmployeePanel_EndGetItems);
+            EmployeePanel_EndGetItems();
+        }
+
+        private void EmployeePanel_Unloaded(object sender, RoutedEventArgs e)
+        {
+            professional.Teams.RequestItemsStarted -= new EventHandler(EmployeePanel_BeginGetItems);
+            professional.Teams.RequestItemsCompleted -= new EventHandler(EmployeePanel_EndGetItems);
+        }
+
         /// <summary>
         /// true means a load is in progress; false is the idle message shown after the list is
         /// rebuilt.
@@ -140,9 +157,9 @@ namespace ObviRix.ManagementConsole
             if (!_suspendCommands)
             {
                 teams.Children.Clear();
-                if (DataContext != null)
+                if (DataContext != null && ((User)DataContext).IsProfessionalUser)
                 {
-                    // Assumes the DataContext user is a professional user.
+                    // Only a professional user has a team list.
                     foreach (Team t in ((User)DataContext).AsProfessionalUser.Teams)
                     {
                         TeamPanel p = new TeamPanel(t, new Action("management console.employee.remove team", new ActionHandler(TeamPanel_Remove)));
