@@ -142,15 +142,26 @@ namespace ObviRix.ManagementConsole
 
             DataClientQueue.Add(c, delegate(Command cmd)
             {
-                // Only success continues; on failure the window stays locked and busy.
+                // Only success continues; on failure the window is unlocked and the status is shown.
                 if (cmd.Status == CommandStatus.Succeeded)
                     Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(EnrollTool_SaveSuccess));
+                else
+                    Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate() { EnrollTool_SaveFailed(cmd); }));
             });
         }
 
         private void CancelClicked(object sender, RoutedEventArgs e)
         {
             this.DialogResult = false;
+        }
+
+        private void EnrollTool_SaveFailed(Command cmd)
+        {
+            _doingWork = false;
+            btnShowMembership.IsEnabled = true;
+            btnCancel.IsEnabled = true;
+            statusMessage.Text = cmd.Status.ToString();
+            statusMessage.Visibility = Visibility.Visible;
         }
 
         private void EnrollTool_SaveSuccess()
