@@ -252,9 +252,9 @@ namespace ObviRix.ManagementConsole
                 cmd.SetParamByName("State", txtAddress.State);
                 cmd.SetParamByName("Zip", txtAddress.PostalCode);
                 cmd.SetParamByName("UseRequiredEmailDomain", "0");
-                // Sent as typed, including its leading "@", unlike the update path which strips
+                // Sent without "@", matching the update path which strips
                 // every "@".
-                cmd.SetParamByName("RequiredEmailDomain", chkRequireCorpEmail.IsChecked.HasValue && chkRequireCorpEmail.IsChecked.Value ? txtEmailDomain.Text : "");
+                cmd.SetParamByName("RequiredEmailDomain", chkRequireCorpEmail.IsChecked.HasValue && chkRequireCorpEmail.IsChecked.Value ? txtEmailDomain.Text.Replace("@", "") : "");
                 cmd.SetParamByName("Phone", txtAddress.PhoneNumber);
 
                 DalviLin.Data.DataClientQueue.Add(cmd, new DalviLin.Data.CommandHandler(commandCompleted));
@@ -296,7 +296,7 @@ namespace ObviRix.ManagementConsole
                 // sent only for OASIS administrators, matching who can see them.
                 props.AddRange(new string[] { "Name", "Status", "UseMessages", "Address", "City", "State", "Zip", "Country", "Phone" });
                 if (User.Current.UserType == UserType.OASIS_Administrator)
-                    props.AddRange(new string[] { "CustomerId", "RequiredEmailDomain", "UseRequiredEmailDomain" });
+                    props.AddRange(new string[] { "CustomerId", "RequiredEmailDomain", "UseRequiredEmailDomain", "DisableProductUsage" });
                 // Exam printing is sent only when its checkbox is shown, as a school's edit form.
                 if (est is School && chkDisableExamPrinting.Visibility == Visibility.Visible)
                     props.Add("DisableExamPrinting");
