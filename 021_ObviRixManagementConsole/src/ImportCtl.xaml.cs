@@ -116,9 +116,14 @@ namespace ObviRix.ManagementConsole
 			if (this.DataContext is Organization)
 			{
 				command.SetParamByName("orgId", (this.DataContext as Organization).ID.ToString());
-				// This assumes a School is selected in the combo box; a null selection throws
-				// here.
-				command.SetParamByName("schoolId", (m_schoolCtl.SelectedItem as School).ID.ToString());
+				// A School must be selected in the combo box before the import can be sent.
+				var school = m_schoolCtl.SelectedItem as School;
+				if (school == null)
+				{
+					System.Windows.Forms.MessageBox.Show("Please select a school to import the picture into.", T.DALVILIN, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+					return;
+				}
+				command.SetParamByName("schoolId", school.ID.ToString());
 			}
 			else if (this.DataContext is School)
 				command.SetParamByName("schoolId", (this.DataContext as School).ID.ToString());
