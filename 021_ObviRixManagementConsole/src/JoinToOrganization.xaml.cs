@@ -74,6 +74,14 @@ namespace ObviRix.ManagementConsole
                     }
                 });
             }
+            else
+            {
+                Dispatcher.BeginInvoke( DispatcherPriority.Normal, (System.Threading.ThreadStart)delegate()
+                {
+                    busy                    = false;
+                    accountLookup.IsEnabled = true;
+                });
+            }
         }
 
         private void cancel_Click(object sender, RoutedEventArgs e)
