@@ -128,7 +128,7 @@ namespace ObviRix.ManagementConsole
 
         private void AssociateFinished(Command command)
         {
-            // If the status is not Complete, busy stays true and the window cannot be closed.
+            // If the status is not Complete, busy is cleared and the lookup is enabled again.
             if (command.Status == CommandStatus.Complete)
             {
                 Dispatcher.BeginInvoke( DispatcherPriority.Normal, (System.Threading.ThreadStart)delegate()
@@ -140,6 +140,14 @@ namespace ObviRix.ManagementConsole
                         busy         = false;
                         DialogResult = true;
                     }
+                });
+            }
+            else
+            {
+                Dispatcher.BeginInvoke( DispatcherPriority.Normal, (System.Threading.ThreadStart)delegate()
+                {
+                    busy                    = false;
+                    accountLookup.IsEnabled = true;
                 });
             }
         }
