@@ -292,7 +292,7 @@ namespace ObviRix.ManagementConsole
                 cmd.SetParamByName("Titles", idList);
 
                 // For an add, the dialog stays open and locked until the server answers; on
-                // failure it stays disabled and cannot be closed.
+                // failure it is unlocked again.
                 DataClientQueue.Add(cmd, AddLicense_Completed);
             }
         }
@@ -325,6 +325,14 @@ namespace ObviRix.ManagementConsole
                         this.isProcessing = false;
                         this.DialogResult = true;
                     }
+                }));
+            }
+            else
+            {
+                this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate
+                {
+                    this.isProcessing = false;
+                    this.mainPanel.IsEnabled = true;
                 }));
             }
         }
