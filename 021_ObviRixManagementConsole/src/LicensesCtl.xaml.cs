@@ -211,10 +211,10 @@ namespace ObviRix.ManagementConsole
         {
             if (m_cboSchool.SelectedItem == null && m_cboSchool.Items.Count > 0)
             {
-                // The remembered school is preferred; the first item is used only when nothing was
-                // remembered. OnLoaded also runs on every LayoutUpdated, so this check must stay
-                // cheap.
-                m_cboSchool.SelectedItem = m_cboSchool.Tag ?? m_cboSchool.Items[0];
+                // The remembered school is preferred; the first item is used when nothing was
+                // remembered or the remembered school is not listed. OnLoaded also runs on every
+                // LayoutUpdated, so this check must stay cheap.
+                m_cboSchool.SelectedItem = (m_cboSchool.Tag != null && m_cboSchool.Items.Contains(m_cboSchool.Tag)) ? m_cboSchool.Tag : m_cboSchool.Items[0];
                 UpdateData();
             }
         }
