@@ -131,9 +131,10 @@ namespace ObviRix.ManagementConsole
                         }
                         else if(cmd.Status == CommandStatus.Failed)
                         {
-                            // Shows the failure detail without its first 10 characters; Remove
-                            // throws if the detail is shorter than 10.
-                            this.tblStatus.Text = cmd.StatusDetail.Remove(0, 10);
+                            // Shows the failure detail without its first 10 characters; a detail
+                            // shorter than 10 is shown whole, and a missing one as empty.
+                            string detail = cmd.StatusDetail ?? string.Empty;
+                            this.tblStatus.Text = detail.Length >= 10 ? detail.Remove(0, 10) : detail;
                             this.btnMerge.IsEnabled = true;
                         }
                    }
