@@ -302,12 +302,20 @@ namespace ObviRix.ManagementConsole
         }
 
         /// <summary>
-        /// Called on the queue's thread whatever the command's status, so the success message is
-        /// shown even when the update failed.
+        /// Called on the queue's thread whatever the command's status; the success message is
+        /// shown only when the update succeeded.
         /// </summary>
         private void UpdateOrganization_CommandCompleted(Command command)
         {
-            Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(UpdateOrganization));
+            if (command.Status == CommandStatus.Succeeded)
+                Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(UpdateOrganization));
+            else
+                Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)delegate()
+                {
+                    MessageBox.Show("The organization could not be updated.",
+                        T.U(24), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    btnSubmit.IsEnabled = true;
+                });
         }
 
         private void UpdateOrganization()
