@@ -45,7 +45,7 @@ namespace ObviRix.ManagementConsole
             // Student accounts, and academic or professional users with no admin role of their
             // own, get only one action. A null or non-User context counts as non-student.
             bool bolStudentAccount = user != null ? user.UserType == UserType.Student || user.UserType == UserType.Personal ||
-                                                    (user.IsAcademicUser && user.UserType != UserType.Teacher && !user.AsAcademicUser.IsSchoolAdmin && user.AsAcademicUser.IsOrgAdmin) ||
+                                                    (user.IsAcademicUser && user.UserType != UserType.Teacher && !user.AsAcademicUser.IsSchoolAdmin && !user.AsAcademicUser.IsOrgAdmin) ||
                                                     (user.IsProfessionalUser && user.UserType != UserType.Corporate && !user.AsProfessionalUser.IsCompanyAdmin) :
                                                     false;
 
@@ -77,7 +77,7 @@ namespace ObviRix.ManagementConsole
                 // This repeats the student test in GenerateActions; the two must change together
                 // or a student could get an account report.
                 bool bolStudentAccount = u != null ? u.UserType == UserType.Student || u.UserType == UserType.Personal ||
-                                                          (u.IsAcademicUser && u.UserType != UserType.Teacher && !u.AsAcademicUser.IsSchoolAdmin && u.AsAcademicUser.IsOrgAdmin) ||
+                                                          (u.IsAcademicUser && u.UserType != UserType.Teacher && !u.AsAcademicUser.IsSchoolAdmin && !u.AsAcademicUser.IsOrgAdmin) ||
                                                           (u.IsProfessionalUser && u.UserType != UserType.Corporate && !u.AsProfessionalUser.IsCompanyAdmin) :
                                                           false;
                 if (bolStudentAccount)
