@@ -130,8 +130,8 @@ namespace ObviRix.ManagementConsole
                     // getter's TryParse rejects, giving null back.
                     DateTime newValue = value.Value;
                     // Seconds are dropped: under en-US, 14:37:52 on 4 March 2015 shows as
-                    // "2015-03-04 02:37 PM" and reads back as 14:37:00.
-                    this.tbkCreationDate.Text = newValue.ToString("yyyy-MM-dd hh:mm tt");
+                    // "2015-03-04 14:37" and reads back as 14:37:00.
+                    this.tbkCreationDate.Text = newValue.ToString("yyyy-MM-dd HH:mm");
                 }
                 catch
                 {
@@ -153,7 +153,7 @@ namespace ObviRix.ManagementConsole
             }
             set
             {
-                this.tbkLastLoginDate.Text = value == null ? "Never" : value.Value.ToString("yyyy-MM-dd hh:mm tt");
+                this.tbkLastLoginDate.Text = value == null ? "Never" : value.Value.ToString("yyyy-MM-dd HH:mm");
             }
         }
     }
