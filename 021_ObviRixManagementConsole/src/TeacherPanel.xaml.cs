@@ -39,9 +39,22 @@ namespace ObviRix.ManagementConsole
             {
                 teacher = u.AsTeacher;
                 // The class collection outlives this panel, so these subscriptions keep the panel
-                // reachable until they are removed in the finalizer.
+                // reachable until they are removed when the panel is unloaded.
                 teacher.Classes.RequestItemsStarted += onUpdateStarted;
                 teacher.Classes.RequestItemsCompleted += onUpdateComplete;
+                Unloaded += (s, e) =>
+                {
+                    teacher.Classes.RequestItemsStarted -= onUpdateStarted;
+                    teacher.Classes.RequestItemsCompleted -= onUpdateComplete;
+                };
+                Loaded += (s, e) =>
+                {
+                    teacher.Classes.RequestItemsStarted -= onUpdateStarted;
+                    teacher.Classes.RequestItemsCompleted -= onUpdateComplete;
+                    teacher.Classes.RequestItemsStarted += onUpdateStarted;
+                    teacher.Classes.RequestItemsCompleted += onUpdateComplete;
+                    refreshPanel();
+                };
             }
             commandsSuspended = suspendCommands;
 
