@@ -383,7 +383,7 @@ namespace ObviRix.ManagementConsole
             if (cbxSchools.SelectedItem == null)
                if (cbxSchools.Items.Count > 0)
                {
-                   cbxSchools.SelectedItem = cbxSchools.Tag ?? cbxSchools.Items[0];
+                   cbxSchools.SelectedItem = cbxSchools.Tag != null && cbxSchools.Items.Contains(cbxSchools.Tag) ? cbxSchools.Tag : cbxSchools.Items[0];
                    // Recursion ends because SelectedItem is now non-null on re-entry.
                    updateEstablishment(null);
                }
