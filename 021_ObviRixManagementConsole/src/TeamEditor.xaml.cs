@@ -101,7 +101,7 @@ namespace ObviRix.ManagementConsole
             if (DalviLin.Data.User.Current.UserType == UserType.Administrator ||
                 DalviLin.Data.User.Current.AsProfessionalUser.IsCompanyAdmin)
             {
-                Company company = this.team != null ? this.team.Company : this.company;
+                Company company = this.company;
 
                 foreach (User manager in company.Managers)
                 {
@@ -109,7 +109,7 @@ namespace ObviRix.ManagementConsole
 
                     // Compares against the manager's User so the combo box, which holds User
                     // items, can preselect it.
-                    if (this.team != null && manager == ((ProfessionalUser)this.team.Manager).User)
+                    if (this.team != null && this.team.Manager != null && manager == ((ProfessionalUser)this.team.Manager).User)
                     {
                         managers.SelectedIndex = managers.Items.Count - 1;
                     }
@@ -273,11 +273,20 @@ namespace ObviRix.ManagementConsole
 
         private void OnSaveCompleted(Command command)
         {
-            // On any other status nothing happens, so waiting stays true and save and reset stay
-            // disabled.
+            // On any other status waiting is cleared and save and reset are enabled again.
             if (command.Status == CommandStatus.Complete)
             {
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)delegate { OnSaveUpdateCompleted(command); });
+            }
+            else
+            {
+                this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)delegate
+                {
+                    waiting = false;
+                    save.IsEnabled = true;
+                    reset.IsEnabled = true;
+                    visibleTitle.Visibility = Visibility.Collapsed;
+                });
             }
         }
 
