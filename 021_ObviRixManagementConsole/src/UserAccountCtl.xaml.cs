@@ -270,7 +270,9 @@ namespace ObviRix.ManagementConsole
 							schCmd.SetParamByName(T.U(27), user.ID.ToString());
 							DataClientQueue.Add(schCmd);
 						}
-						if (user.AsAcademicUser.Organization != null)
+						// An organization admin gets only the fixed role box and no organization admin
+						// box, so their organization admin right is left as it is.
+						if (user.AsAcademicUser.Organization != null && user.UserType != UserType.OrgAdmin)
 						{
 							Command orgCmd = new Command() { Critical = true, CommandType = o ? CommandType.PortalAccessSetAdmin : CommandType.PortalAccessRemoveAdmin };
 							orgCmd.SetParamByName(T.U(495), user.AsAcademicUser.Organization.ID.ToString());
@@ -410,9 +412,9 @@ namespace ObviRix.ManagementConsole
 			User_PropertyChanged(null, null);
 
 			// Role boxes are rebuilt only for non-admin users.
+			rolesControl.Children.Clear();
 			if (n.UserType != UserType.Admin)
 			{
-				rolesControl.Children.Clear();
 				if (n.IsAcademicUser)
 				{
 					// A school admin may grant school admin only within their own school. System
