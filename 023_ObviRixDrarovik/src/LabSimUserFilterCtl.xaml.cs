@@ -22,8 +22,9 @@ namespace ObviRix.Drarovik
 
             (Resources["UnRollAnimation"] as Storyboard).Begin(this);
 
-            // These two combos hold quarter labels. Load finds a saved choice by matching its text
+            // These combos hold quarter labels. Load finds a saved choice by matching its text
             // exactly, so renaming a label makes definitions saved with it load with no selection.
+            Initialize(SelectedValueCombo);
             Initialize(SecondValueCombo);
             Initialize(ThirdValueCombo);
             // Only suite products and products whose title contains "chemstudy" (in any case) can
