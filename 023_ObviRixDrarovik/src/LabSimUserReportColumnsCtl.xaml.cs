@@ -113,11 +113,10 @@ namespace ObviRix.Drarovik
 		    GroupColumn4CheckBox.IsChecked = rx.GroupColumns[StringTable.GetString(143)].Visible;
 		    GroupColumn5CheckBox.IsChecked = rx.GroupColumns[StringTable.GetString(144)].Visible;
 		    GroupColumn6CheckBox.IsChecked = rx.GroupColumns[StringTable.GetString(145)].Visible;
-		    // The first three detail boxes are always checked on load, whatever Visible was
-		    // stored. The next Apply then saves them as visible unless the user clears them.
-		    Column1CheckBox.IsChecked = true;
-		    Column2CheckBox.IsChecked = true;
-		    Column3CheckBox.IsChecked = true;
+		    // The first three detail boxes take the Visible value that was stored, like the rest.
+		    Column1CheckBox.IsChecked = rx.Columns[StringTable.GetString(146)].Visible;
+		    Column2CheckBox.IsChecked = rx.Columns[StringTable.GetString(147)].Visible;
+		    Column3CheckBox.IsChecked = rx.Columns[StringTable.GetString(148)].Visible;
 			Column4CheckBox.IsChecked = rx.Columns[StringTable.GetString(138)].Visible;
 			Column5CheckBox.IsChecked = rx.Columns[StringTable.GetString(90)].Visible;
 			Column6CheckBox.IsChecked = rx.Columns[StringTable.GetString(149)].Visible;
