@@ -198,6 +198,11 @@ namespace ObviRix.Reports
 							obj1 = TransformCellType(obj1);
 							obj2 = TransformCellType(obj2);
 
+							if (obj1 is int && obj2 is double)
+								obj1 = (double) (int) obj1;
+							else if (obj2 is int && obj1 is double)
+								obj2 = (double) (int) obj2;
+
 							if (obj1.GetType() == obj2.GetType() && obj1 is IComparable)
 								retValue = ((IComparable) obj1).CompareTo(obj2);
 							else
@@ -1011,7 +1016,7 @@ namespace ObviRix.Reports
 
 		private void Subscribe()
 		{
-			if (WatchedUser != null && WatchedUser != User.Current)
+			if (WatchedUser != null)
 			{
 				if (WatchedUser.IsAcademicUser)
 					WatchedUser.AsAcademicUser.PropertyChanged -= UserChanged;
