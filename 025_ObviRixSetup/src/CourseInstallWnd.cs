@@ -198,7 +198,17 @@ namespace ObviRix.Setup
         private static void ErrorTrap(IAsyncResult P_0)
         {
             if (P_0.IsCompleted)
-                ((ThreadStart)P_0.AsyncState).EndInvoke(P_0);
+            {
+                try
+                {
+                    ((ThreadStart)P_0.AsyncState).EndInvoke(P_0);
+                }
+                catch (Exception ex)
+                {
+                    CourseInstallWnd wnd = ((ThreadStart)P_0.AsyncState).Target as CourseInstallWnd;
+                    if (wnd != null) wnd.TaskProgress(wnd.CurrentTaskId, 0, true, ex.Message);
+                }
+            }
         }
 
         /// <summary>
@@ -431,7 +441,17 @@ namespace ObviRix.Setup
                                 string.Format(StringTable.GetString(165), OutlineFile, SourceFolder, TargetPath),
                                 TaskProgress);
                             if (!start)
+                            {
+                                CurrentTaskId = Guid.Empty;
+                                Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(
+                                    delegate
+                                    {
+                                        InstallComplete = true;
+                                        CancelButton.IsEnabled = true;
+                                        RetryButton.IsEnabled = true;
+                                    }));
                                 System.Windows.Forms.MessageBox.Show(StringTable.GetString(104), StringTable.GetString(18), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            }
                             break;
                         case ContentSourceType.Path:
                             CourseFileSet = new CourseFiles(TargetPath);
