@@ -108,7 +108,19 @@ namespace ObviRix.Setup
         {
             // EndInvoke rethrows any exception from RunUninstall on this callback thread,
             // including the one from an unknown source type.
-            if (result.IsCompleted) ((ThreadStart)result.AsyncState).EndInvoke(result);
+            if (result.IsCompleted)
+            {
+                ThreadStart start = (ThreadStart)result.AsyncState;
+                try
+                {
+                    start.EndInvoke(result);
+                }
+                catch (Exception ex)
+                {
+                    CourseUninstallWnd wnd = start.Target as CourseUninstallWnd;
+                    if (wnd != null) wnd.OnTaskProgress(wnd.TaskId, 0, true, ex.Message);
+                }
+            }
         }
 
         private void RunUninstall()
