@@ -395,7 +395,17 @@ namespace ObviRix.Setup
                 try {
                     ((ZipProcessor)ias.AsyncState).EndInvoke( ias );
                 }
-                catch {
+                catch( Exception ex ) {
+                    InstallPatchWnd wnd = (InstallPatchWnd)((ZipProcessor)ias.AsyncState).Target;
+                    wnd.Dispatcher.BeginInvoke( DispatcherPriority.Normal,
+                        new ThreadStart( delegate() {
+                            System.Windows.Forms.MessageBox.Show( "The Allador Updater"+
+                                " has encountered an error.  Error: " + ex.Message,
+                                "Allador Updater", System.Windows.Forms.MessageBoxButtons.OK,
+                                System.Windows.Forms.MessageBoxIcon.Error );
+                            wnd.CanClose = true;
+                            wnd.DialogResult = false;
+                        } ) );
                 }
             }
         }
@@ -481,6 +491,7 @@ namespace ObviRix.Setup
                         FtpDirectory = fiw.FTPDirectory;
 
                         DownloadStageCompleted ();
+                        return;
                     }
                     else {
                         CanClose = true;
