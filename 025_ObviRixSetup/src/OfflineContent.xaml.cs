@@ -83,7 +83,7 @@ namespace ObviRix.Setup
                     // A missing flag converts to false. While a fetch is in progress the course
                     // cannot be changed.
                     bool fetchTimeAvailable = Convert.ToBoolean(c.GetParamByName("FetchTimePrntAvailable"));
-                    SelectPreloadButton.IsEnabled = fetchTimeAvailable;
+                    SelectPreloadButton.IsEnabled = !fetchTimeAvailable;
                     if (fetchTimeAvailable)
                         StatusText.Text = "In progress...";
                     else
