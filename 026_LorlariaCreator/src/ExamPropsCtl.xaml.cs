@@ -164,8 +164,8 @@ namespace Lorlaria.Creator
 				return;
 
 			// The spinner value becomes the stored score only while the box is checked; the
-			// spinner handler below writes whenever the value changes, even with the box
-			// unchecked.
+			// spinner handler below writes when the value changes only while the box is
+			// checked.
 			Exam.Current.PassingScore = passingScoreUpDown.Value;
 			// The note depends on this checkbox, so it is refreshed on each change.
 			UpdThresh();
@@ -197,12 +197,12 @@ namespace Lorlaria.Creator
 		} // hasTime_Unchecked
 
 		/// <summary>
-		/// Writes regardless of the checkbox state, so moving the spinner with the option off still
-		/// sets a value.
+		/// Writes only while the checkbox is checked, so moving the spinner with the option off
+		/// leaves the stored value alone.
 		/// </summary>
 		private void numPassing_ValueChanged(object sender, RoutedEventArgs e)
 		{
-			if (isRefreshing || !isInitialized)
+			if (isRefreshing || !isInitialized || passingScoreCheckBox.IsChecked != true)
 				return;
 
 			Exam.Current.PassingScore = passingScoreUpDown.Value;
@@ -210,7 +210,7 @@ namespace Lorlaria.Creator
 
 		private void numTime_ValueChanged(object sender, RoutedEventArgs e)
 		{
-			if (isRefreshing || !isInitialized)
+			if (isRefreshing || !isInitialized || timeLimitCheckBox.IsChecked != true)
 				return;
 
 			Exam.Current.TimeLimit = timeLimitUpDown.Value;
@@ -343,7 +343,7 @@ namespace Lorlaria.Creator
 
 		private void numQs_ValueChanged(object sender, RoutedEventArgs e)
 		{
-			if (isRefreshing || !isInitialized)
+			if (isRefreshing || !isInitialized || fixedQuestionCheckBox.IsChecked != true)
 				return;
 
 			Exam.Current.FixedQuestionCount = fixedQuestionUpDown.Value;
