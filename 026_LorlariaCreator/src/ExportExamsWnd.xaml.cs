@@ -91,15 +91,17 @@ namespace Lorlaria.Creator
                         ExamData.Current = lcurrent;
                     }
                 });
-                // The delegate runs on a thread-pool thread. The callback closes the dialog with a
-                // true result on the UI thread and ends the call through the delegate passed as
-                // state.
+                // The delegate runs on a thread-pool thread. The callback ends the call through the
+                // delegate passed as state and closes the dialog on the UI thread, with a true
+                // result only when the call ended without an error.
                 ts.BeginInvoke(new AsyncCallback((res) =>
                 {
                     if (res.IsCompleted)
                     {
-                        Dispatcher.BeginInvoke(new ThreadStart(() => DialogResult = true));
-                        ((ThreadStart)res.AsyncState).EndInvoke(res);
+                        bool ok = true;
+                        try { ((ThreadStart)res.AsyncState).EndInvoke(res); }
+                        catch { ok = false; }
+                        Dispatcher.BeginInvoke(new ThreadStart(() => DialogResult = ok));
                     }
                 }), ts);
             }
