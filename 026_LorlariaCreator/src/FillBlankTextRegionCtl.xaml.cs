@@ -77,12 +77,14 @@ namespace Lorlaria.Creator
 
                 alternateAnswers = l.ToArray();
                 
+                string answer = Answer;
+
                 // reset item source
                 answerComboBox.ItemsSource = null;
                 answerComboBox.ItemsSource = alternateAnswers;
 
                 // find and select the primary answer
-                answerComboBox.SelectedItem = Answer;
+                answerComboBox.SelectedItem = answer;
             }
         }
 
@@ -124,16 +126,17 @@ namespace Lorlaria.Creator
                 {
                     if (value == true)
                     {
+                        string answer = Answer;
                         answerComboBox.Visibility = System.Windows.Visibility.Visible;
                         answerTextBox.Visibility = System.Windows.Visibility.Collapsed;
 
                         // change to using alternate answers by 
                         // adding the primary answer to the alternate answers list
                         List<string> l = new List<string>(AlternateAnswers);
-                        if (!String.IsNullOrEmpty(Answer))
+                        if (!String.IsNullOrEmpty(answer))
                         {
-                            if (!l.Contains(Answer))
-                                l.Insert(0, Answer);
+                            if (!l.Contains(answer))
+                                l.Insert(0, answer);
 
                             AlternateAnswers = l.ToArray();
                         }
@@ -143,7 +146,7 @@ namespace Lorlaria.Creator
                         answerComboBox.ItemsSource = AlternateAnswers;
 
                         // find and select the primary answer
-                        answerComboBox.SelectedItem = !String.IsNullOrEmpty(Answer) ? Answer : null;
+                        answerComboBox.SelectedItem = !String.IsNullOrEmpty(answer) ? answer : null;
 
                         actionButton.Content = T.U(72);
                     }
