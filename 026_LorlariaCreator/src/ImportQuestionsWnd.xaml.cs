@@ -177,13 +177,13 @@ namespace Lorlaria.Creator
 		}
 
 		/// <summary>
-		/// Import needs at least one selected question; Link is also enabled only for a .txt source
-		/// file.
+		/// Import needs at least one selected question; Link is also enabled only for a source file
+		/// that is not .txt.
 		/// </summary>
 		void RenderInternal()
 		{
 			ImportCopiesButton.IsEnabled = selectedQuestions.Count > 0;
-			ImportLinkedButton.IsEnabled = selectedQuestions.Count > 0 && string.Compare(Path.GetExtension(FilePathTextBox.Text), ".txt", true) == 0;
+			ImportLinkedButton.IsEnabled = selectedQuestions.Count > 0 && string.Compare(Path.GetExtension(FilePathTextBox.Text), ".txt", true) != 0;
 		}
 
 		void linkToExternalQuestionsButton_Click(Object sender, RoutedEventArgs e)
