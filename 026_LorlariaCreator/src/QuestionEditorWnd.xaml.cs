@@ -134,10 +134,11 @@ namespace Lorlaria.Creator
             {
                 this.LinkedPanel.Visibility = System.Windows.Visibility.Visible;
                 // A linked question whose database password differs from the current exam's hides
-                // the OK button and shows a status message.
+                // the OK and Apply buttons and shows a status message.
                 if (Exam.Current.Password != Exam.ExtractPassword(Question.Database))
                 {
                     this.OkButton.Visibility = System.Windows.Visibility.Collapsed;
+                    this.ApplyButton.Visibility = System.Windows.Visibility.Collapsed;
                     StatusText.Text = global::T.U(119);
                 }
             }
@@ -466,8 +467,14 @@ namespace Lorlaria.Creator
 				return;
 			if (this.CurrentIndex > 0)
             {
-                this.CurrentIndex--;
-                LoadQuestion(this.TargetGroup, QuestionReferences[this.CurrentIndex].Question);
+                int i = this.CurrentIndex - 1;
+                while (i > 0 && this.TargetGroup.Questions[i].Question == null)
+                    i--;
+                if (this.TargetGroup.Questions[i].Question != null)
+                {
+                    this.CurrentIndex = i;
+                    LoadQuestion(this.TargetGroup, this.TargetGroup.Questions[i].Question);
+                }
             }
         }
 
@@ -475,10 +482,16 @@ namespace Lorlaria.Creator
         {
 			if (!PromptForSave())
                 return;
-			if (this.CurrentIndex > -1 && this.CurrentIndex < this.QuestionReferences.Count - 1)
+			if (this.CurrentIndex > -1 && this.CurrentIndex < this.TargetGroup.Questions.Count - 1)
             {
-                this.CurrentIndex++;
-                LoadQuestion(this.TargetGroup, QuestionReferences[this.CurrentIndex].Question);
+                int i = this.CurrentIndex + 1;
+                while (i < this.TargetGroup.Questions.Count - 1 && this.TargetGroup.Questions[i].Question == null)
+                    i++;
+                if (this.TargetGroup.Questions[i].Question != null)
+                {
+                    this.CurrentIndex = i;
+                    LoadQuestion(this.TargetGroup, this.TargetGroup.Questions[i].Question);
+                }
             }
         }
 
@@ -561,7 +574,7 @@ namespace Lorlaria.Creator
 		bool PromptForSave()
 		{
 			// Asks only when there are unsaved changes; No discards them and carries on.
-			if (this.ApplyButton.IsEnabled)
+			if (this.ApplyButton.IsEnabled && this.ApplyButton.Visibility == Visibility.Visible)
 			{
 				switch (System.Windows.Forms.MessageBox.Show(global::T.U(138),
 					global::T.U(7), System.Windows.Forms.MessageBoxButtons.YesNoCancel, System.Windows.Forms.MessageBoxIcon.Question))
