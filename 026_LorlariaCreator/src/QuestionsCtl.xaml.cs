@@ -161,13 +161,12 @@ namespace Lorlaria.Creator
                     QuestionList.ItemsSource = exam.FilteredQuestions.ToArray();
                 }
             }
-            // Reselection only works for items whose container has already been generated; items
-            // scrolled out of a virtualized list come back null and stay unselected.
+            // Reselection goes through SelectedItems, so it does not depend on item containers
+            // having been generated for the new source.
             foreach (object question in selectedQuestions)
             {
-                ListBoxItem lbItem = (ListBoxItem)QuestionList.ItemContainerGenerator.ContainerFromItem(question);
-                if (lbItem != null)
-                    lbItem.IsSelected = true;
+                if (QuestionList.Items.Contains(question))
+                    QuestionList.SelectedItems.Add(question);
             }
 
             // fallback
@@ -405,7 +404,10 @@ namespace Lorlaria.Creator
                     // target group then triggers a refresh through SelectionChanged.
                     foreach (QuestionReference reference in QuestionList.SelectedItems)
                     {
-                        fromGroup.Questions.Remove(reference);
+                        QuestionGroup sourceGroup = (reference.Owner as QuestionGroup) ?? fromGroup;
+                        sourceGroup.Questions.Remove(reference);
+                        if (sourceGroup != fromGroup)
+                            Exam.Current.SaveQuestionGroup(sourceGroup);
                         wnd.MoveToGroup.Questions.Add(reference);
                         reference.Owner = wnd.MoveToGroup;
                         Exam.Current.SaveQuestionReference(reference);
