@@ -66,13 +66,13 @@ namespace Lorlaria.Creator
 		{
 			get
 			{
-				// XamlWriter output is decoded as ASCII, and only the first Length bytes are used
+				// XamlWriter output is decoded as UTF-8, and only the first Length bytes are used
 				// because GetBuffer can return a larger, zero-padded array.
 				using (MemoryStream resultStream = new MemoryStream())
 				{
 					XamlWriter.Save(editor.Document, resultStream);
 
-					ASCIIEncoding toText = new ASCIIEncoding();
+					UTF8Encoding toText = new UTF8Encoding();
 					byte[] binary = resultStream.GetBuffer();
 					string result = toText.GetString(binary, 0, (int)resultStream.Length);
 					// Turns escaped tab characters back into literal tabs so the stored markup
@@ -86,7 +86,7 @@ namespace Lorlaria.Creator
 				// Null or empty markup gives a fresh empty document instead of a parse attempt.
 				if (!string.IsNullOrEmpty(value))
 				{
-					ASCIIEncoding toBinary = new ASCIIEncoding();
+					UTF8Encoding toBinary = new UTF8Encoding();
 					byte[] binary = toBinary.GetBytes(value);
 					using (MemoryStream resultStream = new MemoryStream(binary))
 					{
@@ -640,7 +640,7 @@ namespace Lorlaria.Creator
 
 		private void fontButton_MouseDown(object sender, MouseButtonEventArgs e)
 		{
-			FontFamily currFont = (FontFamily)this.editor.Selection.GetPropertyValue(FlowDocument.FontFamilyProperty);
+			FontFamily currFont = this.editor.Selection.GetPropertyValue(FlowDocument.FontFamilyProperty) as FontFamily;
 			FontSelectWnd dialog = new FontSelectWnd();
 			if (currFont != null)
 				dialog.Font = currFont.Source;
