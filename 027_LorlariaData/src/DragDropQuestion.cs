@@ -77,6 +77,7 @@ namespace Lorlaria.Data
 
 			int row = 0;
 			int pos = 0;
+			HashSet<DropElement> matchedZones = new HashSet<DropElement>();
 			// Entries fill the rows zone by zone. Entries beyond the last zone are ignored.
 			foreach (string result in results) {
 				if (row > questionRows.Count - 1)
@@ -87,9 +88,10 @@ namespace Lorlaria.Data
 				// Order within a row does not matter: zones expecting 5 and 7 score 2 for "7¯5".
 				// An empty entry matches a zone with no correct element.
 				foreach (DropElement question in questionRows[row]) {
-					if (question.CorrectElement == null && ansType == -1 ||
-                        (question.CorrectElement != null && question.CorrectElement.PersistentId.Value == ansType)) {
+					if (!matchedZones.Contains(question) && (question.CorrectElement == null && ansType == -1 ||
+                        (question.CorrectElement != null && question.CorrectElement.PersistentId.Value == ansType))) {
                             correctAnsweredCount++;
+                            matchedZones.Add(question);
 						break;
 					}
 				}
@@ -98,6 +100,7 @@ namespace Lorlaria.Data
 				if (pos > questionRows[row].Count - 1) {
 					pos = 0;
 					row++;
+					matchedZones.Clear();
 				}
 			}
 
