@@ -347,7 +347,8 @@ namespace Lorlaria.Data {
             continue;
           if (qr.Usage == QuestionUsage.Always || qr.Usage == QuestionUsage.AsNeeded && numQuestionsLeft > 0) {
             instances.Add (new QuestionInstance (qr.Question, qr.File, qr.Weight));
-            --numQuestionsLeft;
+            if (qr.Usage == QuestionUsage.AsNeeded)
+              --numQuestionsLeft;
           }
         }
       }
