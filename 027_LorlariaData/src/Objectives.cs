@@ -143,7 +143,7 @@ namespace Lorlaria.Data {
     public void Flush () {
       // FileMode.Create truncates any existing file. Flushed fires even after Dispose has nulled
       // the database.
-      if (_db != null) {
+      if (_db != null && _filename != null) {
         // Write the database
         using (FileStream fileStream = new FileStream (_filename, FileMode.Create)) {
           _db.SaveDb (fileStream);
