@@ -133,7 +133,8 @@ namespace Lorlaria.Data
             get
             {
                 // Each read loads the question again through the Question property.
-                return !string.IsNullOrEmpty(Question.Name) ? Question.Name : "[No Name]";
+                QuestionBase question = Question;
+                return question != null && !string.IsNullOrEmpty(question.Name) ? question.Name : "[No Name]";
             }
         }
     }
