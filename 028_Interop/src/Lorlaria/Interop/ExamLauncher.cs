@@ -353,14 +353,14 @@ namespace Lorlaria.Interop
 			IntPtr lpszDevice,
 			IntPtr pDevmode,
 			int dwFlags,
-			long dwDesiredAccess,
+			uint dwDesiredAccess,
 			IntPtr lpSecurityAttributes);
 
 		[DllImport("user32.dll")]
 		static extern bool CloseDesktop(IntPtr hDesktop);
 
 		[DllImport("user32.dll")]
-		static extern IntPtr OpenDesktop([In()]string lpszDesktop, int dwFlags, bool fInherit, long dwDesiredAccess);
+		static extern IntPtr OpenDesktop([In()]string lpszDesktop, int dwFlags, bool fInherit, uint dwDesiredAccess);
 
 		[DllImport("user32.dll")]
 		static extern bool SwitchDesktop(IntPtr hDesktop);
@@ -369,9 +369,9 @@ namespace Lorlaria.Interop
 		{
 			// An existing desktop of that name is reused, and a new one is created only when
 			// opening fails.
-			DesktopHandle = OpenDesktop(StringTable.GetString(7), 0, true, AllAccess);
+			DesktopHandle = OpenDesktop(StringTable.GetString(7), 0, true, (uint)AllAccess);
 			if (DesktopHandle == IntPtr.Zero) // no desktop yet
-				DesktopHandle = CreateDesktop(StringTable.GetString(7), IntPtr.Zero, IntPtr.Zero, 0, AllAccess, IntPtr.Zero);
+				DesktopHandle = CreateDesktop(StringTable.GetString(7), IntPtr.Zero, IntPtr.Zero, 0, (uint)AllAccess, IntPtr.Zero);
 
 			string pMouseHelper = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), StringTable.GetString(8));
 
@@ -388,7 +388,7 @@ namespace Lorlaria.Interop
 		{
 			// The input desktop is switched back to the default one before the secure desktop
 			// handle is closed.
-			IntPtr hDefaultDesktop = OpenDesktop(StringTable.GetString(9), 0, false, AllAccess);
+			IntPtr hDefaultDesktop = OpenDesktop(StringTable.GetString(9), 0, false, (uint)AllAccess);
 			SwitchDesktop(hDefaultDesktop);
 			// Process.Close releases the component's resources but does not end the helper
 			// process.
