@@ -56,7 +56,7 @@ namespace Lorlaria.Viewer
                         // in any case is matched.
                         string file = argSplit[1].Trim().ToLower();
                         if (file.Contains("%mydocuments%"))
-                            file = file.Replace( "%mydocuments%", Path.GetDirectoryName( Environment.GetFolderPath( Environment.SpecialFolder.Personal ) ) );
+                            file = file.Replace( "%mydocuments%", Environment.GetFolderPath( Environment.SpecialFolder.Personal ) );
                         exam = Lorlaria.Data.Exam.Load(file, false);           
                         break;
 
