@@ -302,9 +302,9 @@ namespace Lorlaria.Viewer
         public void SetFixedWidth(double dropWidth, double labelWidth)
         {
             // The control's own width is pinned to labelWidth before the values are clamped, so a
-            // negative width is passed to the control unchanged.
-            MinWidth = labelWidth;
-            MaxWidth = labelWidth;
+            // negative width is floored at zero here.
+            MinWidth = Math.Max(0.0, labelWidth);
+            MaxWidth = Math.Max(0.0, labelWidth);
 			if (dropWidth < 0)
 				dropWidth = 0;
 			if (labelWidth < 0)
