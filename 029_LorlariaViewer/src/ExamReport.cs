@@ -162,7 +162,8 @@ namespace Lorlaria.Viewer
                 encoder.Save(stream);
                 // The stream is rewound so Image.FromStream reads the bitmap from its start.
                 stream.Position = 0;
-                image = System.Drawing.Image.FromStream(stream);
+                using (System.Drawing.Image source = System.Drawing.Image.FromStream(stream))
+                    image = new System.Drawing.Bitmap(source);
             }
 
             // The image is added at its layout size in WPF units, so the printer scales the 300
