@@ -90,9 +90,9 @@ namespace Lorlaria
 			if (HasIntroduction) {
 				FlowDocument document;
 				if (!string.IsNullOrEmpty(Exam.Current.CustomIntroduction)) {
-					// The introduction is turned into bytes with ASCII encoding before being
-					// parsed as XAML. Any non-ASCII characters become '?'.
-					ASCIIEncoding encoding = new ASCIIEncoding();
+					// The introduction is turned into bytes with UTF-8 encoding before being
+					// parsed as XAML. Non-ASCII characters are kept.
+					UTF8Encoding encoding = new UTF8Encoding();
 					byte[] bytes = encoding.GetBytes(Exam.Current.CustomIntroduction);
 					using (MemoryStream stream = new MemoryStream(bytes))
 						document = (FlowDocument)System.Windows.Markup.XamlReader.Load(stream);
@@ -434,6 +434,10 @@ namespace Lorlaria
 						(int)TotalTime.TotalSeconds);
 				}
 				catch {
+					System.Windows.Forms.MessageBox.Show(global::T.U(132),
+						global::T.U(23),
+						System.Windows.Forms.MessageBoxButtons.OK,
+						System.Windows.Forms.MessageBoxIcon.Hand);
 				}
 			}
 			InterProc interProc = new InterProc(global::T.U(138), 1024);
