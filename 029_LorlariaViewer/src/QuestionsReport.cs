@@ -223,7 +223,7 @@ namespace Lorlaria.Viewer
                 Style = (Style)System.Windows.Application.Current.Resources["DocumentBoxStyle"]
             };
 
-            ASCIIEncoding encoding = new ASCIIEncoding();
+            UTF8Encoding encoding = new UTF8Encoding();
             byte[] bytes = encoding.GetBytes(
                 global::T.U(106) + xml +
                 global::T.U(107));
@@ -297,7 +297,8 @@ namespace Lorlaria.Viewer
             JpegBitmapEncoder jpgEncoder = new JpegBitmapEncoder();
             jpgEncoder.Frames.Add(BitmapFrame.Create(renderBitmap));
             System.Drawing.Image img;
-            using (MemoryStream memoryStream = new MemoryStream())
+            //the stream stays open for the lifetime of the image created from it
+            MemoryStream memoryStream = new MemoryStream();
             {
                 jpgEncoder.Save(memoryStream);
                 memoryStream.Position = 0;
