@@ -127,6 +127,8 @@ namespace Lorlaria.Viewer
 			// Restarted on every launch, so the stored duration covers only the latest run.
 			this.AnswerStartTime = DateTime.Now;
 			this.LoadSimViewer();
+			if (this.SimulationViewer == null)
+				return;
 
 			SimulationViewer.DoLaunch();
 		}
@@ -169,7 +171,11 @@ namespace Lorlaria.Viewer
 					this.SimulationViewer.AfterLaunch += this.simViewer_AfterLaunch;
 					this.SimulationViewer.PreventLaunch = this.PreventLaunch;
 				}
-				catch { }
+				catch (Exception ex)
+				{
+					this.SimulationViewer = null;
+					System.Windows.Forms.MessageBox.Show(ex.Message, Resource.Title, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+				}
 			}
 		}
 
@@ -194,6 +200,8 @@ namespace Lorlaria.Viewer
 		private void reviewButton_Click(object sender, RoutedEventArgs e)
 		{
 			this.LoadSimViewer();
+			if (this.SimulationViewer == null)
+				return;
 			// Expects the three-field answer written by simViewer_AfterLaunch; the report buttons
 			// are visible only once an answer is stored.
 			var split = this.CurrentAnswer.Split('¯');
