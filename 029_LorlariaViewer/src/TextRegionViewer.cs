@@ -47,7 +47,7 @@ namespace Lorlaria.Viewer
                 return;
             }
 
-            ASCIIEncoding encoding = new ASCIIEncoding();
+            UTF8Encoding encoding = new UTF8Encoding();
             byte[] bytes = encoding.GetBytes(te.Text);
             using (MemoryStream ms = new MemoryStream(bytes))
             {
@@ -72,6 +72,10 @@ namespace Lorlaria.Viewer
             {
                 BitmapImage bmp = new BitmapImage(new Uri("file://" + imgFilename));
                 ImageView.Source = bmp;
+            }
+            else
+            {
+                ImageView.Source = null;
             }
         }
 
