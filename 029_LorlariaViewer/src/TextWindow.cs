@@ -17,7 +17,7 @@ namespace Lorlaria.Viewer
             InitializeComponent();
             DalviLin.Controls.WindowUtils.FixBorderlessWindow(this, 28, true, null, null, LogoImage);
 
-            ASCIIEncoding encoding = new ASCIIEncoding();
+            UTF8Encoding encoding = new UTF8Encoding();
             byte[] bytes = encoding.GetBytes(flowDocumentText);
             using (MemoryStream ms = new MemoryStream(bytes))
             {
