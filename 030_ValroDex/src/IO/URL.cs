@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace ValroDex.IO
 {
 	public class URL
 	{
+		[ThreadStatic]
+		private static HashSet<string> includeChain;
+
 		private URL()
 		{
 		}
@@ -82,7 +86,19 @@ namespace ValroDex.IO
 							if (IsRelativeInclude(includeName))
 							{
 								string includeFile = Path.Combine(urlpath, includeName);
-								retVal = retVal.Insert(m.Index, URL.RetrieveText(includeFile));
+								if (includeChain == null)
+									includeChain = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+								if (includeChain.Add(includeFile))
+								{
+									try
+									{
+										retVal = retVal.Insert(m.Index, URL.RetrieveText(includeFile));
+									}
+									finally
+									{
+										includeChain.Remove(includeFile);
+									}
+								}
 							}
 						}
 					}
