@@ -332,7 +332,11 @@ namespace ValroDex.Interop
 					// The native thread id is recorded so that close and kill can enumerate this
 					// thread's windows.
 					_threadId = Kernel32.GetCurrentThreadId();
-					_appDomain.ExecuteAssembly(_exePath, null, _args);
+					try
+					{
+						_appDomain.ExecuteAssembly(_exePath, null, _args);
+					}
+					catch { }
 				}
 
 				/// <summary>
@@ -357,6 +361,7 @@ namespace ValroDex.Interop
 					_appDomain.SetData("_castedMaster", this);
 
 					_runningThread = new Thread(new ThreadStart(runApplication));
+					_runningThread.SetApartmentState(ApartmentState.STA);
 					_runningThread.Start();
 					_startupEvent.WaitOne(TimeSpan.FromSeconds(30), false);
 				}
@@ -439,8 +444,6 @@ namespace ValroDex.Interop
 								catch {}
 								_appDomain = null;
 							}
-							if (_castedMaster != null)
-								_castedMaster.Dispose();
 						}
 					}
 				}
