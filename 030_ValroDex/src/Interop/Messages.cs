@@ -120,7 +120,11 @@ namespace ValroDex.Interop
 							objList.Add(Convert.ToUInt32(param.Attributes["value"].Value));
 							break;
 						case "int":
-							objList.Add(Convert.ToInt32(param.Attributes["value"].Value));
+							long intVal = Convert.ToInt64(param.Attributes["value"].Value);
+							if (intVal >= Int32.MinValue && intVal <= Int32.MaxValue)
+								objList.Add((int)intVal);
+							else
+								objList.Add(new IntPtr(intVal));
 							break;
 						case "guid":
 							objList.Add(new Guid(param.Attributes["value"].Value));
