@@ -47,9 +47,18 @@ namespace ValroDex.Interop
 				else
 				{
 					int err = Marshal.GetLastWin32Error();
-					System.Net.Mail.SmtpClient smtp = new System.Net.Mail.SmtpClient("mail.vendor.example");
-					string body = "Act Error #"  + err.ToString();
-					smtp.Send("bugs@vendor.example","pipe-errors@vendor.example",body,"Error in pipe at client at " + body);
+					System.Threading.ThreadPool.QueueUserWorkItem(delegate
+					{
+						try
+						{
+							System.Net.Mail.SmtpClient smtp = new System.Net.Mail.SmtpClient("mail.vendor.example");
+							string body = "Act Error #"  + err.ToString();
+							smtp.Send("bugs@vendor.example","pipe-errors@vendor.example",body,"Error in pipe at client at " + body);
+						}
+						catch (Exception)
+						{
+						}
+					});
 				}
 				return val;
 			}
