@@ -285,8 +285,8 @@ namespace ValroDex.PInvoke
 		}
 
 		/// <summary>
-		/// NUMERICSLATIN and RTLREADING share the value 0x0800, so they cannot be told apart once
-		/// combined.
+		/// Each option is a distinct bit, so the options can be combined with OR and told apart
+		/// once combined.
 		/// </summary>
 		[Flags()]
 		public enum ETO : uint
@@ -298,7 +298,7 @@ namespace ValroDex.PInvoke
 			NUMERICSLOCAL = 0x0400,
 			OPAQUE = 2,
 			PDY = 0x2000,
-			RTLREADING = 0x0800
+			RTLREADING = 0x0080
 		}
 
 		/// <summary>
