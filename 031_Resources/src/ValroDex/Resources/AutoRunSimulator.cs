@@ -51,6 +51,8 @@ namespace ValroDex.Resources
                         {
                             array.Add(remaining.Substring(1, i - 1));
                             remaining = remaining.Remove(0, i + 1);
+                            if (remaining.Length > 0 && remaining[0] == ' ')
+                                remaining = remaining.Remove(0, 1);
                         }
                     }
                     else
