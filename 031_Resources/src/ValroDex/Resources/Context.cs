@@ -269,11 +269,14 @@ namespace ValroDex.Resources
 		/// <returns>An Xml string representation of this object</returns>
 		public string BuildXml()
 		{
-			// Starts from a template document; the version attribute is not set here.
+			// Starts from a template document; the id attribute is set here, the version attribute
+			// only when Version was set or the template has none.
 			string contextXml = StringTable.Get(11);
 
 			XmlDocument xmlDoc = new XmlDocument();
 			xmlDoc.LoadXml(contextXml);
+			if (!String.IsNullOrEmpty(version) || !xmlDoc.DocumentElement.HasAttribute(StringTable.Get(1)))
+				xmlDoc.DocumentElement.SetAttribute(StringTable.Get(1), version );
 			xmlDoc.DocumentElement.SetAttribute(StringTable.Get(2), id.ToString() );
 
 			XmlElement pathsNode = xmlDoc.CreateElement(StringTable.Get(3));
