@@ -36,7 +36,7 @@ namespace ValroDex.Resources
 			this.MethodTimeout = 60000;
 			this.ExecuteRemoteMethod("LoadResource", new object[] { resourceXml, contextXml, 
 																	new InterfaceParameter(requestor, "requestor"), 
-																	dataRetriever });
+																	dataRetriever != null ? new InterfaceParameter(dataRetriever, "dataRetriever") : null });
 		}
 
 		/// <summary>
