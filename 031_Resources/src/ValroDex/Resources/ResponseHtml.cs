@@ -92,7 +92,7 @@ namespace ValroDex.Resources
 							else
 							{
 								int indentPixels = indent * 25;
-								sb2.Append( string.Format(@"<div style=""margin-left:{0}px;background-color:{1}"">" + s + "</div>", indentPixels, impact) );
+								sb2.Append( string.Format(@"<div style=""margin-left:{0}px;background-color:{1}"">" + s + "</div>", indentPixels, ImpactColour(impact)) );
 								printListTags = true;
 								for( int j = 1; j <= outdent; j++ )
 									indent--;
@@ -100,8 +100,8 @@ namespace ValroDex.Resources
 						}
 						if (printListTags)
 						{
-							sb.Append( lines[0] + String.Format(@"<br /><div id=""IncorrectDetails_{0}"" style=""display:none"">", answer.Id));
-							sb.Append( string.Format(@"<div>Details: <a onclick=""document.getElementById('IncorrectDetails_{0}').style.display='none'; this.style.display='none'; document.getElementById('MoreDetails_{0}').style.display='';"">hide</a></div>", answer.Id) );
+							sb.Append( lines[0] + String.Format(@"<br /><a id=""MoreDetails_{0}"" onclick=""document.getElementById('IncorrectDetails_{0}').style.display=''; this.style.display='none';"">Details</a><div id=""IncorrectDetails_{0}"" style=""display:none"">", answer.Id));
+							sb.Append( string.Format(@"<div>Details: <a onclick=""document.getElementById('IncorrectDetails_{0}').style.display='none'; document.getElementById('MoreDetails_{0}').style.display='';"">hide</a></div>", answer.Id) );
 							sb.Append( sb2 );
 							sb.Append( "</div>" );
 						}
@@ -116,6 +116,21 @@ namespace ValroDex.Resources
 				sb.Append( "</h2></div>" ); // close the div containing the answer
 				if ( answer.ActualDetails.Length > 0 )
 					sb.Append( "<div class=\"Actual\">" + answer.ActualDetails + "</div>" );
+			}
+		}
+
+		private static string ImpactColour( ItemImpact impact )
+		{
+			switch ( impact )
+			{
+				case ItemImpact.Positive:
+					return "lightgreen";
+				case ItemImpact.Negative:
+					return "pink";
+				case ItemImpact.Unnecessary:
+					return "#FFA069";
+				default:
+					return "transparent";
 			}
 		}
 
