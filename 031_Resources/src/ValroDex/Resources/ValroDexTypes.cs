@@ -243,10 +243,9 @@ namespace ValroDex.Resources
 		public string GenerateXml()
 		{
 			XmlDocument viewerResponseDocument = new System.Xml.XmlDocument();
-			// The template already contains empty results and context elements.
-			// LoadXml(XmlDocument) appends further filled elements after them. On reading, the
-			// later element of each name replaces the earlier one, so the filled copies win.
-			viewerResponseDocument.LoadXml("<viewer_response><results/><context/></viewer_response>");
+			// The template is an empty root element. LoadXml(XmlDocument) appends a filled
+			// element for each wrapper that is set.
+			viewerResponseDocument.LoadXml("<viewer_response/>");
 			LoadXml(viewerResponseDocument);
 			return viewerResponseDocument.OuterXml;
 		}
