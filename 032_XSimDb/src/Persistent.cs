@@ -445,12 +445,14 @@ namespace XSimDb
                 object objValueThis = GetInstanceFieldValue(this, fi);
                 object objValueClone = GetInstanceFieldValue(clone, fi);
                 bool handled = true;
-                // When both sides hold a reference, the reference itself is kept. The referent's
-                // fields are merged only if the clone side points at a clone of it.
+                // When both sides hold a reference, the reference itself is kept if the clone side
+                // points at the same object (never read on the clone), at a clone of it, or at
+                // nothing. The referent's fields are merged only if it points at a clone of it.
                 if ((objValueThis != null) && (objValueClone != null)) {
                   handled = false;
                   Persistent thisInvalue = (objValueThis as IReference).PersistentValue;
                   if ((thisInvalue != null) && (objValueClone as ICloneReference).IsClonedReferenceOf(thisInvalue)) MergeSubFields(fi.Name, mergeFields, thisInvalue, (objValueClone as IReference).PersistentValue, mergedClones);
+                  else if ((thisInvalue != null) && !(objValueClone as ICloneReference).EquivalentReference(thisInvalue) && ((objValueClone as IReference).PersistentValue != null)) handled = true;
                 }
                 // A null on the clone side clears this side. A reference to a clone is taken as is
                 // when this object is itself a clone. Otherwise each clone in the chain is merged
