@@ -791,7 +791,7 @@ namespace XSimDb
 							{
 								short arrayIndex = 0;
 								List<FieldValue> arrayValues = new List<FieldValue>();
-								foreach (object val in (Array)objFieldValue)
+								foreach (object val in (Array)objFieldValue ?? new object[0])
 								{
 									arrayValues.Add(new FieldValue(fti.Id, arrayIndex, true, val == null ? null : val.ToString(), false));
 									arrayIndex++;
@@ -1469,6 +1469,7 @@ namespace XSimDb
 			lock (_objectCache)
 			{
 				_objectCache.Clear();
+				_objectByTypeCache.Clear();
 			}
 			_unCachedObjects.Clear();
 			_indexedValues.Clear();
@@ -1486,7 +1487,7 @@ namespace XSimDb
 				{
 					// Unloaded wrappers are matched by the stored owner id, so looking up owners
 					// does not force the children to load.
-					if ((pw.IsLoaded && pw.Persistent.Owner == owner) || (pw.LoadInfo != null && pw.LoadInfo.OwnerId == id))
+					if ((pw.IsLoaded && pw.Persistent.Owner == owner) || (!pw.IsLoaded && pw.LoadInfo != null && pw.LoadInfo.OwnerId == id))
 						result.Add(pw.Persistent);
 				}
 			}
