@@ -41,15 +41,15 @@ namespace XSimDb
             }
             set
             {
-                _id = value.PersistentId;
+                _id = value != null ? value.PersistentId : null;
                 _value = value;
 
                 // Once a reference belongs to a cloned owner, an assigned original is copied into
                 // the pool so the clone never points back at the source graph.
-                if ((_cloned || _requireClone) && !PersistentValue.IsClone)
+                if ((_cloned || _requireClone) && PersistentValue != null && !PersistentValue.IsClone)
                     _value = (T)_value.Clone(_clonePool);
 
-                if (_value != null && PersistentValue.IsClone)
+                if (PersistentValue != null && PersistentValue.IsClone)
                 {
                     _cloned = true;
                     _requireClone = false;
