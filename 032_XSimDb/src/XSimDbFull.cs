@@ -57,14 +57,14 @@ namespace XSimDb
 			string fullName = type.FullName;
 
 			// A closed generic FullName holds "[[Arg, Assembly, Version=...]]". This keeps the
-			// text after the last "[[", then the part before the first comma, and uses it as the
-			// assembly name.
+			// text after the last "[[", then the part before the first comma. The returned name is
+			// that of the assembly the type is defined in.
 			if (fullName.Contains("[["))
 				fullName = fullName.Remove(0, fullName.LastIndexOf("[[") + 1).Replace("]]", ""); // eg System.Collections.Generic.List`1[[XSimFileViewerPersistentData.Account -> XSimFileViewerPersistentData.Account
 			if (fullName.Contains(","))
 				fullName = fullName.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries)[0]; // Remove trailing generic stuff: Everything after the 1st ','
 
-			return new AssemblyName(fullName);
+			return type.Assembly.GetName();
 		}
 
 		protected int? RetrieveTypeId(Type type)
@@ -166,6 +166,8 @@ namespace XSimDb
 		public TypeInfo GetTypeByName(string typeName)
 		{
 			Type type = SafeGetType(typeName);
+			if (type == null)
+				return null;
 			
 			return InitializeType(type);
 		}
