@@ -426,7 +426,15 @@ namespace Allador.Util
 
               // Pull file information for the source
               FileMetadata metadata;
-              WebRetriever.GetFileInfo(request.ContentSource, requestUri, out metadata);
+              try
+              {
+                WebRetriever.GetFileInfo(request.ContentSource, requestUri, out metadata);
+              }
+              catch (WebException ex) when ((ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.NotFound)
+              {
+                ex.Response.Close();
+                metadata = null;
+              }
 
               // The disc copy is used when the server gives no metadata or the newest file in the
               // disc folder is at least as new as the server copy.
