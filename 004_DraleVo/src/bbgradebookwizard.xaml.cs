@@ -353,8 +353,7 @@ namespace DraleVo
                                                                                                                            BbUserId)
                                                                                                                       ? gTeacherId
                                                                                                                       : gClass);
-                                                                                                              PopulateClassPage
-                                                                                                                  ();
+                                                                                                              if (!String.IsNullOrEmpty(User.Current.BbUserId)) PopulateClassPage();
                                                                                                           }));
         }
         private void CompleteLoginAsTool(IAsyncResult ar)
@@ -497,13 +496,18 @@ namespace DraleVo
             try
             {
                 // The async delegate has already finished when this callback runs, so _bbCourses
-                // is set before UpdateCourses reads it. Exceptions from EndInvoke are swallowed
-                // and the page shows whatever courses were set.
-                Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (ThreadStart)UpdateCourses);
+                // is set before UpdateCourses reads it. A failed lookup shows an error instead.
                 ((ThreadStart)ar.AsyncState).EndInvoke(ar);
+                Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (ThreadStart)UpdateCourses);
             }
-            catch
+            catch (Exception ex)
             {
+                Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (ThreadStart)(() =>
+                {
+                    lLoadingClasses.Visibility = Visibility.Collapsed;
+                    MessageBox.Show("A general error occured, please try again.\r\n\r\n" + ex.Message, "LabSim",
+                                    MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }));
             }
         }
 
@@ -526,7 +530,7 @@ namespace DraleVo
         private void DoFindClasses()
         {
             string login = _bb.FindUserNameByBBUserId(User.Current.BbUserId);
-            _bbCourses = _bb.FindCoursesForTeacher(login);
+            _bbCourses = _bb.FindCoursesForTeacher(login) ?? throw new Exception("The courses of the Blackboard teacher could not be loaded.");
         }
 
         /// <summary>
