@@ -238,7 +238,7 @@ namespace DalviLin.Data
                 if (outlineFile.Contains(@"\\"))
                     outlineFile = Path.GetFileName(outlineFile);
 
-                if (Current.Contains(@"\\"))
+                if (Current.Contains(@"\\") || Path.IsPathRooted(Current))
                 {
                     try
                     {
@@ -326,7 +326,7 @@ namespace DalviLin.Data
             {
                 if (outlineFile.Contains(@"\\"))
                     outlineFile = Path.GetFileName(outlineFile);
-                if (!Current.Contains(@"\\"))
+                if (!Current.Contains(@"\\") && !Path.IsPathRooted(Current))
                 {
                     Logger.Log("Testing proxy content access to outline file: " + outlineFile + " at " + Current);
 
