@@ -38,9 +38,9 @@ namespace DalviLin.Data
 							|| !long.TryParse(data[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out localId))
 							continue;
 						// Only {0} and {1} appear in the format, so the encoded timestamp is still
-						// computed but never written. A record without a second field throws at
-						// data[1].
-						string query = string.Format(CultureInfo.InvariantCulture, "UPDATE UserExams SET StudentID = {0}, Saved = 1 WHERE LocalID = {1}", studentId, localId, GlobalCommon.TimeStamp.Encode(Convert.ToDateTime(data[1], CultureInfo.GetCultureInfo("en-US")), true));
+						// computed but never written. data[1] is read only when the record has a
+						// second field.
+						string query = string.Format(CultureInfo.InvariantCulture, "UPDATE UserExams SET StudentID = {0}, Saved = 1 WHERE LocalID = {1}", studentId, localId, data.Length > 1 ? (object)GlobalCommon.TimeStamp.Encode(Convert.ToDateTime(data[1], CultureInfo.GetCultureInfo("en-US")), true) : null);
 						LocalDB.Current.ExecuteNonQuery(query);
 					}
 				}
