@@ -131,6 +131,7 @@ namespace DalviLin.Legacy.TreeData
 				sb.Append( rawbytes );
 				target = sb.ToString();
 			}
+			else if ( size > 0 ) reader.BaseStream.Seek( size, SeekOrigin.Current );
 		}
 
 		protected static void LoadImageField( BinaryReader reader, ref Image target )
@@ -153,6 +154,7 @@ namespace DalviLin.Legacy.TreeData
 				MemoryStream ms = new MemoryStream( buffer );
 				target = Image.FromStream( ms );
 			}
+			else if ( size > 0 ) reader.BaseStream.Seek( size, SeekOrigin.Current );
 		}
 
 		// *** Updating Utility Functions ***
