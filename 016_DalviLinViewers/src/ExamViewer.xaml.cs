@@ -395,7 +395,14 @@ the <i>Launch</i> button to begin.</p>
         private void ExamIsComplete(IAsyncResult iResult)
         {
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)ExamIsComplete);
-            ((ThreadStart)iResult.AsyncState).EndInvoke(iResult);
+            try
+            {
+                ((ThreadStart)iResult.AsyncState).EndInvoke(iResult);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.ToString());
+            }
         }
 
         private void ExamIsComplete()
