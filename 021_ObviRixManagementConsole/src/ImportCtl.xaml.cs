@@ -148,7 +148,10 @@ namespace ObviRix.ManagementConsole
 					if (command.Status == CommandStatus.Success)
 						System.Windows.Forms.MessageBox.Show(command.StatusDetail, T.DALVILIN, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 					else if (command.Status == CommandStatus.ServerError)
-						System.Windows.Forms.MessageBox.Show(command.StatusDetail.Remove(0, 10), T.DALVILIN, MessageBoxButtons.OK, MessageBoxIcon.Error);
+					{
+						string detail = command.StatusDetail ?? string.Empty;
+						System.Windows.Forms.MessageBox.Show(detail.Length >= 10 ? detail.Remove(0, 10) : detail, T.DALVILIN, MessageBoxButtons.OK, MessageBoxIcon.Error);
+					}
 					m_importButton.IsEnabled = true;
 				}));
 		}
