@@ -95,7 +95,7 @@ namespace ObviRix.ManagementConsole
             // prefers the Tag item remembered by Refresh over the first entry.
             if (cmbEstablishment.SelectedItem == null && cmbEstablishment.Items.Count > 0)
             {
-                cmbEstablishment.SelectedItem = cmbEstablishment.Tag != null ? cmbEstablishment.Tag : cmbEstablishment.Items[0];
+                cmbEstablishment.SelectedItem = cmbEstablishment.Tag != null && cmbEstablishment.Items.Contains(cmbEstablishment.Tag) ? cmbEstablishment.Tag : cmbEstablishment.Items[0];
                 // Re-entry is bounded: after this selection SelectedItem is no longer null, so the
                 // nested call does not select again.
                 RefreshControls(null);
