@@ -376,7 +376,7 @@ namespace ObviRix.ManagementConsole
         {
             if (schoolCombo.SelectedItem == null && schoolCombo.Items.Count > 0)
             {
-                schoolCombo.SelectedItem = schoolCombo.Tag ?? schoolCombo.Items[0];
+                schoolCombo.SelectedItem = schoolCombo.Tag != null && schoolCombo.Items.Contains(schoolCombo.Tag) ? schoolCombo.Tag : schoolCombo.Items[0];
                 UpdateUI(null);
             }
         }
