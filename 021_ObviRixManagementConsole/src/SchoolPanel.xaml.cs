@@ -36,8 +36,18 @@ namespace ObviRix.ManagementConsole
 
 			label1.Text = (school.HigherEd ? Properties.Resources.COLLEGE : Properties.Resources.SCHOOL);
 
-			// Subscribed for the panel's lifetime; the finalizer detaches it.
-			school.PropertyChanged += new PropertyChangedEventHandler(school_PropertyChanged);
+			// Subscribed while the panel is loaded, so the school does not keep a discarded panel
+			// alive.
+			this.Loaded += delegate
+			{
+				school.PropertyChanged -= new PropertyChangedEventHandler(school_PropertyChanged);
+				school.PropertyChanged += new PropertyChangedEventHandler(school_PropertyChanged);
+				UpdateAddress();
+			};
+			this.Unloaded += delegate
+			{
+				school.PropertyChanged -= new PropertyChangedEventHandler(school_PropertyChanged);
+			};
 
 			UpdateAddress();
 
