@@ -31,6 +31,20 @@ namespace ObviRix.ManagementConsole
 				_manager = u.AsManager;
 				_manager.ManagedTeams.RequestItemsStarted += new EventHandler(ManagedTeams_RequestItemsStarted);
 				_manager.ManagedTeams.RequestItemsCompleted += new EventHandler(ManagedTeams_RequestItemsCompleted);
+				// Unhooked while unloaded, so the team list does not keep a discarded panel alive.
+				Loaded += delegate
+				{
+					_manager.ManagedTeams.RequestItemsStarted -= new EventHandler(ManagedTeams_RequestItemsStarted);
+					_manager.ManagedTeams.RequestItemsCompleted -= new EventHandler(ManagedTeams_RequestItemsCompleted);
+					_manager.ManagedTeams.RequestItemsStarted += new EventHandler(ManagedTeams_RequestItemsStarted);
+					_manager.ManagedTeams.RequestItemsCompleted += new EventHandler(ManagedTeams_RequestItemsCompleted);
+					UpdateTeams();
+				};
+				Unloaded += delegate
+				{
+					_manager.ManagedTeams.RequestItemsStarted -= new EventHandler(ManagedTeams_RequestItemsStarted);
+					_manager.ManagedTeams.RequestItemsCompleted -= new EventHandler(ManagedTeams_RequestItemsCompleted);
+				};
 			}
 
 			_suspendCommands = suspendCommands;
