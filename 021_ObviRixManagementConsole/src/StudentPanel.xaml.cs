@@ -73,6 +73,20 @@ namespace ObviRix.ManagementConsole
             // destructor alone will not run while that collection lives.
             u.AsStudent.Classes.RequestItemsStarted += new EventHandler(OnClassesRequestItemsStarted);
             u.AsStudent.Classes.RequestItemsCompleted += new EventHandler(OnClassesRequestItemsCompleted);
+            // Unhooked while unloaded, so the class collection does not keep a discarded panel alive.
+            Loaded += delegate
+            {
+                user.AsStudent.Classes.RequestItemsStarted -= new EventHandler(OnClassesRequestItemsStarted);
+                user.AsStudent.Classes.RequestItemsCompleted -= new EventHandler(OnClassesRequestItemsCompleted);
+                user.AsStudent.Classes.RequestItemsStarted += new EventHandler(OnClassesRequestItemsStarted);
+                user.AsStudent.Classes.RequestItemsCompleted += new EventHandler(OnClassesRequestItemsCompleted);
+                UpdateUI();
+            };
+            Unloaded += delegate
+            {
+                user.AsStudent.Classes.RequestItemsStarted -= new EventHandler(OnClassesRequestItemsStarted);
+                user.AsStudent.Classes.RequestItemsCompleted -= new EventHandler(OnClassesRequestItemsCompleted);
+            };
             UpdateUI();
         }
 
