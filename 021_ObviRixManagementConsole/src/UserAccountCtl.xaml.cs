@@ -261,7 +261,9 @@ namespace ObviRix.ManagementConsole
 				{
 					if (user.IsAcademicUser)
 					{
-						if (user.AsAcademicUser.School != null)
+						// An organization admin has no school admin box either, so school admin is left
+						// as it is for them.
+						if (user.AsAcademicUser.School != null && user.UserType != UserType.OrgAdmin)
 						{
 							// A set or a remove is always sent, so clearing the box revokes school
 							// admin.
