@@ -137,7 +137,7 @@ namespace ObviRix.Setup
                     case ContentSourceType.Local:
                         {
                             bool success = TaskServices.PerformTask(TaskId, "Uninstalling", string.Format(@"Uninstalling '{0}' to local directory '{1}'.", OutlineFile, Target), OnTaskProgress);
-                            if (!success) MessageBox.Show("The uninstall failed.", "Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+                            if (!success) OnTaskProgress(TaskId, 0, true, "The uninstall failed.");
                         }
                         break;
                     case ContentSourceType.Zip:
