@@ -284,8 +284,8 @@ namespace DalviLin.Viewers
                 FlowDocument xaml;
                 if (!String.IsNullOrEmpty(exam.CustomIntroduction))
                 {
-                    ASCIIEncoding asciiEncoding = new System.Text.ASCIIEncoding();
-                    byte[] byteArray = asciiEncoding.GetBytes(exam.CustomIntroduction);
+                    UTF8Encoding encoding = new System.Text.UTF8Encoding();
+                    byte[] byteArray = encoding.GetBytes(exam.CustomIntroduction);
                     using (MemoryStream stream = new MemoryStream(byteArray))
                     {
                         xaml = (FlowDocument) System.Windows.Markup.XamlReader.Load(stream);
