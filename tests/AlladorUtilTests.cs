@@ -166,6 +166,18 @@ namespace DalviLin.Tests
 			Assert.False(File.Exists(target));
 			Assert.True(File.Exists(target + TranslationPrefixes.ItemFaultedTempExtension));
 		}
+
+		[Fact]
+		public void BadChecksumOnRedownloadKeepsTheOldTarget()
+		{
+			byte[] body = new byte[5000];
+			string metadata = MetadataOf(body);
+			string target = Path.Combine(NewFolder(), "f.bin");
+			File.WriteAllText(target, "old");
+			using (TestHttpServer server = new TestHttpServer())
+				Assert.NotNull(Run(new WebRetriever(null, new Uri(server.Add("/f.bin", body, "CRC=1" + metadata.Substring(metadata.IndexOf(',')))), target)));
+			Assert.Equal("old", File.ReadAllText(target));
+		}
 	}
 
 	class TestSettings : DalviLin.Runtime.ISettings
@@ -208,6 +220,23 @@ namespace DalviLin.Tests
 				WebCache.UnCacheFile(Path.GetFileName(files[1]));
 			}
 			Assert.False(File.Exists(files[1]));
+		}
+
+		[Fact]
+		public void UnCachingAnUngroupedFileKeepsTheOthers()
+		{
+			DalviLin.Runtime.Settings.Current = new TestSettings();
+			WebCache.Root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+			string[] files = Enumerable.Range(0, 2).Select(i => Path.Combine(WebCache.Root, Path.GetRandomFileName())).ToArray();
+			foreach (string file in files)
+			{
+				File.WriteAllText(file, "x");
+				WebCache.AddFileToCache(file, 1);
+			}
+			WebCache.UnCacheFile(Path.GetFileName(files[0]));
+			Assert.False(File.Exists(files[0]));
+			Assert.True(File.Exists(files[1]));
+			WebCache.UnCacheFile(Path.GetFileName(files[1]));
 		}
 	}
 

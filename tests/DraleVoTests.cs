@@ -96,6 +96,14 @@ namespace DalviLin.Tests
 		}
 
 		[Fact]
+		public void StudentWhoseAccountIsUnavailableIsLeftOutOfTheCoursesStudents()
+		{
+			server.Data.Users.Single(u => u.Id == "_3_1").Available = false;
+			BbInterop bb = LoginAsTool();
+			Assert.Equal(new[] { "Able, Ann (ann) _2_1" }, bb.FindStudentsNameByCourseId("_7_1").Select(s => s + " " + s.BBUserId));
+		}
+
+		[Fact]
 		public void ExportsScoresAsGradebookColumnsAndUpdatesThemOnTheNextExport()
 		{
 			BbInterop bb = LoginAsTool();

@@ -155,6 +155,23 @@ namespace DalviLin.Tests
 		}
 
 		[Fact]
+		public void BuildQuestionInstancesInOrderCountsAlwaysOnce()
+		{
+			using (Exam exam = Exam.Load(InDir("o.exam"), false))
+			{
+				Exam.Current = exam;
+				QuestionGroup group = exam.QuestionGroupForNewQuestions;
+				AddSim(exam, group, "always1", QuestionUsage.Always);
+				AddSim(exam, group, "always2", QuestionUsage.Always);
+				for (int i = 0; i < 5; i++)
+					AddSim(exam, group, "pool" + i, QuestionUsage.AsNeeded);
+				List<QuestionInstance> instances = new List<QuestionInstance>();
+				group.BuildQuestionInstances(instances, false, 5);
+				Assert.Equal(new[] { "always1", "always2", "pool0", "pool1", "pool2" }, instances.Select(q => q.Question.Name));
+			}
+		}
+
+		[Fact]
 		public void ExportAsTextAndImportMalformedFile()
 		{
 			using (Exam exam = Exam.Load(InDir("e.exam"), false))

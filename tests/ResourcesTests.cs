@@ -29,5 +29,15 @@ namespace DalviLin.Tests
 			Assert.Throws<XmlException>(() => new Resource("<resource guid='x'"));
 			Assert.Throws<FormatException>(() => new Resource("<resource guid='not-a-guid'/>"));
 		}
+
+		[Fact]
+		public void ViewerResponseIsReadFromItsOwnXml()
+		{
+			ViewerResponse response = new ViewerResponse(new Resource(), new Context(Guid.NewGuid()));
+			response.Results.ActualScore = 2;
+			ViewerResponse read = new ViewerResponse(response.ToString());
+			Assert.Equal(2f, read.Results.ActualScore);
+			Assert.Equal(response.Context.Id, read.Context.Id);
+		}
 	}
 }

@@ -32,5 +32,28 @@ namespace DalviLin.Tests
 			Assert.Equal(new[] { "Q2", "", "" }, new[] { second.Description, second.ObjectiveHeader, second.Objective });
 			reader.Close();
 		}
+
+		class PictureRecord : TypedDataRecord
+		{
+			public System.Drawing.Image Picture;
+			public MemoryStream Blob = new MemoryStream();
+			public int After;
+			public override void Load(BinaryReader reader) { LoadImageField(reader, ref Picture); LoadBlobField(reader, Blob); LoadIntegerField(reader, ref After); }
+			public override bool Update(BinaryWriter writer) { UpdateImageField(writer, Picture); UpdateBlobField(writer, Blob); UpdateIntegerField(writer, After); return true; }
+		}
+
+		[Fact]
+		public void BitmapAndTenMegabyteBlobAreStoredAndLaterFieldsStayAligned()
+		{
+			PictureRecord written = new PictureRecord { Picture = new System.Drawing.Bitmap(4, 3), After = 42 };
+			written.Blob.SetLength(10485760);
+			MemoryStream data = new MemoryStream();
+			written.Update(new BinaryWriter(data));
+			data.Position = 0;
+			PictureRecord read = new PictureRecord();
+			read.Load(new BinaryReader(data));
+			Assert.Equal(4, read.Picture.Width);
+			Assert.Equal(42, read.After);
+		}
 	}
 }

@@ -64,5 +64,27 @@ namespace DalviLin.Tests
 
 			Assert.Equal("Ann", ((Account)Assert.Single(new SimDb(ms, false).LoadByType(typeof(Account))))._name);
 		}
+
+		[Fact]
+		public void ReferenceCanBeCleared()
+		{
+			Account ann = new Account { _name = "Ann" };
+			ann._friend.Value = new Account { _name = "Bob" };
+			ann._friend.Value = null;
+			Assert.Null(ann._friend.Value);
+		}
+
+		[Fact]
+		public void MergeTakesReferenceReassignedOnClone()
+		{
+			Account ann = new Account { _name = "Ann" };
+			Account bob = new Account { _name = "Bob" };
+			Account cid = new Account { _name = "Cid" };
+			ann._friend.Value = bob;
+			Account clone = (Account)ann.Clone();
+			clone._friend.Value = cid;
+			ann.Merge(clone);
+			Assert.Same(cid, ann._friend.Value);
+		}
 	}
 }
