@@ -411,8 +411,8 @@ namespace ObviRix.Academic
 		/// </summary>
 		void bg_DoWork(Object sender, System.ComponentModel.DoWorkEventArgs e)
 		{
-			var fpaf = newSessions.ToArray();
-			foreach (var item in fpaf)
+			var newSessionsCopy = newSessions.ToArray();
+			foreach (var item in newSessionsCopy)
 			{
 				// A student with a session through another class gets those sessions for the same
 				// certification deleted before the new one is scheduled; if their session list is
@@ -456,8 +456,8 @@ namespace ObviRix.Academic
 				// time it is read.
 				item.Student.ExamSessions.Invalidate();
 			}
-			var fpbf = rescheduledSessions.ToArray();
-			foreach (var item in fpbf)
+			var rescheduledSessionsCopy = rescheduledSessions.ToArray();
+			foreach (var item in rescheduledSessionsCopy)
 			{
 				Command command = new Command();
 				command.Critical = true;
@@ -474,8 +474,8 @@ namespace ObviRix.Academic
 				DataClientQueue.Add(command, OnSessionRescheduled);
 				item.Student.ExamSessions.Invalidate();
 			}
-			var fpaf1 = deletedSessions.ToArray();
-			foreach (var item in fpaf1)
+			var deletedSessionsCopy = deletedSessions.ToArray();
+			foreach (var item in deletedSessionsCopy)
 			{
 				Command command = new Command();
 				command.Critical = true;

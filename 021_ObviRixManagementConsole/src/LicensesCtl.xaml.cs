@@ -139,7 +139,7 @@ namespace ObviRix.ManagementConsole
         {
             License l = args.DataContext as License;
 
-            LicenseDeleteWnd wnd = new LicenseDeleteWnd(Resource.ALK88 + l.Description);
+            LicenseDeleteWnd wnd = new LicenseDeleteWnd(Resource.Text_DeleteTheLicense + l.Description);
             if (wnd.ShowDialog() == true)
             {
                 // The licence is saved as deleted before the server command is queued; whether
@@ -228,8 +228,8 @@ namespace ObviRix.ManagementConsole
                     m_cboSchool.Visibility = Visibility.Visible;
                     m_txtSchool.Visibility = Visibility.Collapsed;
                     m_txtSchoolType.Text = ((Organization)this.DataContext).HigherEd ?
-                        Resource.Text_SchoolOuponSignUp_HED :
-                        Resource.Text_SchoolOuponSignUp_K12;
+                        Resource.Text_SchoolLicenses_HED :
+                        Resource.Text_SchoolLicenses_K12;
                 }
                 else
                 {
@@ -238,7 +238,7 @@ namespace ObviRix.ManagementConsole
                     if (this.DataContext is Company)
                         m_txtSchoolType.Text = Resource.Text_CompanyLicenses;
                     else
-                        m_txtSchoolType.Text = ((School)this.DataContext).HigherEd ? Resource.Text_SchoolOuponSignUp_HED : Resource.Text_SchoolOuponSignUp_K12;
+                        m_txtSchoolType.Text = ((School)this.DataContext).HigherEd ? Resource.Text_SchoolLicenses_HED : Resource.Text_SchoolLicenses_K12;
 
                     m_cboSchool.Visibility = Visibility.Collapsed;
                     m_txtSchool.Visibility = Visibility.Visible;

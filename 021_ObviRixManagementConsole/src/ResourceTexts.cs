@@ -9,9 +9,9 @@ namespace ObviRix.ManagementConsole
         public const string Text_Activated_Users = "Activated Users";
         public const string Text_Edit = "Edit";
         public const string Menu_DeleteLicense = "Delete License";
-        public const string ALK88 = "Delete the license ";
-        public const string Text_SchoolOuponSignUp_K12 = "School licenses";
-        public const string Text_SchoolOuponSignUp_HED = "College licenses";
+        public const string Text_DeleteTheLicense = "Delete the license ";
+        public const string Text_SchoolLicenses_K12 = "School licenses";
+        public const string Text_SchoolLicenses_HED = "College licenses";
         public const string Text_CompanyLicenses = "Company licenses";
     }
 

@@ -104,12 +104,12 @@ namespace ObviRix.Setup
 
         void DownloadFileFromServer( string uri, string outputFile ) {
             AutoResetEvent are = new AutoResetEvent( false );
-            DownloadStarter dffsh = new DownloadStarter( 
+            DownloadStarter starter = new DownloadStarter( 
                 DownloadFileFromServer );
-            dffsh.BeginInvoke( are, uri, outputFile, CompleteDFFSH, dffsh );
+            starter.BeginInvoke( are, uri, outputFile, CompleteDownloadFileFromServer, starter );
             are.WaitOne ();
         }
-        static void CompleteDFFSH( IAsyncResult ias ) {
+        static void CompleteDownloadFileFromServer( IAsyncResult ias ) {
             if( ias.IsCompleted ) {
                 try {
                     ((DownloadStarter)ias.AsyncState).EndInvoke( ias );

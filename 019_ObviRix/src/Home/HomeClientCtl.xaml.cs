@@ -313,15 +313,15 @@ namespace ObviRix.Home
 
             UpdateBlackboardUI();
 
-            bool userIsTryal = false;
+            bool sortAlreadyChosen = false;
 
             // If either radio button is already checked, the sort choice is left as it stands;
             // only the very first build picks a default, alphabetical for academic users and
             // grouped for everyone else.
             if (GroupRadio.IsChecked == true || AlphaRadio.IsChecked == true)
-                userIsTryal = true;
+                sortAlreadyChosen = true;
 
-            if (!userIsTryal)
+            if (!sortAlreadyChosen)
             {
                 // Handlers are detached while the default is set so that setting IsChecked does
                 // not fire the Checked handler, which would save the preference, mark it as
