@@ -14,7 +14,6 @@ using GlobalCommon;
 using DalviLin.Controls;
 using DalviLin.WCF.PortalService;
 using DalviLin.Data;
-using StatusPanelNS = DalviLin.Controls.StatusPanel;
 using DalviLin.Controls.DateControls;
 
 

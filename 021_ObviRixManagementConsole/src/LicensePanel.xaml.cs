@@ -4,7 +4,7 @@ using System.Windows.Controls;
 
 using DalviLin.Data;
 using DalviLin.Controls;
-using pollSvc = DalviLin.WCF.PortalService;
+using PortalService = DalviLin.WCF.PortalService;
 
 namespace ObviRix.ManagementConsole
 {
@@ -67,11 +67,11 @@ namespace ObviRix.ManagementConsole
             {
                 CommandMonitor monitor = (CommandMonitor)statusArgs.Status;
                 // Only updates and reloads whose LID matches this license get embedded here.
-                if (monitor.Command.CommandType == pollSvc.CommandType.UpdateLicense &&
+                if (monitor.Command.CommandType == PortalService.CommandType.UpdateLicense &&
                     monitor.Command.GetParamByName("LID") == ((License)this.DataContext).ID.ToString())
                     statusArgs.EmbedStatusPanel(this.pnlStatus);
 
-                if (monitor.Command.CommandType == pollSvc.CommandType.ReloadLicense &&
+                if (monitor.Command.CommandType == PortalService.CommandType.ReloadLicense &&
                     monitor.Command.GetParamByName("LID") == ((License)this.DataContext).ID.ToString())
                     statusArgs.EmbedStatusPanel(this.pnlStatus);
             }

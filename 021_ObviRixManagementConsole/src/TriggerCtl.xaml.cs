@@ -11,7 +11,7 @@ using DalviLin.Controls;
 using DalviLin.Data;
 using DalviLin.Runtime;
 using DalviLin.WCF.PortalService;
-using AlladorWinForms=System.Windows.Forms;
+using Forms=System.Windows.Forms;
 #pragma warning disable 618
 
 namespace ObviRix.ManagementConsole
@@ -284,10 +284,10 @@ namespace ObviRix.ManagementConsole
         public bool Close()
         {
             if (_dirty)
-                switch (AlladorWinForms.MessageBox.Show("Save the changed communication triggers?", "Communication Triggers", AlladorWinForms.MessageBoxButtons.YesNoCancel, AlladorWinForms.MessageBoxIcon.Question))
+                switch (Forms.MessageBox.Show("Save the changed communication triggers?", "Communication Triggers", Forms.MessageBoxButtons.YesNoCancel, Forms.MessageBoxIcon.Question))
                 {
-                    case AlladorWinForms.DialogResult.Cancel: return false;
-                    case AlladorWinForms.DialogResult.Yes: OnSaveTriggers(); break;
+                    case Forms.DialogResult.Cancel: return false;
+                    case Forms.DialogResult.Yes: OnSaveTriggers(); break;
                 }
             return true;
         }

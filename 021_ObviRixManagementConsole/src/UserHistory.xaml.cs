@@ -9,7 +9,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Shapes;
-using TC = System.Windows.Forms;
+using Forms = System.Windows.Forms;
 using DalviLin;
 using DalviLin.Data;
 using DalviLin.WCF;
@@ -61,7 +61,7 @@ namespace ObviRix.ManagementConsole
 		/// </summary>
 		void logonDGV()
 		{
-			TC.DataGridView dataGridView = new TC.DataGridView()
+			Forms.DataGridView dataGridView = new Forms.DataGridView()
 			{
 				Font = new System.Drawing.Font(FontFamily.Source, 9f),
 				ReadOnly = true,
@@ -71,14 +71,14 @@ namespace ObviRix.ManagementConsole
 				AllowUserToDeleteRows = false,
 				Tag = new dataGridViewColumnSortAscending()
 			};
-			dataGridView.CellPainting += new TC.DataGridViewCellPaintingEventHandler(dataGridView_CellPainting);
-			dataGridView.ColumnHeaderMouseClick += new TC.DataGridViewCellMouseEventHandler(dataGridView_ColumnHeaderMouseClick);
+			dataGridView.CellPainting += new Forms.DataGridViewCellPaintingEventHandler(dataGridView_CellPainting);
+			dataGridView.ColumnHeaderMouseClick += new Forms.DataGridViewCellMouseEventHandler(dataGridView_ColumnHeaderMouseClick);
 			logonLasts.Child = dataGridView;
 		}
 
 		void usageDGV()
 		{
-			TC.DataGridView dataGridView = new TC.DataGridView()
+			Forms.DataGridView dataGridView = new Forms.DataGridView()
 			{
 				Font = new System.Drawing.Font(FontFamily.Source, 9f),
 				ReadOnly = true,
@@ -88,8 +88,8 @@ namespace ObviRix.ManagementConsole
 				AllowUserToDeleteRows = false,
 				Tag = new dataGridViewColumnSortAscending()
 			};
-			dataGridView.CellPainting += new TC.DataGridViewCellPaintingEventHandler(dataGridView_CellPainting);
-			dataGridView.ColumnHeaderMouseClick += new TC.DataGridViewCellMouseEventHandler(dataGridView_ColumnHeaderMouseClick);
+			dataGridView.CellPainting += new Forms.DataGridViewCellPaintingEventHandler(dataGridView_CellPainting);
+			dataGridView.ColumnHeaderMouseClick += new Forms.DataGridViewCellMouseEventHandler(dataGridView_ColumnHeaderMouseClick);
 			usageHistory.Child = dataGridView;
 		}
 
@@ -98,15 +98,15 @@ namespace ObviRix.ManagementConsole
 		/// default painting never draws over it. Header cells have RowIndex -1, row headers
 		/// ColumnIndex -1.
 		/// </summary>
-		void dataGridView_CellPainting(object sender, TC.DataGridViewCellPaintingEventArgs e)
+		void dataGridView_CellPainting(object sender, Forms.DataGridViewCellPaintingEventArgs e)
 		{
 			try
 			{
-				TC.DataGridView dgv = (TC.DataGridView)sender;
+				Forms.DataGridView dgv = (Forms.DataGridView)sender;
 
 				System.Drawing.Color backColor;
 				// draw the background
-				if((e.State & TC.DataGridViewElementStates.Selected) == TC.DataGridViewElementStates.Selected)
+				if((e.State & Forms.DataGridViewElementStates.Selected) == Forms.DataGridViewElementStates.Selected)
 					backColor = System.Drawing.Color.FromArgb(252, 234, 168); // selected
 				else
 					if(e.ColumnIndex >= 0 && e.RowIndex >= 0)
@@ -132,9 +132,9 @@ namespace ObviRix.ManagementConsole
 				if(e.ColumnIndex > -1 && e.ColumnIndex < dgv.Columns.Count)
 				{
 					if(e.RowIndex == -1 && e.ColumnIndex > -1)
-						TC.TextRenderer.DrawText(e.Graphics, dgv.Columns[e.ColumnIndex].HeaderText, dgv.Font,
+						Forms.TextRenderer.DrawText(e.Graphics, dgv.Columns[e.ColumnIndex].HeaderText, dgv.Font,
 							new System.Drawing.Rectangle(e.CellBounds.Left + 4, e.CellBounds.Top, e.CellBounds.Width - 8, e.CellBounds.Height - 4), System.Drawing.Color.Black,
-							TC.TextFormatFlags.Left | TC.TextFormatFlags.Internal | TC.TextFormatFlags.VerticalCenter);
+							Forms.TextFormatFlags.Left | Forms.TextFormatFlags.Internal | Forms.TextFormatFlags.VerticalCenter);
 					else
 					{
 						if(e.RowIndex > -1)
@@ -148,8 +148,8 @@ namespace ObviRix.ManagementConsole
 									valueString = ((DateTime)e.Value).ToString(Allador.Util.FieldUtil.UserDateTimeFormat);
 								else
 									valueString = e.Value.ToString();
-								TC.TextRenderer.DrawText(e.Graphics, valueString, dgv.Font, e.CellBounds, System.Drawing.Color.Black,
-									TC.TextFormatFlags.Left | TC.TextFormatFlags.Internal | TC.TextFormatFlags.VerticalCenter);
+								Forms.TextRenderer.DrawText(e.Graphics, valueString, dgv.Font, e.CellBounds, System.Drawing.Color.Black,
+									Forms.TextFormatFlags.Left | Forms.TextFormatFlags.Internal | Forms.TextFormatFlags.VerticalCenter);
 							}
 						}
 					}
@@ -168,9 +168,9 @@ namespace ObviRix.ManagementConsole
 		/// ascending. Sorting uses the DataTable DefaultView, so it only works after data has been
 		/// bound.
 		/// </summary>
-		void dataGridView_ColumnHeaderMouseClick(object sender, TC.DataGridViewCellMouseEventArgs e)
+		void dataGridView_ColumnHeaderMouseClick(object sender, Forms.DataGridViewCellMouseEventArgs e)
 		{
-			TC.DataGridView dgv = (TC.DataGridView)sender;
+			Forms.DataGridView dgv = (Forms.DataGridView)sender;
 
 			if(e.ColumnIndex > -1 && e.ColumnIndex < dgv.Columns.Count && dgv.DataSource is DataTable)
 			{
@@ -251,14 +251,14 @@ namespace ObviRix.ManagementConsole
 								DateTime.Parse(po.GetProperty("AccessTime"))
 							);
 						}
-						((TC.DataGridView)logonLasts.Child).DataSource = dt;
+						((Forms.DataGridView)logonLasts.Child).DataSource = dt;
 						// Built-in sorting is turned off so that only the custom header handler
 						// sorts through DefaultView.
-						foreach(TC.DataGridViewColumn col in ((TC.DataGridView)logonLasts.Child).Columns)
-							col.SortMode = TC.DataGridViewColumnSortMode.NotSortable;
+						foreach(Forms.DataGridViewColumn col in ((Forms.DataGridView)logonLasts.Child).Columns)
+							col.SortMode = Forms.DataGridViewColumnSortMode.NotSortable;
 
 						logonLasts.Visibility = Visibility.Visible;
-						((TC.DataGridView)logonLasts.Child).AutoResizeColumns(TC.DataGridViewAutoSizeColumnsMode.AllCells);
+						((Forms.DataGridView)logonLasts.Child).AutoResizeColumns(Forms.DataGridViewAutoSizeColumnsMode.AllCells);
 					}
 				};
 
@@ -303,12 +303,12 @@ namespace ObviRix.ManagementConsole
 							DateTime.Parse(po.GetProperty("AccessTime"))
 						);
 					}
-					((TC.DataGridView)usageHistory.Child).DataSource = dt;
-					foreach(TC.DataGridViewColumn col in ((TC.DataGridView)usageHistory.Child).Columns)
-						col.SortMode = TC.DataGridViewColumnSortMode.NotSortable;
+					((Forms.DataGridView)usageHistory.Child).DataSource = dt;
+					foreach(Forms.DataGridViewColumn col in ((Forms.DataGridView)usageHistory.Child).Columns)
+						col.SortMode = Forms.DataGridViewColumnSortMode.NotSortable;
 
 					usageHistory.Visibility = Visibility.Visible;
-					((TC.DataGridView)usageHistory.Child).AutoResizeColumns(TC.DataGridViewAutoSizeColumnsMode.AllCells);
+					((Forms.DataGridView)usageHistory.Child).AutoResizeColumns(Forms.DataGridViewAutoSizeColumnsMode.AllCells);
 				}
 			};
 
