@@ -202,7 +202,7 @@ CREATE TABLE IF NOT EXISTS Bookmarks (ID TEXT PRIMARY KEY, UserGuid TEXT, Outlin
 		}
 
 		/// <summary>
-		/// The troubleshooter's switch (015 App) turns the download accelerator off, so downloads
+		/// The troubleshooter's switch turns the download accelerator off, so downloads
 		/// run in a single stream.
 		/// </summary>
 		public void UpdateDownloadAcceleratorStatus()
@@ -211,7 +211,7 @@ CREATE TABLE IF NOT EXISTS Bookmarks (ID TEXT PRIMARY KEY, UserGuid TEXT, Outlin
 		}
 
 		/// <summary>
-		/// The troubleshooter's switch (015 App) turns strict CRC checking of downloads off.
+		/// The troubleshooter's switch turns strict CRC checking of downloads off.
 		/// </summary>
 		public void UpdateStrictCRCCheckingStatus()
 		{

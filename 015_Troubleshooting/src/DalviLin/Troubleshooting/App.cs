@@ -58,7 +58,7 @@ namespace DalviLin.Troubleshooting
             // Explicit shutdown lets windows open and close as the client state changes without
             // ending the app.
             Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
-            updateStatusTimer = new System.Threading.Timer(updateStatusTimer_Callback, null, TimeSpan.FromSeconds(0), TimeSpan.FromSeconds(5));
+            updateStatusTimer = new System.Threading.Timer(updateStatusTimer_Callback, null, TimeSpan.FromSeconds(0), TimeSpan.FromSeconds(StatusIntervalSeconds));
 
             // The matching argument keeps the window open and sets the start window.
             if (e.Args != null)
@@ -275,7 +275,7 @@ namespace DalviLin.Troubleshooting
         public void DoUpdateStatus()
         {
             // Forces an immediate poll, then resumes every 5 seconds.
-            updateStatusTimer.Change(TimeSpan.FromSeconds(0), TimeSpan.FromSeconds(5));
+            updateStatusTimer.Change(TimeSpan.FromSeconds(0), TimeSpan.FromSeconds(StatusIntervalSeconds));
         }
 
         public static new App Current
