@@ -296,11 +296,11 @@ namespace DalviLin.Runtime
                     // lookup is retried on every call, and the app is treated as online.
                     if ((ClientUI.CachedInstanceProperty == null))
                     {
-                        Type type1 = Type.GetType(StringResources.GetString(6));
-                        if ((type1 != null))
+                        Type onlineStatusType = Type.GetType(StringResources.GetString(6));
+                        if ((onlineStatusType != null))
                         {
-                            ClientUI.CachedStaticProperty = type1.GetProperty(StringResources.GetString(7), (BindingFlags.Public | BindingFlags.Static));
-                            ClientUI.CachedInstanceProperty = type1.GetProperty(StringResources.GetString(8), (BindingFlags.Public | BindingFlags.Instance));
+                            ClientUI.CachedStaticProperty = onlineStatusType.GetProperty(StringResources.GetString(7), (BindingFlags.Public | BindingFlags.Static));
+                            ClientUI.CachedInstanceProperty = onlineStatusType.GetProperty(StringResources.GetString(8), (BindingFlags.Public | BindingFlags.Instance));
                         }
                     }
                     if ((ClientUI.CachedInstanceProperty != null))
@@ -376,35 +376,35 @@ namespace DalviLin.Runtime
                             }
                             if ((ClientUI.currentContent is IMinWindowSize))
                             {
-                                Size size1 = ((IMinWindowSize)ClientUI.currentContent).GetMinWindowSize();
-                                ClientUI.SetWindowMinSize(ClientUI.hostWindow, size1.Width, size1.Height);
-                                float single1 = ClientUI.GetScreenDpi();
-                                if ((size1.Width > ClientUI.hostWindow.Width))
+                                Size minSize = ((IMinWindowSize)ClientUI.currentContent).GetMinWindowSize();
+                                ClientUI.SetWindowMinSize(ClientUI.hostWindow, minSize.Width, minSize.Height);
+                                float dpi = ClientUI.GetScreenDpi();
+                                if ((minSize.Width > ClientUI.hostWindow.Width))
                                 {
                                     // The window grows about its centre: for a 1000-wide window
                                     // and an 1100 minimum, Left moves 50 to the left. Above 96
                                     // DPI, or when that would go past the left edge, it moves to 0
                                     // instead.
-                                    double num5 = (((double)(size1.Width - ClientUI.hostWindow.Width)) / 2);
-                                    if (((single1 > 96f) || (ClientUI.hostWindow.Left < num5)))
+                                    double leftShift = (((double)(minSize.Width - ClientUI.hostWindow.Width)) / 2);
+                                    if (((dpi > 96f) || (ClientUI.hostWindow.Left < leftShift)))
                                     {
                                         ClientUI.hostWindow.Left = 0;
                                     }
                                     else
                                     {
-                                        ClientUI.hostWindow.Left -= num5;
+                                        ClientUI.hostWindow.Left -= leftShift;
                                     }
                                 }
-                                if ((size1.Height > ClientUI.hostWindow.Height))
+                                if ((minSize.Height > ClientUI.hostWindow.Height))
                                 {
-                                    double num7 = (((double)(size1.Height - ClientUI.hostWindow.Height)) / 2);
-                                    if (((single1 > 96f) || (ClientUI.hostWindow.Top < num7)))
+                                    double topShift = (((double)(minSize.Height - ClientUI.hostWindow.Height)) / 2);
+                                    if (((dpi > 96f) || (ClientUI.hostWindow.Top < topShift)))
                                     {
                                         ClientUI.hostWindow.Top = 0;
                                     }
                                     else
                                     {
-                                        ClientUI.hostWindow.Top -= num7;
+                                        ClientUI.hostWindow.Top -= topShift;
                                     }
                                 }
                             }
@@ -441,26 +441,26 @@ namespace DalviLin.Runtime
         /// </summary>
         private static float GetScreenDpi()
         {
-            float single1;
-            using (System.Drawing.Bitmap bitmap1 = new System.Drawing.Bitmap(1, 1))
+            float dpi;
+            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(1, 1))
             {
-                using (System.Drawing.Graphics graphics1 = System.Drawing.Graphics.FromImage(bitmap1))
+                using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bitmap))
                 {
-                    single1 = graphics1.DpiX;
+                    dpi = graphics.DpiX;
                 }
             }
-            return single1;
+            return dpi;
         }
 
         public static void SetWindowMinSize(Window window, double minWidth, double minHeight)
         {
-            float single1 = GetScreenDpi();
+            float dpi = GetScreenDpi();
             // WPF sizes are in 1/96-inch units. At 144 DPI a 960-pixel minimum becomes 960 × 96 /
             // 144 = 640 units.
-            if ((single1 > 96f))
+            if ((dpi > 96f))
             {
-                window.MinWidth = (minWidth * (96f / single1));
-                window.MinHeight = (minHeight * (96f / single1));
+                window.MinWidth = (minWidth * (96f / dpi));
+                window.MinHeight = (minHeight * (96f / dpi));
             }
             else
             {
@@ -526,11 +526,11 @@ namespace DalviLin.Runtime
             // SetContentControl(null) calls CloseContent again through the swap path, so a
             // closable control may be asked to close twice.
             ClientUI.SetContentControl(null);
-            foreach (object obj1 in ((IEnumerable)ClientUI.MainLayoutRoot.Children))
+            foreach (object child in ((IEnumerable)ClientUI.MainLayoutRoot.Children))
             {
-                if ((obj1 is IClosableControl))
+                if ((child is IClosableControl))
                 {
-                    ((IClosableControl)obj1).Close();
+                    ((IClosableControl)child).Close();
                 }
             }
             ClientUI.MainLayoutRoot.Children.Clear();
@@ -546,16 +546,14 @@ namespace DalviLin.Runtime
         {
             try
             {
-                Type type1 = Type.GetType(StringResources.GetString(3));
-                MethodInfo info1 = type1.GetMethod(StringResources.GetString(4), (BindingFlags.Public | BindingFlags.Static));
-                object[] objArray1 = new object[] { e.Exception.ToString() };
-                info1.Invoke(null, objArray1);
-                Exception exception1 = e.Exception.InnerException;
-                while ((exception1 != null))
+                Type loggerType = Type.GetType(StringResources.GetString(3));
+                MethodInfo logMethod = loggerType.GetMethod(StringResources.GetString(4), (BindingFlags.Public | BindingFlags.Static));
+                logMethod.Invoke(null, new object[] { e.Exception.ToString() });
+                Exception exception = e.Exception.InnerException;
+                while ((exception != null))
                 {
-                    object[] objArray2 = new object[] { exception1.ToString() };
-                    info1.Invoke(null, objArray2);
-                    exception1 = exception1.InnerException;
+                    logMethod.Invoke(null, new object[] { exception.ToString() });
+                    exception = exception.InnerException;
                 }
             }
             catch
@@ -572,11 +570,11 @@ namespace DalviLin.Runtime
             }
             // Goes backwards and skips windows whose type name matches resource 5. Command 0 hides
             // a window without changing its stored WindowState.
-            for (int num1 = (Application.Current.Windows.Count - 1); (num1 >= 0); num1--)
+            for (int i = (Application.Current.Windows.Count - 1); (i >= 0); i--)
             {
-                if ((Application.Current.Windows[num1].GetType().Name != StringResources.GetString(5)))
+                if ((Application.Current.Windows[i].GetType().Name != StringResources.GetString(5)))
                 {
-                    ClientUI.ShowWindow(new WindowInteropHelper(Application.Current.Windows[num1]).Handle, 0);
+                    ClientUI.ShowWindow(new WindowInteropHelper(Application.Current.Windows[i]).Handle, 0);
                 }
             }
         }
@@ -585,22 +583,22 @@ namespace DalviLin.Runtime
         {
             if ((Application.Current != null))
             {
-                for (int num1 = 0; (num1 < Application.Current.Windows.Count); num1++)
+                for (int i = 0; (i < Application.Current.Windows.Count); i++)
                 {
                     // Each window's WindowState picks the command: 1 for normal, 6 for minimised
                     // and 3 for maximised, so windows come back as they were.
-                    switch (Application.Current.Windows[num1].WindowState)
+                    switch (Application.Current.Windows[i].WindowState)
                     {
                         case WindowState.Normal:
-                            ClientUI.ShowWindow(new WindowInteropHelper(Application.Current.Windows[num1]).Handle, 1);
+                            ClientUI.ShowWindow(new WindowInteropHelper(Application.Current.Windows[i]).Handle, 1);
                             break;
 
                         case WindowState.Minimized:
-                            ClientUI.ShowWindow(new WindowInteropHelper(Application.Current.Windows[num1]).Handle, 6);
+                            ClientUI.ShowWindow(new WindowInteropHelper(Application.Current.Windows[i]).Handle, 6);
                             break;
 
                         case WindowState.Maximized:
-                            ClientUI.ShowWindow(new WindowInteropHelper(Application.Current.Windows[num1]).Handle, 3);
+                            ClientUI.ShowWindow(new WindowInteropHelper(Application.Current.Windows[i]).Handle, 3);
                             break;
                     }
                 }
@@ -613,8 +611,8 @@ namespace DalviLin.Runtime
             {
                 // An unset flag reads as false. A value of any non-bool type would make the cast
                 // throw.
-                object obj1 = RuntimeData.GetData(StringResources.GetString(9));
-                return ((obj1 != null) && ((bool)obj1));
+                object flag = RuntimeData.GetData(StringResources.GetString(9));
+                return ((flag != null) && ((bool)flag));
             }
             set
             {
@@ -665,20 +663,20 @@ namespace DalviLin.Runtime
             // a null reference, falls back to resource 11. Null means neither key worked.
             try
             {
-                Microsoft.Win32.RegistryKey key1 = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(StringResources.GetString(10));
-                using (key1)
+                Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(StringResources.GetString(10));
+                using (key)
                 {
-                    return (key1.GetValue(valueName) as string);
+                    return (key.GetValue(valueName) as string);
                 }
             }
             catch
             {
                 try
                 {
-                    Microsoft.Win32.RegistryKey key2 = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(StringResources.GetString(11));
-                    using (key2)
+                    Microsoft.Win32.RegistryKey fallbackKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(StringResources.GetString(11));
+                    using (fallbackKey)
                     {
-                        return (key2.GetValue(valueName) as string);
+                        return (fallbackKey.GetValue(valueName) as string);
                     }
                 }
                 catch
@@ -700,20 +698,20 @@ namespace DalviLin.Runtime
             {
                 // This needs write access to HKLM. Failures on both paths are ignored, so the
                 // caller cannot tell if the registration failed.
-                Microsoft.Win32.RegistryKey key1 = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(StringResources.GetString(10), true);
-                using (key1)
+                Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(StringResources.GetString(10), true);
+                using (key)
                 {
-                    key1.SetValue(StringResources.GetString(15), msiFile);
+                    key.SetValue(StringResources.GetString(15), msiFile);
                 }
             }
             catch
             {
                 try
                 {
-                    Microsoft.Win32.RegistryKey key2 = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(StringResources.GetString(11), true);
-                    using (key2)
+                    Microsoft.Win32.RegistryKey fallbackKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(StringResources.GetString(11), true);
+                    using (fallbackKey)
                     {
-                        key2.SetValue(StringResources.GetString(15), msiFile);
+                        fallbackKey.SetValue(StringResources.GetString(15), msiFile);
                     }
                 }
                 catch
@@ -729,12 +727,12 @@ namespace DalviLin.Runtime
                 // Looks in a folder beside the parent of the assembly's directory. A candidate
                 // counts only if a matching companion file with the other extension exists. Any
                 // I/O error yields null.
-                string path1 = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)), StringResources.GetString(16));
-                foreach (string text2 in Directory.GetFiles(path1, StringResources.GetString(17)))
+                string folder = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)), StringResources.GetString(16));
+                foreach (string file in Directory.GetFiles(folder, StringResources.GetString(17)))
                 {
-                    if (File.Exists(Path.ChangeExtension(text2, StringResources.GetString(18))))
+                    if (File.Exists(Path.ChangeExtension(file, StringResources.GetString(18))))
                     {
-                        return text2;
+                        return file;
                     }
                 }
             }
@@ -759,8 +757,8 @@ namespace DalviLin.Runtime
 
         public static object GetData(string dataName)
         {
-            object obj1;
-            return ((RuntimeData.dataStore.TryGetValue(dataName, out obj1)) ? obj1 : null);
+            object data;
+            return ((RuntimeData.dataStore.TryGetValue(dataName, out data)) ? data : null);
         }
     }
 
@@ -797,33 +795,33 @@ namespace DalviLin.Runtime
 
         private static void LoadActivityGroups()
         {
-            using (Stream stream1 = Assembly.GetExecutingAssembly().GetManifestResourceStream(StringResources.GetString(21)))
+            using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(StringResources.GetString(21)))
             {
-                XmlDocument document1 = new XmlDocument();
+                XmlDocument document = new XmlDocument();
                 // Turning off the resolver stops the embedded XML from loading external entities
                 // or DTDs.
-                document1.XmlResolver = null;
-                document1.Load(stream1);
-                foreach (XmlNode node1 in document1.SelectNodes(StringResources.GetString(22)))
+                document.XmlResolver = null;
+                document.Load(stream);
+                foreach (XmlNode groupNode in document.SelectNodes(StringResources.GetString(22)))
                 {
-                    string text1 = node1.Attributes[StringResources.GetString(23)].Value;
-                    Workflow.ActivityGroup group1 = new Workflow.ActivityGroup();
-                    foreach (XmlNode node2 in node1.SelectNodes(StringResources.GetString(24)))
+                    string groupName = groupNode.Attributes[StringResources.GetString(23)].Value;
+                    Workflow.ActivityGroup group = new Workflow.ActivityGroup();
+                    foreach (XmlNode activityNode in groupNode.SelectNodes(StringResources.GetString(24)))
                     {
-                        string text2 = node2.Attributes[StringResources.GetString(25)].Value;
-                        bool flag1 = true;
-                        if ((node2.Attributes[StringResources.GetString(26)] != null))
+                        string typeName = activityNode.Attributes[StringResources.GetString(25)].Value;
+                        bool waitForCompletion = true;
+                        if ((activityNode.Attributes[StringResources.GetString(26)] != null))
                         {
                             // A missing attribute means wait for completion. A present value must
                             // parse as a bool, or loading fails.
-                            flag1 = Convert.ToBoolean(node2.Attributes[StringResources.GetString(26)].Value);
+                            waitForCompletion = Convert.ToBoolean(activityNode.Attributes[StringResources.GetString(26)].Value);
                         }
                         // Type.GetType returns null for unknown names, and that surfaces only
                         // later when the activity is created.
-                        group1.Activities.Add(new Workflow.Activity(Type.GetType(text2), flag1));
+                        group.Activities.Add(new Workflow.Activity(Type.GetType(typeName), waitForCompletion));
                     }
                     // A later group with the same name replaces an earlier one.
-                    Workflow.activityGroups[text1] = group1;
+                    Workflow.activityGroups[groupName] = group;
                 }
             }
         }
@@ -831,10 +829,10 @@ namespace DalviLin.Runtime
         public static void StartActivityGroup(string groupName)
         {
             // An unknown group name does nothing.
-            Workflow.ActivityGroup group1 = (Workflow.ActivityGroup)Workflow.activityGroups[groupName];
-            if ((group1 != null))
+            Workflow.ActivityGroup group = (Workflow.ActivityGroup)Workflow.activityGroups[groupName];
+            if ((group != null))
             {
-                Workflow.StartActivity(typeof(Workflow.ActivityGroupWorkflow), group1);
+                Workflow.StartActivity(typeof(Workflow.ActivityGroupWorkflow), group);
             }
         }
 
@@ -845,11 +843,11 @@ namespace DalviLin.Runtime
 
         public static void StartActivity(Type activityType, object startupParameter)
         {
-            IActivity iactivity1 = (IActivity)Activator.CreateInstance(activityType);
-            Workflow.ActivityDelegate d1 = new Workflow.ActivityDelegate(iactivity1.Execute);
+            IActivity activity = (IActivity)Activator.CreateInstance(activityType);
+            Workflow.ActivityDelegate execute = new Workflow.ActivityDelegate(activity.Execute);
             // The activity runs on a thread-pool thread through the delegate's BeginInvoke. Its
             // exceptions are swallowed in the completion callback.
-            d1.BeginInvoke(startupParameter, new AsyncCallback(Workflow.OnActivityCompleted), d1);
+            execute.BeginInvoke(startupParameter, new AsyncCallback(Workflow.OnActivityCompleted), execute);
         }
 
         private static void OnActivityCompleted(IAsyncResult ar)
@@ -920,13 +918,13 @@ namespace DalviLin.Runtime
                     this.currentIndex++;
                     if ((this.currentIndex < this.ActivityGroup.Activities.Count))
                     {
-                        Workflow.Activity activity1 = this.ActivityGroup.Activities[this.currentIndex];
-                        IActivity iactivity1 = (IActivity)Activator.CreateInstance(activity1.Type);
-                        Workflow.ActivityDelegate d1 = new Workflow.ActivityDelegate(iactivity1.Execute);
-                        d1.BeginInvoke(null, activity1.WaitForCompletion ? new AsyncCallback(this.OnActivityCompleted) : new AsyncCallback(Workflow.OnActivityCompleted), d1);
+                        Workflow.Activity step = this.ActivityGroup.Activities[this.currentIndex];
+                        IActivity activity = (IActivity)Activator.CreateInstance(step.Type);
+                        Workflow.ActivityDelegate execute = new Workflow.ActivityDelegate(activity.Execute);
+                        execute.BeginInvoke(null, step.WaitForCompletion ? new AsyncCallback(this.OnActivityCompleted) : new AsyncCallback(Workflow.OnActivityCompleted), execute);
                         // A step that does not wait starts the next one at once. A waiting step
                         // leaves that to its completion callback.
-                        if (!activity1.WaitForCompletion)
+                        if (!step.WaitForCompletion)
                         {
                             this.StartNextActivity();
                         }
