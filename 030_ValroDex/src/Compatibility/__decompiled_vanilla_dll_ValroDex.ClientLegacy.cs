@@ -292,12 +292,12 @@ namespace ValroDex.Compatibility
 
         public static DateTime ConvertDelphiDateTime(double dateTime)
         {
-            double num = dateTime - Math.Floor(dateTime);
-            int num2 = Convert.ToInt32(Math.Floor(num / 0.041666666666666664));
-            int num3 = Convert.ToInt32(Math.Floor(num / (1.0 / 1440.0)) - (double)(num2 * 60));
-            int num4 = Convert.ToInt32(Math.Floor(num / (1.0 / 86400.0)) - (double)(num2 * 60 * 60) - (double)(num3 * 60));
-            int millisecond = Convert.ToInt32(Math.Floor(num / (1.0 / 86400000.0)) - (double)(num2 * 60 * 60 * 1000) - (double)(num3 * 60 * 1000) - (double)(num4 * 1000));
-            DateTime result = new DateTime(1899, 12, 30, num2, num3, num4, millisecond);
+            double dayFraction = dateTime - Math.Floor(dateTime);
+            int hours = Convert.ToInt32(Math.Floor(dayFraction / 0.041666666666666664));
+            int minutes = Convert.ToInt32(Math.Floor(dayFraction / (1.0 / 1440.0)) - (double)(hours * 60));
+            int seconds = Convert.ToInt32(Math.Floor(dayFraction / (1.0 / 86400.0)) - (double)(hours * 60 * 60) - (double)(minutes * 60));
+            int millisecond = Convert.ToInt32(Math.Floor(dayFraction / (1.0 / 86400000.0)) - (double)(hours * 60 * 60 * 1000) - (double)(minutes * 60 * 1000) - (double)(seconds * 1000));
+            DateTime result = new DateTime(1899, 12, 30, hours, minutes, seconds, millisecond);
             result = result.AddDays(Math.Floor(dateTime));
             return result;
         }
@@ -328,51 +328,51 @@ namespace ValroDex.Compatibility
                     return;
                 }
                 using StreamReader streamReader = new StreamReader(path, Encoding.ASCII);
-                bool flag = false;
+                bool inSection = false;
                 while (true)
                 {
-                    string text;
-                    if ((text = streamReader.ReadLine()) == null)
+                    string line;
+                    if ((line = streamReader.ReadLine()) == null)
                     {
                         break;
                     }
-                    if (text == string.Empty)
+                    if (line == string.Empty)
                     {
                         continue;
                     }
-                    if (!flag)
+                    if (!inSection)
                     {
-                        if (string.Compare(text.Trim(), StringTable.Get(1), ignoreCase: true) == 0)
+                        if (string.Compare(line.Trim(), StringTable.Get(1), ignoreCase: true) == 0)
                         {
-                            flag = true;
+                            inSection = true;
                         }
                         continue;
                     }
-                    if (text.Trim().StartsWith(StringTable.Get(2)))
+                    if (line.Trim().StartsWith(StringTable.Get(2)))
                     {
                         break;
                     }
-                    string[] array = text.Split('=');
-                    if (array.Length <= 1)
+                    string[] parts = line.Split('=');
+                    if (parts.Length <= 1)
                     {
                         continue;
                     }
-                    string text2 = array[0];
-                    string text3 = string.Empty;
-                    int num = 1;
-                    for (; num < array.Length; num = checked(num + 1))
+                    string key = parts[0];
+                    string valueText = string.Empty;
+                    int i = 1;
+                    for (; i < parts.Length; i = checked(i + 1))
                     {
-                        if (text3 == string.Empty)
+                        if (valueText == string.Empty)
                         {
-                           text3 = array[num];
+                           valueText = parts[i];
                         }
                         else
                         {
-                            text3 = text3 + StringTable.Get(3) + array[num];
+                            valueText = valueText + StringTable.Get(3) + parts[i];
                         }
                     }
-                    string text4;
-                    if ((text4 = text2.ToUpper()) == null)
+                    string upperKey;
+                    if ((upperKey = key.ToUpper()) == null)
                     {
                         continue;
                     }
@@ -390,33 +390,33 @@ namespace ValroDex.Compatibility
                             { StringTable.Get(11), 7 }
                         };
                     }
-                    if (ProtectionRuntime.IniKeyMap.TryGetValue(text4, out var value))
+                    if (ProtectionRuntime.IniKeyMap.TryGetValue(upperKey, out var value))
                     {
                         switch (value)
                         {
                             case 0:
-                                Simulation._environmentLeafId = Convert.ToInt32(text3);
+                                Simulation._environmentLeafId = Convert.ToInt32(valueText);
                                 break;
                             case 1:
-                                Simulation._diagram = text3;
+                                Simulation._diagram = valueText;
                                 break;
                             case 2:
-                                Simulation._simName = text3;
+                                Simulation._simName = valueText;
                                 break;
                             case 3:
-                                Simulation._autoLaunchSimulator = text3;
+                                Simulation._autoLaunchSimulator = valueText;
                                 break;
                             case 4:
-                                Simulation._evaluation = text3 == StringTable.Get(12);
+                                Simulation._evaluation = valueText == StringTable.Get(12);
                                 break;
                             case 5:
-                                Simulation._baseDataPath = text3;
+                                Simulation._baseDataPath = valueText;
                                 break;
                             case 6:
-                                Simulation._useInitialConditions = string.Compare(StringTable.Get(13), text3, ignoreCase: true) == 0;
+                                Simulation._useInitialConditions = string.Compare(StringTable.Get(13), valueText, ignoreCase: true) == 0;
                                 break;
                             case 7:
-                                Simulation._initialConditionsPath = text3;
+                                Simulation._initialConditionsPath = valueText;
                                 break;
                         }
                     }
