@@ -89,7 +89,7 @@ namespace GlobalCommon.Text
         private static string GetHexEscape(char escapeChar, char c)
         {
             string value = escapeChar.ToString();
-            value += Convert.ToString((int)c, 16);
+            value += Convert.ToString(c, 16);
             return value;
         }
         #endregion
