@@ -801,7 +801,7 @@ namespace Allador.Util
                         {
                           if (handler.Callback != null)
                           {
-                            ContentHandlerArgs args = new ContentHandlerArgs(handler.Tag, handler.Title, finishedSource, finishedPath, status, (DownloadStatus?)null);
+                            ContentHandlerArgs args = new ContentHandlerArgs(handler.Tag, handler.Title, finishedSource, finishedPath, status, null);
 
                             if (item.Length >= 4)
                               args.Exception = (Exception)item[3];

@@ -110,7 +110,7 @@ namespace Allador.Util
 		public static IntPtr LockDrive(string driveRoot)
 		{
 			// Get a Handle to the Volume            
-			IntPtr hDrive = CreateFile("\\\\.\\" + driveRoot, 0, (FileShare)FileShare.FileShareRead, IntPtr.Zero, System.IO.FileMode.Open, 0, IntPtr.Zero);
+			IntPtr hDrive = CreateFile("\\\\.\\" + driveRoot, 0, FileShare.FileShareRead, IntPtr.Zero, System.IO.FileMode.Open, 0, IntPtr.Zero);
 
 			// Prevent the media from being ejected            
 			uint lpBytesReturned;

@@ -425,7 +425,7 @@ namespace Allador.Util
                 do 
                 { 
                     prevHandler = handler; 
-                    EventHandler newHandler = (EventHandler)Delegate.Remove((Delegate)prevHandler, value); 
+                    EventHandler newHandler = (EventHandler)Delegate.Remove(prevHandler, value); 
                     handler = Interlocked.CompareExchange<EventHandler>(ref this.BeforeUnzipEvent, newHandler, prevHandler); 
                 } 
                 while (handler != prevHandler); 
@@ -1093,7 +1093,7 @@ namespace Allador.Util
                 do 
                 { 
                     prevHandler = handler; 
-                    DownloadProgressEvent newHandler = (DownloadProgressEvent)Delegate.Remove((Delegate)prevHandler, value); 
+                    DownloadProgressEvent newHandler = (DownloadProgressEvent)Delegate.Remove(prevHandler, value); 
                     handler = Interlocked.CompareExchange<DownloadProgressEvent>(ref this.DownloadProgressHandler, newHandler, prevHandler); 
                 } 
                 while (handler != prevHandler); 
@@ -1121,7 +1121,7 @@ namespace Allador.Util
                 do 
                 { 
                     prevHandler = handler; 
-                    DownloadErrorEvent newHandler = (DownloadErrorEvent)Delegate.Remove((Delegate)prevHandler, value); 
+                    DownloadErrorEvent newHandler = (DownloadErrorEvent)Delegate.Remove(prevHandler, value); 
                     handler = Interlocked.CompareExchange<DownloadErrorEvent>(ref this.DownloadErrorHandler, newHandler, prevHandler); 
                 } 
                 while (handler != prevHandler); 
@@ -1149,7 +1149,7 @@ namespace Allador.Util
                 do 
                 { 
                     prevHandler = handler; 
-                    EventHandler newHandler = (EventHandler)Delegate.Remove((Delegate)prevHandler, value); 
+                    EventHandler newHandler = (EventHandler)Delegate.Remove(prevHandler, value); 
                     handler = Interlocked.CompareExchange<EventHandler>(ref this.DownloadCanceledEvent, newHandler, prevHandler); 
                 } 
                 while (handler != prevHandler); 
@@ -1325,7 +1325,7 @@ namespace Allador.Util
                     do 
                     { 
                         prevHandler = handler; 
-                        DownloadProgressEvent newHandler = (DownloadProgressEvent)Delegate.Remove((Delegate)prevHandler, value); 
+                        DownloadProgressEvent newHandler = (DownloadProgressEvent)Delegate.Remove(prevHandler, value); 
                         handler = Interlocked.CompareExchange<DownloadProgressEvent>(ref this.WebRetriever_StreamDownloadProgressEvent, newHandler, prevHandler); 
                     } 
                     while (handler != prevHandler); 
