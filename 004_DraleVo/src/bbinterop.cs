@@ -188,7 +188,7 @@ namespace DraleVo
         /// </summary>
         private static WebserviceWrapper getWS(string host, bool initialize)
         {
-            return getWS( host, (long)3600, initialize );
+            return getWS( host, 3600, initialize );
         }
 
         private static WebserviceWrapper getWS(string host, long expectedLife)
@@ -537,7 +537,7 @@ namespace DraleVo
 
                 // Progress is the share of students finished before this one, truncated. Example:
                 // student 3 of 8 (count 2) gives 25. The final callback reports 100.
-                int progress = (int)Math.Truncate( (double)count / (double)scoreStudents.Count * 100 );
+                int progress = (int)Math.Truncate( (double)count / scoreStudents.Count * 100 );
 
                 callback.Invoke( progress, "Preparing to export scores for: " + student.DisplayName );
 
