@@ -62,7 +62,7 @@ namespace DalviLin.Courses
 				loadCommand.SetParamByName("href",PageHref);
 				loadCommand.Priority=CommandPriority.LOW;
 
-				DataClientQueue.Add(loadCommand,(CommandHandler)CommandMyNotesUpdate);
+				DataClientQueue.Add(loadCommand,CommandMyNotesUpdate);
 			}
 			else
 			{
@@ -88,7 +88,7 @@ namespace DalviLin.Courses
 					loadCommand.SetParamByName("href",LinkHref);
 					loadCommand.Priority=CommandPriority.LOW;
 
-					DataClientQueue.Add(loadCommand,(CommandHandler)CommandQuizeNotesUpdate);
+					DataClientQueue.Add(loadCommand,CommandQuizeNotesUpdate);
 				}
 				else
 				{
