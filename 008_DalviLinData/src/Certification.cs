@@ -45,8 +45,7 @@ namespace DalviLin.Data
 			{
 				if ((object)this == obj) return 0;
 				// sort by ID, all else is equal
-				var c = this.ID.CompareTo(((Certification)obj).ID);
-				return c;
+				return this.ID.CompareTo(((Certification)obj).ID);
 			}
 
 			return 1;

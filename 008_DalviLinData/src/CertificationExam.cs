@@ -48,8 +48,7 @@ namespace DalviLin.Data
 			{
 				if ((object)this == obj) return 0;
 				// sort by ID, all else is equal
-				var c = this.ID.CompareTo(((CertificationExam)obj).ID);
-				return c;
+				return this.ID.CompareTo(((CertificationExam)obj).ID);
 			}
 
 			return 1;

@@ -893,7 +893,7 @@ namespace DalviLin.Data
                 int count = 0;
                 foreach (User u in members)
                 {
-                    progress = 0.2f + (float)count * (0.8f / (float)memberCount);
+                    progress = 0.2f + count * (0.8f / memberCount);
                     if (args.ProgressChangeHandler != null) args.ProgressChangeHandler(null, new ProgressArgs(progress, string.Format("Analyzing alignments for {0}...", u.DisplayName)));
                     if (args.CancelEvent.WaitOne(0, false)) return;
 
@@ -1086,7 +1086,7 @@ namespace DalviLin.Data
                 int count = 0;
                 foreach (User u in members)
                 {
-                    progress = 0.2f + (float)count * (0.8f / (float)memberCount);
+                    progress = 0.2f + count * (0.8f / memberCount);
                     if (args.ProgressChangeHandler != null) args.ProgressChangeHandler(null, new ProgressArgs(progress, string.Format("Totalling usage for {0}...", u.DisplayName)));
                     if (args.CancelEvent.WaitOne(0, false)) return;
 
