@@ -108,7 +108,7 @@ namespace DalviLin.Printing
 
 			for (; i < this.Elements.Count; i++)
 			{
-				DocElement element = (DocElement)this.Elements[i];
+				DocElement element = this.Elements[i];
 
                 // A nested box or a page break restarts the y position at the top of this box; the
                 // height total keeps growing.
@@ -213,7 +213,7 @@ namespace DalviLin.Printing
             
             while (this.currentIndex < this.Elements.Count && !pageBreak)
 			{
-                DocElement element = (DocElement)this.Elements[this.currentIndex];
+                DocElement element = this.Elements[this.currentIndex];
                 Rectangle elementRect = 
                     new Rectangle(args.PrintRect.Left + this.Padding,
                                   currentY,

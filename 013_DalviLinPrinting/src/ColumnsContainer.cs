@@ -300,9 +300,9 @@ namespace DalviLin.Printing
 				{
 					// The separator is drawn at the middle of the gap, and never after the last
 					// column.
-					int x = xStart + colWidth + (int)(this.ColSpacing / 2);
+					int x = xStart + colWidth + (this.ColSpacing / 2);
 					args.Graphics.DrawLine(new Pen(new SolidBrush(this.ForeColor)
-						, (float)this.SeparatorLineWidth)
+						, this.SeparatorLineWidth)
 						, x, args.PrintRect.Top - 1, x, args.PrintRect.Bottom);
 				}
 

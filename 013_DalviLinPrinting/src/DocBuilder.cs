@@ -146,7 +146,7 @@ namespace DalviLin.Printing
 				// empty.
 				while (this.elementIndex < this._elements.Count)
 				{
-					DocElement element = (DocElement)this._elements[this.elementIndex];
+					DocElement element = this._elements[this.elementIndex];
 					if (element.ElementType == ElementType.PageBreak)
 						this.elementIndex++;
 					else

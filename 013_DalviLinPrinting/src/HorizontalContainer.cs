@@ -33,7 +33,7 @@ namespace DalviLin.Printing
       // break.
       while (_currentIndex < _elements.Count)
       {
-        element = (DocElement)_elements[_currentIndex];
+        element = _elements[_currentIndex];
         if (element.ElementType == ElementType.PageBreak)
           ++_currentIndex;
         else
@@ -45,7 +45,7 @@ namespace DalviLin.Printing
       bool oneElementFits = false;
       while (i < Elements.Count)
       {
-        element = (DocElement)Elements[i];
+        element = Elements[i];
 
         Rectangle tempRect = new Rectangle(printX, printY, width, layoutHeight);
         PrintArgs tempArgs = new PrintArgs(args.Graphics, tempRect);
@@ -137,7 +137,7 @@ namespace DalviLin.Printing
       PrintArgs tempArgs = null;
       while (_currentIndex < Elements.Count)
       {
-        element = (DocElement)Elements[_currentIndex];
+        element = Elements[_currentIndex];
 
         Rectangle tempRect = new Rectangle(printX, printY, width, layoutHeight);
         tempArgs = new PrintArgs(args.Graphics, tempRect);

@@ -17,9 +17,7 @@ namespace DalviLin.Printing
       System.IO.Stream imageStream = executingAssembly.GetManifestResourceStream(resourceName);
       // The stream is left open because GDI+ images built from a stream need it for their
       // lifetime.
-      System.Drawing.Image image = System.Drawing.Image.FromStream(imageStream);
-
-      return image;
+      return System.Drawing.Image.FromStream(imageStream);
     }
 
     public static System.Drawing.Icon LoadIcon(string resourceName)
@@ -27,9 +25,7 @@ namespace DalviLin.Printing
       Assembly executingAssembly = Assembly.GetExecutingAssembly();
       System.IO.Stream imageStream = executingAssembly.GetManifestResourceStream(resourceName);
       // The stream is not disposed here; the caller owns the icon.
-      System.Drawing.Icon image = new System.Drawing.Icon(imageStream);
-
-      return image;
+      return new System.Drawing.Icon(imageStream);
     }
   }
 }
