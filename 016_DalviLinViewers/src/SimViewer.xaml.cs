@@ -1141,7 +1141,7 @@ namespace DalviLin.Viewers
 			viewerResponse.Results.Credit = lastActualScore >= lastRequiredScore ? Credit.MetCredit : Credit.NoCredit;
 			viewerResponse.Results.PossibleScore = 0.0f;
 			viewerResponse.Results.ActualScore = 0.0f;
-			viewerResponse.Results.Time = new TimeSpan(0, 0, (int)lastSecondsInResource);
+			viewerResponse.Results.Time = new TimeSpan(0, 0, lastSecondsInResource);
 
 			string sdfData;
 			using (var sr = new StreamReader(path))
@@ -1274,7 +1274,7 @@ namespace DalviLin.Viewers
 			viewerResponse.Results.Credit = lastActualScore >= lastRequiredScore ? Credit.MetCredit : Credit.NoCredit;
 			viewerResponse.Results.PossibleScore = 0.0f;
 			viewerResponse.Results.ActualScore = 0.0f;
-			viewerResponse.Results.Time = new TimeSpan(0, 0, (int)lastSecondsInResource);
+			viewerResponse.Results.Time = new TimeSpan(0, 0, lastSecondsInResource);
 
 			// build responses
 
@@ -1300,11 +1300,11 @@ namespace DalviLin.Viewers
 			viewerResponse.Results.Credit = lastActualScore >= lastRequiredScore ? Credit.MetCredit : Credit.NoCredit;
 			viewerResponse.Results.PossibleScore = 0.0f;
 			viewerResponse.Results.ActualScore = 0.0f;
-			viewerResponse.Results.Time = new TimeSpan(0, 0, (int)lastSecondsInResource);
+			viewerResponse.Results.Time = new TimeSpan(0, 0, lastSecondsInResource);
 
 			// build responses
 
-			ResponseDetails.BuildViewerResponseFromDetails((ITasksResource)silverRsrc, viewerResponse, lastResponseDetails, silverRsrc.ReportAllSubtasks);
+			ResponseDetails.BuildViewerResponseFromDetails(silverRsrc, viewerResponse, lastResponseDetails, silverRsrc.ReportAllSubtasks);
 
 			var cssPath = Paths.ExpandPath(contentArgs.ContentSource.ResolvedPath, @"sims\shared\css\ScoreReport.css");
 
