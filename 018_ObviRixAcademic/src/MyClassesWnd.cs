@@ -270,14 +270,14 @@ namespace ObviRix.Academic
 				scheduledSessions.Add(sess);
 				// Students who already have a session for this exam start out on the scheduled
 				// side.
-				unscheduledStudents.Remove(((AcademicUser) sess.Student).User);
+				unscheduledStudents.Remove(sess.Student.User);
 			}
 			unscheduledStudents.Sort();
 			scheduledSessions.Sort();
 			var t1 = new ManagedCollection<User>(CommandType.None, "", GetUnscheduledStudents);
-			studentPanelHost.Child = (UIElement) new CollectionPanel(t1, typeof(StudentPanel), OnStudentPanelCreated);
+			studentPanelHost.Child = new CollectionPanel(t1, typeof(StudentPanel), OnStudentPanelCreated);
 			var t2 = new ManagedCollection<ExamSession>(CommandType.None, "", GetScheduledSessions);
-			sessionPanelHost.Child = (UIElement) new CollectionPanel(t2, typeof(ExamSessionPanel), OnSessionPanelCreated);
+			sessionPanelHost.Child = new CollectionPanel(t2, typeof(ExamSessionPanel), OnSessionPanelCreated);
 			statusText.Visibility = Visibility.Collapsed;
 		}
 
