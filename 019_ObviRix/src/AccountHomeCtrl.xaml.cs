@@ -284,7 +284,7 @@ namespace ObviRix
 
                 //SHOW and then fade in
                 Instance.TaskMenuGrid.Visibility = Visibility.Visible;
-                ((Storyboard)Instance.Resources["ShowTaskMenu"]).Begin((FrameworkElement)Instance);
+                ((Storyboard)Instance.Resources["ShowTaskMenu"]).Begin(Instance);
             }
         }
 
@@ -298,7 +298,7 @@ namespace ObviRix
                 TaskMenuHidden = true;
 
                 //FADE OUT and then HIDE
-                ((Storyboard)Instance.Resources["HideTaskMenu"]).Begin((FrameworkElement)Instance);
+                ((Storyboard)Instance.Resources["HideTaskMenu"]).Begin(Instance);
             }
         }
 
@@ -400,7 +400,7 @@ namespace ObviRix
             }
 
             //Play the startup animation
-            ((Storyboard)this.Resources["Initialize"]).Begin((FrameworkElement)this);
+            ((Storyboard)this.Resources["Initialize"]).Begin(this);
             // The startup animation runs first, and then the home content is loaded into the
             // content area.
             DalviLin.Runtime.ClientUI.SetContentControl(typeof(Home.HomeClientCtl));

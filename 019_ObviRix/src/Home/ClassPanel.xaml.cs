@@ -20,7 +20,7 @@ namespace ObviRix.Home {
 		public ClassPanel(Class c) {
 			InitializeComponent();
 			ClassItem = c;
-			((AcademicUser)ClassItem.Teacher).User.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(UserInfo_PropertyChanged);
+			ClassItem.Teacher.User.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(UserInfo_PropertyChanged);
 			ClassItem.CertificationExams.RequestItemsCompleted += new EventHandler(CertificationExams_RequestItemsCompleted);
             ClassItem.CertificationExams.Invalidated += new EventHandler(CertificationExams_Invalidated);
             Student.ExamSessions.RequestItemsCompleted += new EventHandler(ExamSessions_RequestItemsCompleted);
@@ -40,7 +40,7 @@ namespace ObviRix.Home {
 		public void Dispose() {
 			if (ClassItem != null
                 && ClassItem.Teacher != null)
-                ((AcademicUser)ClassItem.Teacher).User.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(UserInfo_PropertyChanged);
+                ClassItem.Teacher.User.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(UserInfo_PropertyChanged);
 			if (ClassItem != null) {
                 ClassItem.CertificationExams.RequestItemsCompleted -= new EventHandler(CertificationExams_RequestItemsCompleted);
                 ClassItem.CertificationExams.Invalidated -= new EventHandler(CertificationExams_Invalidated);
@@ -148,8 +148,8 @@ namespace ObviRix.Home {
 		}
 
 		void UpdateTeacherName() {
-			TeacherText.Text = ((AcademicUser)ClassItem.Teacher).User != null && !string.IsNullOrEmpty(((AcademicUser)ClassItem.Teacher).User.FirstName + ((AcademicUser)ClassItem.Teacher).User.LastName) ?
-				" taught by " + ((AcademicUser)ClassItem.Teacher).User.FullName : "";
+			TeacherText.Text = ClassItem.Teacher.User != null && !string.IsNullOrEmpty(ClassItem.Teacher.User.FirstName + ClassItem.Teacher.User.LastName) ?
+				" taught by " + ClassItem.Teacher.User.FullName : "";
 		}
 
 		void CertificationExams_RequestItemsCompleted(object sender, EventArgs e) {

@@ -147,7 +147,7 @@ namespace ObviRix.Home
             JoinSchoolLink.Visibility = User.Current.UserType == UserType.Student && User.Current.Owner is School ? Visibility.Visible : Visibility.Collapsed;
 
             if(User.Current.UserType == UserType.Student && User.Current.Owner is School)
-                JoinSchoolLink.Text = "Join a different " + (( (AcademicUser)User.Current.AsStudent ).School.HigherEd ? "campus" : "school");
+                JoinSchoolLink.Text = "Join a different " + (User.Current.AsStudent.School.HigherEd ? "campus" : "school");
 
             JoinBorder.Visibility = User.Current.UserType != UserType.Professional && User.Current.OwnerGuid == Guid.Empty && !(User.Current.IsAcademicUser && User.Current.AsAcademicUser.IsOrgAdmin) ? Visibility.Visible : Visibility.Collapsed;
             EnrollBorder.Visibility = JoinBorder.Visibility == Visibility.Collapsed && User.Current.UserType == UserType.Student ? Visibility.Visible : Visibility.Collapsed;
