@@ -53,7 +53,7 @@ namespace ObviRix.ManagementConsole
                 CommandType     = CommandType.JoinOrganization,
             };
 
-            command.SetParamByName(T.U(370), ((School)school).ID.ToString());
+            command.SetParamByName(T.U(370), school.ID.ToString());
             command.SetParamByName(T.U(349), ((Organization)args.DataContext).ID.ToString());
 
             DataClientQueue.Add(command, JoinFinished);

@@ -128,14 +128,14 @@ namespace ObviRix.ManagementConsole
 
 		private static void _edit(Object sender, ActionArgs e)
 		{
-			TeamEditor editor = new TeamEditor((Team)(Object)e.DataContext);
+			TeamEditor editor = new TeamEditor((Team)e.DataContext);
 			editor.ShowDialog();
 		}
 
 		private void _delete(Object sender, ActionArgs e)
 		{
 			User u = (User)DataContext;
-			Team t = (Team)(Object)e.DataContext;
+			Team t = (Team)e.DataContext;
 
 			// No is the default button, so pressing Enter does not delete.
 			if (MB.Show(String.Format(Strings.RES_DELETE_TEAM_NOTICE, t.Name), Strings.UI_TITLE, System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question, System.Windows.Forms.MessageBoxDefaultButton.Button2) == System.Windows.Forms.DialogResult.Yes)

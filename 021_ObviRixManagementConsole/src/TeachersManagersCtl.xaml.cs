@@ -77,7 +77,7 @@ namespace ObviRix.ManagementConsole
                 }
 
                 // Passing null scrolls to the previous top item when the panel is rebuilt.
-                updateEstablishment((Establishment)null);
+                updateEstablishment(null);
             }
         }//dataContextChanged
 
@@ -207,10 +207,10 @@ namespace ObviRix.ManagementConsole
                     switch (t.UserType)
                     {
                         case DalviLin.Data.UserType.Teacher:
-                            ((Teacher)t.AsTeacher).InvalidateClasses();
+                            t.AsTeacher.InvalidateClasses();
                             break;
                         case DalviLin.Data.UserType.Admin:
-                            ((ProfessionalUser)t.AsManager).InvalidateTeams();
+                            t.AsManager.InvalidateTeams();
                             break;
                     }//switch
                 }//foreach

@@ -77,7 +77,7 @@ namespace ObviRix.ManagementConsole
             {
                 // A team with no company and no manager leaves company null, and LoadEmployees
                 // would then fail.
-                this.company = ((ProfessionalUser)team.Manager).Company;
+                this.company = team.Manager.Company;
             }
 
             this.team = team;
@@ -109,7 +109,7 @@ namespace ObviRix.ManagementConsole
 
                     // Compares against the manager's User so the combo box, which holds User
                     // items, can preselect it.
-                    if (this.team != null && this.team.Manager != null && manager == ((ProfessionalUser)this.team.Manager).User)
+                    if (this.team != null && this.team.Manager != null && manager == this.team.Manager.User)
                     {
                         managers.SelectedIndex = managers.Items.Count - 1;
                     }

@@ -268,7 +268,7 @@ namespace ObviRix.ManagementConsole
 							// A set or a remove is always sent, so clearing the box revokes school
 							// admin.
 							Command schCmd = new Command() { Critical = true, CommandType = a ? CommandType.PortalAccessSetAdmin : CommandType.PortalAccessRemoveAdmin };
-							schCmd.SetParamByName(T.U(495), ((Establishment)user.AsAcademicUser.School).ID.ToString());
+							schCmd.SetParamByName(T.U(495), user.AsAcademicUser.School.ID.ToString());
 							schCmd.SetParamByName(T.U(27), user.ID.ToString());
 							DataClientQueue.Add(schCmd);
 						}
@@ -287,7 +287,7 @@ namespace ObviRix.ManagementConsole
 						if (user.AsProfessionalUser.Company != null)
 						{
 							Command comCmd = new Command() { Critical = true, CommandType = a ? CommandType.PortalAccessSetAdmin : CommandType.PortalAccessRemoveAdmin };
-							comCmd.SetParamByName(T.U(495), ((Establishment)user.AsProfessionalUser.Company).ID.ToString());
+							comCmd.SetParamByName(T.U(495), user.AsProfessionalUser.Company.ID.ToString());
 							comCmd.SetParamByName(T.U(27), user.ID.ToString());
 							DataClientQueue.Add(comCmd);
 						}
@@ -398,18 +398,18 @@ namespace ObviRix.ManagementConsole
 			User o = e.OldValue as User;
 			// Unsubscribing keeps the old user's changes from overwriting the fields.
 			if (o != null)
-				((NotifyClass)o).PropertyChanged -= DataContextPropertyChanged;
+				o.PropertyChanged -= DataContextPropertyChanged;
 
 			User n = e.NewValue as User;
 			// The password fields exist only while creating a user, that is, when no user is
 			// bound.
 			passwordLabel.Visibility = n == null ? Visibility.Visible : Visibility.Collapsed;
 			passwordTextBox.Visibility = n == null ? Visibility.Visible : Visibility.Collapsed;
-			((UIElement)manageAccountLink).Visibility = n != null ? Visibility.Visible : Visibility.Collapsed;
+			manageAccountLink.Visibility = n != null ? Visibility.Visible : Visibility.Collapsed;
 			if (n == null)
 				return;
 
-			((NotifyClass)n).PropertyChanged += DataContextPropertyChanged;
+			n.PropertyChanged += DataContextPropertyChanged;
 			// Fills the fields at once instead of waiting for a property change.
 			User_PropertyChanged(null, null);
 

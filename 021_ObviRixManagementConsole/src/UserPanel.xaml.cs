@@ -68,7 +68,7 @@ namespace ObviRix.ManagementConsole
 			foreach(Allador.Util.Action action in actions)
 			{
 				LinkLabel actionLink = new LinkLabel();
-				(actionLink as FrameworkElement).Tag = action;
+				actionLink.Tag = action;
 				actionLink.Text = action.Title;
 				actionLink.HorizontalAlignment = HorizontalAlignment.Left;
 				actionLink.Width = double.NaN;
