@@ -62,8 +62,7 @@ namespace ObviRix.Drarovik
 
         public bool Validate()
         {
-            var isValid = true;
-            return isValid;
+            return true;
         }
 
         public void Apply(ReportXml rx)

@@ -64,8 +64,7 @@ namespace ObviRix.Drarovik
 
         public bool Validate()
         {
-            var isValid = true;
-            return isValid;
+            return true;
         }
 
         public void Apply(ReportXml rx)

@@ -101,7 +101,7 @@ namespace ObviRix.Drarovik
             Border border = new Border()
             {
                 Background = (Brush)Resources["BrushFondoTab"],
-                BorderBrush = new SolidColorBrush(Color.FromArgb((byte)(0x00), (byte)(0x94), (byte)(0x94), (byte)(0x94))) as Brush,
+                BorderBrush = new SolidColorBrush(Color.FromArgb(0x00, 0x94, 0x94, 0x94)),
                 BorderThickness = new Thickness(1, 1, 1, 0),
                 Padding = new Thickness(10, 10, 0, 10),
                 CornerRadius = new CornerRadius(10, 10, 0, 0)
