@@ -153,9 +153,9 @@ namespace ObviRix.Reports
             {
                 if (!first)
                     Builder.Elements.Add(new PageBreakElement());
-                string[][] tableData = new string[((object[][])r.ReportData).Length][];
+                string[][] tableData = new string[r.ReportData.Length][];
                 int ptr = 0;
-                foreach (object[] row in (object[][])r.ReportData)
+                foreach (object[] row in r.ReportData)
                 {
                     // Cells follow the order of the page's column list, so the fixed columns come
                     // first on every page.

@@ -468,9 +468,9 @@ namespace ObviRix.Reports
 				if ((object) obj != User.Current)
 				{
 					if (obj.IsAcademicUser && obj.AsAcademicUser.IsSchoolAdmin)
-						UserNameLabel.Content = string.Format("{0}'s", ((School) obj.AsAcademicUser.School).Name);
+						UserNameLabel.Content = string.Format("{0}'s", obj.AsAcademicUser.School.Name);
 					else if (obj.IsProfessionalUser && obj.AsProfessionalUser.IsCompanyAdmin)
-						UserNameLabel.Content = string.Format("{0}'s", ((Company) obj.AsProfessionalUser.Company).Name);
+						UserNameLabel.Content = string.Format("{0}'s", obj.AsProfessionalUser.Company.Name);
 					else
 						UserNameLabel.Content = string.Format("{0}'s", obj.DisplayName);
 
