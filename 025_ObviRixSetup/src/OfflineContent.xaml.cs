@@ -159,7 +159,7 @@ namespace ObviRix.Setup
                 if (this.Preloader == null && this.SelectedCdId != null)
                 {
                     ErrorText.Visibility = System.Windows.Visibility.Collapsed;
-                    this.Preloader = new PreloadThread(User.Current.ID, (int)this.SelectedCdId.Value);
+                    this.Preloader = new PreloadThread(User.Current.ID, this.SelectedCdId.Value);
                     this.Preloader.ProgressChanged += new EventHandler(workerThread_ProgressChanged);
                 }
                 UpdateContent();
