@@ -68,11 +68,11 @@ namespace Lorlaria.Creator
                 // Setting AnswerCount rebuilds ElementsPanel and clamps the count to 2..50.
                 // Loading then assumes the panel holds one editor for each answer element.
                 AnswerCount = messageQuestion.Elements.Count - 2;
-                QuestionTextRegion.LoadElement((ElementBase)messageQuestion.Elements[0]);
+                QuestionTextRegion.LoadElement(messageQuestion.Elements[0]);
                 // Element i goes into panel child i - 1 because element 0 is the question text.
                 for (int i = 1; i < messageQuestion.Elements.Count - 1; i++)
                     ((IQuestionElementEditor)ElementsPanel.Children[i - 1]).LoadElement(messageQuestion.Elements[i]);
-                ConclusionRegion.LoadElement((ElementBase)messageQuestion.Elements[messageQuestion.Elements.Count - 1]);
+                ConclusionRegion.LoadElement(messageQuestion.Elements[messageQuestion.Elements.Count - 1]);
             }
         }
 
