@@ -126,9 +126,7 @@ namespace Lorlaria.Viewer
 
                 // Load our 'ClientMain' frame and display...
 
-                ClientMain frame = null;
-
-                frame = new ClientMain(studentResultID, serverDebugMode, screenshotMode);
+                ClientMain frame = new ClientMain(studentResultID, serverDebugMode, screenshotMode);
 
                 // Any exception from showing the exam window is discarded.
                 try

@@ -123,7 +123,7 @@ namespace Lorlaria.Viewer
 							TextBlock source = new TextBlock
 							{
 								Text = string.Format(global::T.U(94),
-									((XSimDb.Persistent)question).Database != null ? Path.GetFileName(Exam.GetPathFromDB(((XSimDb.Persistent)question).Database)) : "",
+									question.Database != null ? Path.GetFileName(Exam.GetPathFromDB(question.Database)) : "",
 									question.Name).Trim(),
 								Foreground = Brushes.DarkGray,
 								Padding = new Thickness(0, 10, 0, 0)

@@ -56,8 +56,8 @@ namespace Lorlaria.Viewer
                 System.Windows.Controls.TextBlock header = new System.Windows.Controls.TextBlock()
                 {
                     Text = (questions.Count <= 1) ?
-                        string.Format(global::T.U(97), System.IO.Path.GetFileName(Lorlaria.Data.Exam.GetPathFromDB( ((XSimDb.Persistent)instance.Question).Database)), instance.Question.Name) :
-                        string.Format(global::T.U(98), questionNumber, questions.Count, System.IO.Path.GetFileName(Lorlaria.Data.Exam.GetPathFromDB(((XSimDb.Persistent)instance.Question).Database)), instance.Question.Name),
+                        string.Format(global::T.U(97), System.IO.Path.GetFileName(Lorlaria.Data.Exam.GetPathFromDB( instance.Question.Database)), instance.Question.Name) :
+                        string.Format(global::T.U(98), questionNumber, questions.Count, System.IO.Path.GetFileName(Lorlaria.Data.Exam.GetPathFromDB(instance.Question.Database)), instance.Question.Name),
                     Width = double.NaN,
                     Height = double.NaN,
                     HorizontalAlignment = HorizontalAlignment.Left,
@@ -104,7 +104,7 @@ namespace Lorlaria.Viewer
                     }
 
                     if (!Exam.Current.HideReferences && !Exam.IsEmptyFlowDocument(instance.Question.References))
-                        AddElement(ContentWidth, 5, global::T.U(93), instance.Question.References, string.Format(global::T.U(94), System.IO.Path.GetFileName(Lorlaria.Data.Exam.GetPathFromDB(((XSimDb.Persistent)instance.Question).Database)), instance.Question.Name));
+                        AddElement(ContentWidth, 5, global::T.U(93), instance.Question.References, string.Format(global::T.U(94), System.IO.Path.GetFileName(Lorlaria.Data.Exam.GetPathFromDB(instance.Question.Database)), instance.Question.Name));
                 }
 
                 //a horizontal line
