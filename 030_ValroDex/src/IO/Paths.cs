@@ -69,7 +69,7 @@ namespace ValroDex.IO
 		{
 			string retVal = filename;
 
-			bool exists = false;
+			bool exists;
 			foreach(string path in searchPath.Split(';'))
 			{
 				string tmp = Path.Combine(path.Trim(), filename);

@@ -573,7 +573,7 @@ namespace ValroDex.Interop
 
 				// add this on so that we can pass it via the pipe on get get on the other side
 				// (named, so the child finds it by BrokerVariable; the extra null ends the block)
-				environment += PipeStartInfo.BrokerVariable + ((char)PipeStartInfo.EnvStartChar) + pipeInfo.ToString() + ((char)PipeStartInfo.EnvEndChar) + "\0";
+				environment += PipeStartInfo.BrokerVariable + PipeStartInfo.EnvStartChar + pipeInfo.ToString() + PipeStartInfo.EnvEndChar + "\0";
 
 				// environment block must be unicode on NT/2000/2003+, not on 9x.
 				int unicode = 0x000;
@@ -726,7 +726,7 @@ namespace ValroDex.Interop
 				if (!_disposed)
 				{
 					if (_comm != null && _comm is IDisposable)
-						((IDisposable)_comm).Dispose();
+						_comm.Dispose();
 					if (_process != null)
 						_process.Dispose();
 					_process = null;

@@ -48,12 +48,12 @@ namespace ValroDex.Interop
 		{
 			uint callerProcessId = 0;
 			string temp = initStr;
-			string[] parts = temp.Split((char)'|');
+			string[] parts = temp.Split('|');
 			string[] pair;
 
 			foreach(string part in parts)
 			{
-				pair = part.Split((char)':');
+				pair = part.Split(':');
 				string type = pair[0];
 				string id = pair[1];
 				switch(type.ToLower())

@@ -94,7 +94,7 @@ namespace ValroDex.Interop
 									Type interfaceType = t.GetInterface(iid, true);
 									if(interfaceType != null)
 									{
-										interfaceImplementation = o as object;
+										interfaceImplementation = o;
 										break;
 									}
 								}
@@ -102,7 +102,7 @@ namespace ValroDex.Interop
 								{
 									if (_interfaceRequestedEvent != null)
 									{
-										InterfaceRequestedArgs args = new InterfaceRequestedArgs((IProcess)this, iid);
+										InterfaceRequestedArgs args = new InterfaceRequestedArgs(this, iid);
 										_interfaceRequestedEvent(args);
 										interfaceImplementation = args.InterfacedObject;
 									}

@@ -268,9 +268,9 @@ namespace ValroDex.PInvoke
 			/// </summary>
 			public override int GetHashCode() 
 			{
-				return (int)((Left ^ ((Top << 13) | (Top >> 0x13)) 
+				return (Left ^ ((Top << 13) | (Top >> 0x13)) 
 					^ ((Width << 0x1a) | (Width >> 6)) ^ ((Height << 7) 
-					| (Height >> 0x19))));
+					| (Height >> 0x19)));
 			}
 
 			public static implicit operator Rectangle(RECT rect) 
