@@ -108,8 +108,7 @@ namespace XSimDb
         category = FieldCategory.ReferenceCollection;
       }
       // The field's own type is wrapped with id -1, not with a stored type id.
-      FieldTypeInfo typeInfo = new FieldTypeInfo(id, fieldInfo, new TypeInfo(-1, fieldInfo.FieldType), memberTypeInfo.Id, category);
-      return typeInfo;
+      return new FieldTypeInfo(id, fieldInfo, new TypeInfo(-1, fieldInfo.FieldType), memberTypeInfo.Id, category);
     }
 
     public void Save(BinaryWriter writer)

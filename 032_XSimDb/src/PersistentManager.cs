@@ -1093,7 +1093,7 @@ namespace XSimDb
 					byte[] buffer = reader.ReadBytes(3);
 					// Rebuilds the 3-byte little-endian non-ref size that SaveGraph writes.
 					// Example: bytes 0x10,0x02,0x00 give 0x0210 = 528.
-					nonRefBlobLength = (int)buffer[0] | (int)buffer[1] << 8 | (int)buffer[2] << 16;
+					nonRefBlobLength = buffer[0] | buffer[1] << 8 | buffer[2] << 16;
 					sharedBlobPid = reader.ReadInt32();
 				}
 				else if (version >= 3)

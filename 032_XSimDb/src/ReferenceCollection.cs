@@ -180,7 +180,7 @@ namespace XSimDb
         public Persistent GetItem(int index)
         {
             // Uses the indexer, so Synch runs before the lookup.
-            return (Persistent)this[index];
+            return this[index];
         }
 
         IEnumerator<Persistent> IPersistentEnumerator.GetEnumerator()

@@ -255,10 +255,10 @@ namespace XSimDb
 		internal void SaveTypes(BinaryWriter writer, int saveVersion)
 		{
 			// Write out _lastId
-			writer.Write((Int32)_lastId);
+			writer.Write(_lastId);
 
 			// Write out _types.
-			writer.Write((Int32)_types.Count);
+			writer.Write(_types.Count);
 			foreach (TypeInfo typeInfo in _types.Values)
 				typeInfo.Save(writer, saveVersion);
 		}
