@@ -1,5 +1,5 @@
 // Stand-in for the Context.WS, User.WS and Course.WS proxies of Blackboard's client library (not served by any
-// registry), in the form of the generated proxies in 001_BbWsClient: only the operations the Blackboard export calls,
+// registry), in the form of the generated proxies in BbWsClient: only the operations the Blackboard export calls,
 // with their value objects and filters (fields as far as the export uses them).
 namespace BbWsClient {
     using System.Web.Services.Protocols;
