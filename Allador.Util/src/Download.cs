@@ -426,15 +426,7 @@ namespace Allador.Util
 
               // Pull file information for the source
               FileMetadata metadata;
-              try
-              {
-                WebRetriever.GetFileInfo(request.ContentSource, requestUri, out metadata);
-              }
-              catch (WebException ex) when ((ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.NotFound)
-              {
-                ex.Response.Close();
-                metadata = null;
-              }
+              WebRetriever.GetFileInfo(request.ContentSource, requestUri, out metadata);
 
               // The disc copy is used when the server gives no metadata or the newest file in the
               // disc folder is at least as new as the server copy.

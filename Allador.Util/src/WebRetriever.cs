@@ -252,9 +252,20 @@ namespace Allador.Util
             return uriString.ToString().Replace("?wcResource=true", "");
         }
 
+        /// <summary>
+        /// A missing metadata file (404) leaves metadata null; GetFileInfoWithTimeout itself throws.
+        /// </summary>
         public static void GetFileInfo(ICredentials credentials, Uri requestUri, out FileMetadata metadata)
         {
-            GetFileInfoWithTimeout(credentials, requestUri, null, out metadata);
+            try
+            {
+                GetFileInfoWithTimeout(credentials, requestUri, null, out metadata);
+            }
+            catch (WebException ex) when ((ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.NotFound)
+            {
+                ex.Response.Close();
+                metadata = null;
+            }
         }
 
         /// <summary>
@@ -304,15 +315,7 @@ namespace Allador.Util
         /// </summary>
         public static void GetFileInfo(ICredentials credentials, Uri requestUri, out long fileSize, out DateTime modifiedDate, out FileMetadata metadata) 
         {
-            try
-            {
-                GetFileInfo(credentials, requestUri, out metadata);
-            }
-            catch (WebException ex) when ((ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.NotFound)
-            {
-                ex.Response.Close();
-                metadata = null;
-            }
+            GetFileInfo(credentials, requestUri, out metadata);
 
             if (metadata != null)
             {
