@@ -288,7 +288,7 @@ namespace Allador.Util
             if ( fileGroups.Remove( Guid.Empty ) )
             {
                 Guid singleFileGroup = Guid.NewGuid();
-                db.ExecuteNonQuery( string.Format( "UPDATE \"File\" SET FileGroup = '{1}' WHERE FilePath = '{0}'", filePath.Replace( "'", "''" ), singleFileGroup ) );
+                db.ExecuteNonQuery( "UPDATE \"File\" SET FileGroup = ? WHERE FilePath = ?", singleFileGroup.ToString(), filePath );
                 fileGroups[singleFileGroup] = true;
             }
             if ( fileGroups.Count > 0 )

@@ -187,7 +187,7 @@ namespace DalviLin.Data
 			object val = LocalDB.Current.ExecuteScalar(String.Format("select RemoteDateTime from CommandTypeState where CommandType = '{0}'",cmd.CommandType));
 			if(val != null && !(val is DBNull))
 			{
-				object local = LocalDB.Current.ExecuteScalar(String.Format("select LocalDateTime from CommandTypeState where CommandType = '{0}'",cmd.CommandType));
+				object local = LocalDB.Current.ExecuteScalar("select LocalDateTime from CommandTypeState where CommandType = ?",cmd.CommandType.ToString());
 		
 				cmd.SetParamByName("RemoteDateTime",(string)val);
 				if(local is string && ((string)local).Length > 0 )
