@@ -316,7 +316,7 @@ namespace DalviLin.Data
                         }
                     ))
                     {
-                        ResourceResult low = null, high = null, first = null, last = null;
+                        ResourceResult low = null, first = null, last = null;
                         float average = 0.0f;
                         foreach (ResourceResult r in results)
                         {
@@ -324,7 +324,6 @@ namespace DalviLin.Data
 
                             if ((first == null) || (first.ResultDateTime > r.ResultDateTime)) first = r;
                             if ((last == null) || (last.ResultDateTime < r.ResultDateTime)) last = r;
-                            if ((high == null) || (high.Score < r.Score)) high = r;
                             if ((low == null) || (low.Score > r.Score)) low = r;
                         }
 
