@@ -128,20 +128,18 @@ namespace ObviRix.ManagementConsole
         }
         /// <summary>
         /// Runs on the queue's thread, so all UI and DialogResult access is marshalled to the
-        /// dispatcher. It reads Objects[0] without checking the status, so it expects the created
-        /// object as the first result.
+        /// dispatcher. Without a created object as the first result, it unlocks the dialog as a
+        /// failed apply does.
         /// </summary>
         private void AccountCreated(Command cmd)
         {
+            if (cmd.Objects == null || !cmd.Objects.Any())
+            {
+                ctlUser_ApplyFailed(this, EventArgs.Empty);
+                return;
+            }
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (System.Threading.ThreadStart)delegate
             {
-                if (cmd.Objects == null || !cmd.Objects.Any())
-                {
-                    m_closeRequired = false;
-                    btnOk.IsEnabled = true;
-                    btnCancel.IsEnabled = true;
-                    return;
-                }
                 m_account = PortalObjectConverter.ToLocalObject(cmd.Objects[0], null);
                 // Must be cleared before setting DialogResult, because setting it closes the
                 // window and Window_Closing would otherwise cancel that close.
