@@ -454,14 +454,22 @@ namespace DraleVo
                 }
                 catch (Exception ex)
                 {
-                    Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (ThreadStart)(() =>
-                    {
-                        bTeacherLogin.IsEnabled = true;
-                        MessageBox.Show("A general error occured, please try again.\r\n\r\n" + ex.Message, "LabSim",
-                                        MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    }));
+                    ShowLookupError(ex, () => bTeacherLogin.IsEnabled = true);
                 }
             }
+        }
+
+        /// <summary>
+        /// Puts the page back through reset and shows a failed lookup's error, on the UI thread.
+        /// </summary>
+        private void ShowLookupError(Exception ex, ThreadStart reset)
+        {
+            Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (ThreadStart)(() =>
+            {
+                reset();
+                MessageBox.Show("A general error occured, please try again.\r\n\r\n" + ex.Message, "LabSim",
+                                MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }));
         }
 
         /// <summary>
@@ -502,12 +510,7 @@ namespace DraleVo
             }
             catch (Exception ex)
             {
-                Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (ThreadStart)(() =>
-                {
-                    lLoadingClasses.Visibility = Visibility.Collapsed;
-                    MessageBox.Show("A general error occured, please try again.\r\n\r\n" + ex.Message, "LabSim",
-                                    MessageBoxButtons.OK, MessageBoxIcon.Error);
-                }));
+                ShowLookupError(ex, () => lLoadingClasses.Visibility = Visibility.Collapsed);
             }
         }
 
@@ -637,12 +640,7 @@ namespace DraleVo
             }
             catch (Exception ex)
             {
-                Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (ThreadStart)(() =>
-                {
-                    lLoadingStudents.Visibility = Visibility.Collapsed;
-                    MessageBox.Show("A general error occured, please try again.\r\n\r\n" + ex.Message, "LabSim",
-                                    MessageBoxButtons.OK, MessageBoxIcon.Error);
-                }));
+                ShowLookupError(ex, () => lLoadingStudents.Visibility = Visibility.Collapsed);
             }
         }
 
