@@ -178,6 +178,14 @@ namespace DalviLin.Tests
 			Assert.Equal("org.example", loadedOrg.RequiredEmailDomain);
 			Assert.Equal("Town", Reload(company, () => Company.LoadById(company.ID)).City);
 			Assert.True(Company.LoadById(company.ID).IsCompanyAdmin(User.Current));
+			// An admin link counts for its own company and organization alone.
+			var otherCompany = new Company(Guid.NewGuid()) { Name = "Other" };
+			otherCompany.Save();
+			Assert.False(otherCompany.IsCompanyAdmin(User.Current));
+			User faculty = NewUser(UserType.Faculty, Guid.Empty);
+			Organization.SaveAdminLink(null, org.ID, faculty.ID);
+			Assert.True(loadedOrg.IsOrgAdmin(faculty));
+			Assert.False(new Organization(Guid.NewGuid()).IsOrgAdmin(faculty));
 			CertificationExam loadedExam = Reload(exam, () => CertificationExam.LoadById(exam.ID));
 			Assert.Equal(2, loadedExam.AllowedRetakes);
 			Assert.True(loadedExam.Proctored);

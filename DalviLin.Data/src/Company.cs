@@ -504,7 +504,7 @@ namespace DalviLin.Data
 
             lock (LocalDB.Current)
             {
-                object result = LocalDB.Current.ExecuteScalar(string.Format("SELECT User_Guid FROM User_Company d WHERE User_Guid = '{0}'", user.ID));
+                object result = LocalDB.Current.ExecuteScalar("SELECT User_Guid FROM User_Company d WHERE User_Guid = ? AND Company_Guid = ?", user.ID.ToString(), this.ID.ToString());
                 // ExecuteScalar yields null when no row matches. DBNull is checked as well, and
                 // both mean false.
                 if (result != null && result != DBNull.Value)

@@ -433,7 +433,7 @@ namespace DalviLin.Data
             this.InitializeAdministrators(true);
             lock (LocalDB.Current)
             {
-                object obj = LocalDB.Current.ExecuteScalar(string.Format(@"Select * From OrganizationAdmins Where OrgID = (Select OrgID From Users Where ID = '{0}')", user.ID));
+                object obj = LocalDB.Current.ExecuteScalar(@"Select * From OrganizationAdmins Where OrgID = ? And AdminID = ?", this.ID.ToString(), user.ID.ToString());
                 // A row with a non-null first column counts as a match.
                 if ((obj != null) && (obj != DBNull.Value))
                     return true;
