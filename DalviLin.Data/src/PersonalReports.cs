@@ -878,7 +878,7 @@ namespace DalviLin.Data
                         foreach (PortalObject o in com.Objects)
                             if (o.ObjectType == PortalObjectType.User)
                                 rowData.Add(new object[] { o.GetProperty(Resources.FirstName) + @" " + o.GetProperty(Resources.LastName),
-                                                           o.GetProperty(Resources.RegistrationDate).TrimStart(@"?".ToCharArray()) });
+                                                           o.GetProperty(Resources.Login).TrimStart(@"?".ToCharArray()) });
                         eventSignal.Set();
                     }
                 });

@@ -361,7 +361,7 @@ namespace DalviLin
 	{
 		internal const string FirstName = "FirstName";
 		internal const string LastName = "LastName";
-		internal const string RegistrationDate = "RegistrationDate";
+		internal const string Login = "Login";
 		internal const string Deleted = "Deleted";
 		internal const string Enabled = "Enabled";
 		/// <summary>
