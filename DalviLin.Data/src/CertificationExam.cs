@@ -143,10 +143,10 @@ namespace DalviLin.Data
 			get
 			{
 				// Created once under the lock. Sessions come from the local database by this
-				// exam's ID, and the portal is asked with GetCertificationExamById.
+				// exam's ID, and the portal is asked with GetExamSessionsForCertificationExam.
 				lock (this)
 					if (this.examSessions == null)
-						this.examSessions = new ManagedCollection<ExamSession>(CommandType.GetCertificationExamById, this.ID.ToString(), new ManagedCollection<ExamSession>.LoadObjectsByQuery(this.LoadExamSessions));
+						this.examSessions = new ManagedCollection<ExamSession>(CommandType.GetExamSessionsForCertificationExam, this.ID.ToString(), new ManagedCollection<ExamSession>.LoadObjectsByQuery(this.LoadExamSessions));
 				return this.examSessions;
 			}
 		}

@@ -168,7 +168,7 @@ namespace ObviRix.ManagementConsole
                 StringBuilder products = new StringBuilder();
                 foreach (ProductActivation pa in c.Products)
                     products.Append(pa.Product.OutlineGuid + ";");
-                Command cmd = new Command { CommandType = CommandType.EnrollInClass, Critical = true };
+                Command cmd = new Command { CommandType = CommandType.DropStudentFromClass, Critical = true };
                 cmd.SetParamByName("assignments", products.ToString());
                 cmd.SetParamByName("username", u.ID.ToString());
                 cmd.SetParamByName("itemname", c.Name);
