@@ -106,6 +106,14 @@ namespace ObviRix.ManagementConsole
             }
         }
 
+        /// <summary>
+        /// The class list shows the refreshing text until the classes are loaded again.
+        /// </summary>
+        void OnRefreshList(object sender, ActionArgs e)
+        {
+            ((User)DataContext).AsStudent.Classes.Refresh();
+        }
+
         void Busy(bool busy)
         {
             busyIndicatorLabel.Text = busy ? Res.TS.RefreshingClassesList : Res.TS.ClassList;
@@ -135,7 +143,7 @@ namespace ObviRix.ManagementConsole
                         if ((User.Current.ID == cls.Teacher.ID && User.Current.UserType == UserType.Teacher) ||  User.Current.UserType == UserType.Staff)
                         classActions = new Action[2] {
                             new Action(Res.TS.Disenroll, OnDropClass),
-		                    new Action(Res.TS.RemoveFromClass, OnDisenroll)};
+		                    new Action(Res.TS.RefreshList, OnRefreshList)};
                         else 
                         classActions = new Action[1] {
                             new Action(Res.TS.Disenroll, OnDropClass)

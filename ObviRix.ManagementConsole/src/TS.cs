@@ -18,7 +18,7 @@ namespace ObviRix.ManagementConsole
         public const string Unknown = "Unknown";
         public const string ClassList = "Classes";
         public const string RefreshingClassesList = "Refreshing the classes...";
-        public const string RemoveFromClass = "Remove From Class";
+        public const string RefreshList = "Refresh List";
         public const string Disenroll = "Drop Class";
         public const string EnrollInCourse = "Enroll in a class";
         public const string StudentCount = "Students";
