@@ -110,7 +110,7 @@ namespace ObviRix.ManagementConsole
                 // Products with no panel recorded count as not selected.
                 if (!ShouldClear(p)) continue;
 
-                list.Append(p.OutlineFile + @",");
+                list.Append(p.OutlineGuid + @",");
                 count++;
             }
 
