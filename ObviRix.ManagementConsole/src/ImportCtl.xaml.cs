@@ -101,10 +101,10 @@ namespace ObviRix.ManagementConsole
 			}
 
 			string picture;
-			// The picture file is read as text by a StreamReader and sent as a string parameter.
-			using (var file = new StreamReader(m_picturePath.Text.Trim()))
+			// The picture file's bytes are sent as a Base64 string parameter.
+			using (var file = File.OpenRead(m_picturePath.Text.Trim()))
 			{
-				picture = file.ReadToEnd();
+				picture = Convert.ToBase64String(new BinaryReader(file).ReadBytes((int)file.Length));
 			}
 
 			// Send a request to the server:
