@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 using ValroDex.PInvoke;
@@ -78,7 +79,11 @@ namespace Allador.Util
 			}
 		}
 
-		public object[] ReceiveObjects()
+		/// <summary>
+		/// Only object[] and the known types are read back, as another process can write to the
+		/// shared memory.
+		/// </summary>
+		public object[] ReceiveObjects(params Type[] knownTypes)
 		{
 			// Await
 			if ( Kernel32.WaitForSingleObject(mutexAddress, (int)Kernel32.INFINITE) == 0 )
@@ -117,6 +122,7 @@ namespace Allador.Util
 
 							ms.Position = 0;
 							BinaryFormatter b = new BinaryFormatter();
+							b.Binder = new KnownTypesBinder(knownTypes);
 							return (object[])b.Deserialize(ms);
 						}
 					}
@@ -160,5 +166,24 @@ namespace Allador.Util
 		}
 
 		#endregion
+
+		class KnownTypesBinder : SerializationBinder
+		{
+			readonly Type[] knownTypes;
+
+			internal KnownTypesBinder(Type[] knownTypes)
+			{
+				this.knownTypes = knownTypes;
+			}
+
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				Type type = Type.GetType(typeName + ", " + assemblyName);
+				// The system's value types (such as a known type's double? fields) hold no code.
+				if ( type == typeof(object[]) || Array.IndexOf(knownTypes, type) >= 0 || (type != null && type.IsValueType && type.Assembly == typeof(object).Assembly) )
+					return type;
+				throw new SerializationException(typeName);
+			}
+		}
 	}
 }

@@ -143,7 +143,7 @@ namespace Lorlaria.Interop
 				}
 
 				// Launch errors were swallowed above, so received objects are still read.
-				ReturnScores(interProc.ReceiveObjects(), callback);
+				ReturnScores(interProc.ReceiveObjects(typeof(ExamScore)), callback);
 			}
 		}
 
