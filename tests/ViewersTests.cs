@@ -131,5 +131,13 @@ namespace DalviLin.Tests
 			Assert.Equal(new[] { 1f, 1f }, new[] { response.Results.ActualScore, response.Results.PossibleScore });
 			Assert.Equal("11010", ResponseDetails.ExtractResponseDetails(false, lab, response));
 		}
+
+		[Fact]
+		public void SimulationTaskWithoutPositiveIsPositive()
+		{
+			var sim = new SilverSimResource(string.Format("<resource guid='{0}' type='simulation' subtype='SilverSim'><tasks>" +
+				"<task description='Save the file'/><task description='Do not reboot' positive='false'/></tasks></resource>", Guid.NewGuid()));
+			Assert.Equal(new[] { true, false }, sim.Tasks.Select(t => t.Positive));
+		}
 	}
 }

@@ -108,7 +108,8 @@ namespace DalviLin.Viewers.SimTasks
 				if( string.Compare( nd2.Name, "task", true ) == 0 )
 				{
 					Task task = new Task( nd2.Attributes[ "description" ].Value );
-					task.Positive = Convert.ToBoolean( nd2.Attributes[ "positive" ].Value );
+					if( nd2.Attributes[ "positive" ] != null )
+						task.Positive = Convert.ToBoolean( nd2.Attributes[ "positive" ].Value );
 					if( nd2.Attributes[ "unnecessary" ] != null )
 						task.Unnecessary = Convert.ToBoolean( nd2.Attributes[ "unnecessary" ].Value );
 					else
