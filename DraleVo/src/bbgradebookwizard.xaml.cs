@@ -754,15 +754,18 @@ namespace DraleVo
                 ManagedCollection<Resource> resources = new ManagedCollection<Resource>(
                     CommandType.FetchResourcesByCDId, _cdid.ToString(),
                     () => { return Resource.LoadResourcesByCDId(_cdid, new[] {'V', 'D', 'T', 'E', 'S'}); },
-                    ThreadingStyle.Asynchronous))
+                    ThreadingStyle.Synchronous))
             {
+                // Read here, on the worker, so the UI callback walks a finished list and not the
+                // disposed collection.
+                var loaded = new List<Resource>(resources);
                 Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (ThreadStart)(() =>
                                                                   {
                                                                       // Hidden rather than Collapsed keeps the loading
                                                                       // text's grid cell sized the same.
                                                                       lLoadingResources.Visibility = Visibility.Hidden;
 
-                                                                      foreach (var r in resources)
+                                                                      foreach (var r in loaded)
                                                                           spResources.Children.Add(
                                                                               new ResourcePanel {DataContext = r});
 
