@@ -164,9 +164,12 @@ namespace DalviLin.Courses
 			Command myNote=new Command();
 			myNote.Priority=CommandPriority.LOW;
 			myNote.Critical=true;
-			// Blank or whitespace-only text deletes the note both locally and on the server,
-			// rather than storing an empty note.
-			if(PageNoteBox.Text.Trim().Length==0)
+			// A box that never loaded (still disabled) leaves its note as it is. Otherwise blank
+			// or whitespace-only text deletes the note both locally and on the server, rather than
+			// storing an empty note.
+			if(!PageNoteBox.IsEnabled)
+				myNote=null;
+			else if(PageNoteBox.Text.Trim().Length==0)
 			{
 				myNote.CommandType=CommandType.DELETENOTE;
 				myNote.SetParamByName("userGuid",User.Current.ID.ToString());
@@ -188,7 +191,9 @@ namespace DalviLin.Courses
 			Command quizeNote=new Command();
 			quizeNote.Priority=CommandPriority.LOW;
 			quizeNote.Critical=true;
-			if(LinkNoteBox.Text.Trim().Length==0)
+			if(!LinkNoteBox.IsEnabled)
+				quizeNote=null;
+			else if(LinkNoteBox.Text.Trim().Length==0)
 			{
 				quizeNote.CommandType=CommandType.DELETENOTE;
 				quizeNote.SetParamByName("userGuid",User.Current.ID.ToString());
@@ -206,8 +211,8 @@ namespace DalviLin.Courses
 				quizeNote.AddObject(PortalObjectConverter.ToPortalObject(note,new[] { "NoteText" }));
 			}
 
-			// Both commands are queued in one call, whether each is an update or a delete.
-			DataClientQueue.Add(new[] { myNote,quizeNote });
+			// The commands left are queued in one call, whether each is an update or a delete.
+			DataClientQueue.Add(Array.FindAll(new[] { myNote,quizeNote },c => c!=null));
 		}
 	}
 }
