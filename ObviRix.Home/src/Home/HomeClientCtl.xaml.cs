@@ -281,6 +281,11 @@ namespace ObviRix.Home
                             if (exam.Certification != null) ClassListPanel.Children.Add(new CertificationPanel(DownloadIndicator) { DataContext = exam.Certification });
                     }
                 }
+                else
+                {
+                    NoClassesPanel.Visibility = Visibility.Visible;
+                    ClassesGrid.Visibility = Visibility.Collapsed;
+                }
             }
             else
             {
