@@ -75,14 +75,16 @@ namespace DalviLin.Data
         {
             if (result.IsCompleted == true)
             {
-                // EndInvoke releases the async call. Its exceptions are swallowed, so the
-                // completion message appears whether or not the import succeeded.
+                // EndInvoke releases the async call. A failed load shows its own message in
+                // place of the completion message.
                 try
                 {
                     ((ThreadStart)result.AsyncState).EndInvoke(result);
                 }
                 catch
                 {
+                    this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(this.ShowFailedMessage));
+                    return;
                 }
 
                 // Marshals back to the UI thread before closing the window.
@@ -95,6 +97,13 @@ namespace DalviLin.Data
             this.Close();
             System.Windows.Forms.MessageBox.Show("スコアの読み込みが完了しました。", "挨拶",
                 System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
+        }
+
+        private void ShowFailedMessage()
+        {
+            this.Close();
+            System.Windows.Forms.MessageBox.Show("スコアの読み込みに失敗しました。", "挨拶",
+                System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
         }
 
         private void ImportScores()
@@ -119,10 +128,9 @@ namespace DalviLin.Data
             }
             catch
             {
-                // The account is stored even when loading fails, so the import is not offered
-                // again for it. Single quotes become "~~" to keep the SQL literal intact.
-                LocalDB.Current.ExecuteNonQuery(string.Format("UPDATE users SET MAI_IMPORT='{1}' WHERE ID='{0}'", User.Current.ID, this.checkedAccount.Replace("'", "~~")));
-                return;
+                // The account is not stored when loading fails, so the import is offered again
+                // for it, and ImportCompleted shows the failure.
+                throw;
             }
 
             // Every BeginUpdate is paired with the EndUpdate below. The catch in between makes
