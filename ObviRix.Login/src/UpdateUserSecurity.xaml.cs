@@ -215,12 +215,11 @@ namespace ObviRix
 				ResourceStrings.GetString(12),
 				User.Current.ID.ToString());
 
-			// The new hash is saved locally before the server has replied.
+			// The new hash is saved locally only once the server has taken it (UpdateRequest).
 			if (PasswordPanel.Visibility == Visibility.Visible)
 			{
 				string pswHash = StringUtils.GeneratePasswordHashString(PasswordBox.Password);
-				User.Current.PasswordHash = pswHash;
-				User.Current.Save();
+				newPasswordHash = pswHash;
 				transCommand.SetParamByName(
 					ResourceStrings.GetString(13),
 					pswHash);
@@ -263,18 +262,27 @@ namespace ObviRix
 			DataClientQueue.Add(transCommand, this.UpdateRequest);
 		}
 
+		string newPasswordHash;
+
 		private void UpdateRequest(Command c)
 		{
 			Dispatcher.BeginInvoke(
 				System.Windows.Threading.DispatcherPriority.Normal,
 				(ThreadStart)delegate
 				{
-					// Success and failure both close the dialog with true; any other status leaves
-					// it open.
-					if (c.Status == CommandStatus.Success || c.Status == CommandStatus.Failed)
+					// Success closes the dialog with true; a failure is shown and leaves it open,
+					// as does any other status.
+					if (c.Status == CommandStatus.Success)
 					{
+						if (newPasswordHash != null)
+						{
+							User.Current.PasswordHash = newPasswordHash;
+							User.Current.Save();
+						}
 						this.DialogResult = true;
 					}
+					else if (c.Status == CommandStatus.Failed)
+						MessageBox.Show(c.StatusDetail ?? string.Empty, ResourceStrings.GetString(6), MessageBoxButton.OK);
 				});
 		}
 
