@@ -100,12 +100,8 @@ namespace ObviRix.ManagementConsole
 				return;
 			}
 
-			string picture;
 			// The picture file's bytes are sent as a Base64 string parameter.
-			using (var file = File.OpenRead(m_picturePath.Text.Trim()))
-			{
-				picture = Convert.ToBase64String(new BinaryReader(file).ReadBytes((int)file.Length));
-			}
+			string picture = Convert.ToBase64String(File.ReadAllBytes(m_picturePath.Text.Trim()));
 
 			// Send a request to the server:
 			var command = new Command();
