@@ -82,6 +82,7 @@ namespace DalviLin.Tests
 			Account cid = new Account { _name = "Cid" };
 			ann._friend.Value = bob;
 			Account clone = (Account)ann.Clone();
+			Assert.Contains(clone, new HashSet<Persistent> { ann });
 			clone._friend.Value = cid;
 			ann.Merge(clone);
 			Assert.Same(cid, ann._friend.Value);

@@ -553,7 +553,11 @@ namespace XSimDb
     }
 
     public override int GetHashCode() {
-      return base.GetHashCode();
+      // Follows Equals: the id where there is one, else the first clone source that has one, else
+      // the original at the end of the clone chain.
+      Persistent p = this;
+      while (p.PersistentId == null && p._cloneSource != null) p = p._cloneSource;
+      return p.PersistentId != null ? p.PersistentId.Value.GetHashCode() : System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(p);
     }
 
     /// <summary>
