@@ -182,6 +182,16 @@ namespace DalviLin.Tests
 			var otherCompany = new Company(Guid.NewGuid()) { Name = "Other" };
 			otherCompany.Save();
 			Assert.False(otherCompany.IsCompanyAdmin(User.Current));
+			// Each collection raises one load notice, however often it is read.
+			int notices = 0;
+			Thread reader = Thread.CurrentThread;
+			company.PropertyChanged += delegate { if (Thread.CurrentThread == reader) notices++; };
+			Assert.Equal(3, company.Contacts.Count);
+			Assert.NotNull(company.Teams);
+			company.Managers.Prepare();
+			company.Employees.Prepare();
+			company.Teams.Prepare();
+			Assert.Equal(3, notices);
 			User faculty = NewUser(UserType.Faculty, Guid.Empty);
 			Organization.SaveAdminLink(null, org.ID, faculty.ID);
 			Assert.True(loadedOrg.IsOrgAdmin(faculty));

@@ -182,17 +182,17 @@ namespace DalviLin.Data
                     {
                         this.managers = new ManagedCollection<User>(CommandType.LoadManagers, this.ID.ToString(),
                             this.LoadManagers);
+                        this.managers.RequestItemsStarted += delegate(object sender, EventArgs e)
+                            {
+                                this.prepareManagers = true;
+                                base.DoPropertyChanged("DisplayName");
+                            };
+                        this.managers.RequestItemsCompleted += delegate(object sender, EventArgs e)
+                            {
+                                this.prepareManagers = false;
+                                base.DoPropertyChanged("DisplayName");
+                            };
                     }
-                    this.managers.RequestItemsStarted += delegate(object sender, EventArgs e)
-                        {
-                            this.prepareManagers = true;
-                            base.DoPropertyChanged("DisplayName");
-                        };
-                    this.managers.RequestItemsCompleted += delegate(object sender, EventArgs e)
-                        {
-                            this.prepareManagers = false;
-                            base.DoPropertyChanged("DisplayName");
-                        };
                 }
                 return this.managers;
             }
@@ -210,17 +210,17 @@ namespace DalviLin.Data
                     {
                         this.employees = new ManagedCollection<User>(CommandType.LoadEmployees, this.ID.ToString(),
                             this.LoadEmployees);
+                        this.employees.RequestItemsStarted += delegate(object sender, EventArgs e)
+                            {
+                                this.prepareEmployees = true;
+                                base.DoPropertyChanged("DisplayName");
+                            };
+                        this.employees.RequestItemsCompleted += delegate(object sender, EventArgs e)
+                            {
+                                this.prepareEmployees = false;
+                                base.DoPropertyChanged("DisplayName");
+                            };
                     }
-                    this.employees.RequestItemsStarted += delegate(object sender, EventArgs e)
-                        {
-                            this.prepareEmployees = true;
-                            base.DoPropertyChanged("DisplayName");
-                        };
-                    this.employees.RequestItemsCompleted += delegate(object sender, EventArgs e)
-                        {
-                            this.prepareEmployees = false;
-                            base.DoPropertyChanged("DisplayName");
-                        };
                 }
                 return this.employees;
             }
@@ -413,17 +413,17 @@ namespace DalviLin.Data
                     {
                         this.teams = new ManagedCollection<Team>(CommandType.LoadTeamsByCompany, this.ID.ToString(),
                             this.LoadTeamsByCompany);
+                        this.teams.RequestItemsStarted += delegate(object sender, EventArgs e)
+                        {
+                            this.prepareNonAdmins = true;
+                            base.DoPropertyChanged("DisplayName");
+                        };
+                        this.teams.RequestItemsCompleted += delegate(object sender, EventArgs e)
+                        {
+                            this.prepareNonAdmins = false;
+                            base.DoPropertyChanged("DisplayName");
+                        };
                     }
-                    this.teams.RequestItemsStarted += delegate(object sender, EventArgs e)
-                    {
-                        this.prepareNonAdmins = true;
-                        base.DoPropertyChanged("DisplayName");
-                    };
-                    this.teams.RequestItemsCompleted += delegate(object sender, EventArgs e)
-                    {
-                        this.prepareNonAdmins = false;
-                        base.DoPropertyChanged("DisplayName");
-                    };
                 }
                 return this.teams;
             }
