@@ -157,6 +157,7 @@ namespace DalviLin.Tests
 			Team loaded = Reload(team, () => Team.LoadById(team.ID));
 			Assert.Equal(2, loaded.GetMembersSynchronous(null).Count);
 			Assert.Same(manager, loaded.Manager.User);
+			Assert.Null(new Team(Guid.NewGuid()) { ManagerGuid = Guid.NewGuid() }.Manager);
 			Assert.Equal("Blue", Team.LoadTeamsByMember(member.AsProfessionalUser)[0].Name);
 		}
 

@@ -179,7 +179,7 @@ namespace DalviLin.Data
 					{
 						User user = User.LoadById(ManagerGuid);
 
-						if (user.UserType == UserType.Manager)
+						if (user != null && user.UserType == UserType.Manager)
 						{
 							m_manager = user.AsManager;
 						}
