@@ -255,6 +255,26 @@ namespace DalviLin.Tests
 		}
 
 		[Fact]
+		public void GroupUsageShowsExamTimeUnderExams()
+		{
+			User teacher = NewUser(UserType.Teacher, Guid.Empty), student = NewUser(UserType.Student, Guid.Empty);
+			Product product = NewProduct(teacher, 0);
+			var exam = new Resource(Guid.NewGuid()) { Name = "exam1", Title = "Exam One", ResourceType = 'E' };
+			exam.Save();
+			exam.SaveOutlineLink(product.ID, exam.ID, Guid.NewGuid(), "", "");
+			new ResourceResult(student.ID, exam.ID, DateTime.Now.AddHours(-1)) { SecondsInResource = 60 }.Save();
+			var cls = new Class(Guid.NewGuid()) { TeacherGuid = teacher.ID, Name = "C" };
+			cls.Save();
+			cls.ApplyStudents(Answer(CommandStatus.Succeeded, student.ID), false);
+			var report = new Report("Usage", "", GroupReports.BuildProductUsageReport);
+
+			report.Build(null, new FilterValues(new object[] { cls, ProductActivation.LoadByUser(teacher)[0], DateRange.Empty }), null, null);
+
+			Assert.Equal("Exams", report.Columns[4].Title);
+			Assert.Equal(60, report.ReportData[0][4]);
+		}
+
+		[Fact]
 		public void PopupsKeepTheirTextUntilReset()
 		{
 			var popup = new PortalObject { ID = "loginpopup", ObjectType = PortalObjectType.Popup };

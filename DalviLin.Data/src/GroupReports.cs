@@ -687,7 +687,7 @@ namespace DalviLin.Data
             args.Columns[1] = new ReportColumn("Videos", 150, false, StringAlignment.Near);
             args.Columns[2] = new ReportColumn("Lessons", 150, false, StringAlignment.Near);
             args.Columns[3] = new ReportColumn("Sims", 150, false, StringAlignment.Near);
-            args.Columns[4] = new ReportColumn("Demos", 150, false, StringAlignment.Near);
+            args.Columns[4] = new ReportColumn("Exams", 150, false, StringAlignment.Near);
 
             // Format the cells.
             for (int i = 1; i <= 4; i++)
