@@ -31,6 +31,8 @@ namespace DalviLin.Tests
 			Assert.Equal(new[] { "Q1", "Header", "Objective" }, new[] { first.Description, first.ObjectiveHeader, first.Objective });
 			Assert.Equal(new[] { "Q2", "", "" }, new[] { second.Description, second.ObjectiveHeader, second.Objective });
 			reader.Close();
+			using (TreeDataSet set = new TreeDataSet())
+				Assert.Equal(file, set.AttachTreeDB(file, typeof(ExamDB)).Filename);
 		}
 
 		class PictureRecord : TypedDataRecord

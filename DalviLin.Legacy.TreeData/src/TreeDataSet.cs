@@ -105,10 +105,10 @@ namespace DalviLin.Legacy.TreeData
 
 				if (db == null)
 				{
-					// Requires a public parameterless constructor, so the new instance is not tied
-					// to the file name.
-					ConstructorInfo ci = treeDBType.GetConstructor(new Type[0]);
-                    db = (TreeDB) ci.Invoke(new object[0]);
+					// Requires a public (string filename, bool writable) constructor; the database
+					// is opened read-only on the file name.
+					ConstructorInfo ci = treeDBType.GetConstructor(new Type[] { typeof(string), typeof(bool) });
+                    db = (TreeDB) ci.Invoke(new object[] { filename, false });
 					_treeDBs.Add(filename.ToUpper(), db);
 				}
 			}
