@@ -236,7 +236,7 @@ namespace ObviRix.ManagementConsole
 
             command.Critical = true;
             command.Priority = CommandPriority.Normal;
-            command.CommandType = CommandType.ModifyAlbumPermissions;
+            command.CommandType = CommandType.CreateOrUpdateTeam;
 
             if (team != null)
             {

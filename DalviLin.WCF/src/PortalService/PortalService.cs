@@ -803,7 +803,6 @@ namespace DalviLin.WCF.PortalService {
         EnrollUserInClass = UpdateEnrollmentForStudent,
         RemoveMappingForAccount = DropStudentFromClass,
         InsertCompany = CreateCompany,
-        ModifyAlbumPermissions = CreateOrUpdateTeam,
         UnenrollTeam = DropEmployeeFromTeam,
         UpdateMemberTeams = UpdateTeamMemberships,
         CreateOrganization = CreateNewOrganization,
