@@ -152,7 +152,7 @@ namespace ObviRix.Home
             JoinBorder.Visibility = User.Current.UserType != UserType.Professional && User.Current.OwnerGuid == Guid.Empty && !(User.Current.IsAcademicUser && User.Current.AsAcademicUser.IsOrgAdmin) ? Visibility.Visible : Visibility.Collapsed;
             EnrollBorder.Visibility = JoinBorder.Visibility == Visibility.Collapsed && User.Current.UserType == UserType.Student ? Visibility.Visible : Visibility.Collapsed;
 
-            ManageBorder.Visibility = User.Current.UserType != UserType.Professional && (  User.Current.IsAcademicUser && User.Current.AsAcademicUser.IsSchoolAdmin || User.Current.IsAcademicUser && User.Current.AsAcademicUser.IsSchoolAdmin || User.Current.IsProfessionalUser && User.Current.AsProfessionalUser.IsCompanyAdmin ) ? Visibility.Visible : Visibility.Collapsed;
+            ManageBorder.Visibility = User.Current.UserType != UserType.Professional && (  User.Current.IsAcademicUser && User.Current.AsAcademicUser.IsSchoolAdmin || User.Current.IsAcademicUser && User.Current.AsAcademicUser.IsOrgAdmin || User.Current.IsProfessionalUser && User.Current.AsProfessionalUser.IsCompanyAdmin ) ? Visibility.Visible : Visibility.Collapsed;
 
             EmailWarningPanel.Visibility =  !DataStrings.IsValidEmail(User.Current.Email) ? Visibility.Visible : Visibility.Collapsed;
         }
