@@ -74,7 +74,7 @@ namespace ObviRix.ManagementConsole
 							if ((activeDataContext as User).AsAcademicUser.Organization == null)
 								actions.Add(new Action("Add To " + Lingo.University, AddToOwner));
 							else
-								actions.Add(new Action("Add To " + Lingo.Organization, DoLogin));
+								actions.Add(new Action("Add To " + Lingo.Organization, AddToOwner));
 						}
 						else
 							actions.Add(new Action("Add To " + Lingo.University, AddToOwner));
@@ -198,7 +198,7 @@ namespace ObviRix.ManagementConsole
 					MessageBox.Show("The destination is the same as the current organization.", Lingo.DalviLin);
 				else
 				{
-					if(MessageBox.Show("Are you sure you want to move the " + Lingo.School + " '" + destinationOrg.Name + "' from " + Lingo.Organization + " '" + (args.DataContext as School).Name + "'?\r\n\r\nAny association this school may have with " + destinationOrg.Name + " will be removed, however associations that " + (args.DataContext as School).Name + " has for programs (such as Services and Collateral) will not be affected. If this school had any " + Lingo.InstitutionalProfiles + " asssociated with it, then the school association will be changed to " + destinationOrg.Name + ". The destination organization should re-use the associated profile when defining logon credentials for accounts associated with this " + Lingo.School + ".", Lingo.DalviLin, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) == System.Windows.Forms.DialogResult.OK)
+					if(MessageBox.Show("Are you sure you want to move the " + Lingo.School + " '" + (args.DataContext as School).Name + "' to " + Lingo.Organization + " '" + destinationOrg.Name + "'?\r\n\r\nAny association this school may have with " + destinationOrg.Name + " will be removed, however associations that " + (args.DataContext as School).Name + " has for programs (such as Services and Collateral) will not be affected. If this school had any " + Lingo.InstitutionalProfiles + " asssociated with it, then the school association will be changed to " + destinationOrg.Name + ". The destination organization should re-use the associated profile when defining logon credentials for accounts associated with this " + Lingo.School + ".", Lingo.DalviLin, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) == System.Windows.Forms.DialogResult.OK)
 					{
 						DalviLin.WCF.PortalService.Command command = new DalviLin.WCF.PortalService.Command()
 						{
